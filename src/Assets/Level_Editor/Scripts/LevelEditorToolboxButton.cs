@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class LevelEditorToolboxButton : MonoBehaviour
+{
+    public LevelBlockType BlockType;
+
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+
+    }
+
+    public void OnClick()
+    {
+    }
+}

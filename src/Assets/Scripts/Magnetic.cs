@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Magnetic : MonoBehaviour
+{
+	public float MagneticForceMultiplier = 1.0f;
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public static class HandlesHelper {
+  
+  public static void DrawWireCapsule(Vector3 _pos, Quaternion _rot, float _radius, float _height, Color _color = default(Color))
+     {
+     
+    }
+    
+  public static void DrawWireCollider(Collider c, Color color) {
+    
+  }
+}

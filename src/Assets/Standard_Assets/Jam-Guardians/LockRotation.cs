@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class LockRotation : MonoBehaviour {
+  
+  Quaternion startRot;
+
+  void Start () {
+    startRot = transform.rotation;
+  }
+  
+	void Update () {
+    transform.rotation = startRot;	
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SpringTrapForceModifier : MonoBehaviour
+{
+    public float Modifier = 1f;
+}

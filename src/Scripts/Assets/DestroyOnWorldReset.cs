@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyOnWorldReset : MonoBehaviour, IWorldResettable
+{
+    void IWorldResettable.OnWorldReset()
+    {
+        Destroy(gameObject);
+    }
+}

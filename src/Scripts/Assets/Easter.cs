@@ -1,0 +1,109 @@
+using System;
+using UnityEngine;
+
+public static class Easter
+{
+    public static bool IsEasterPeriod => CalculateDaysUntilEaster(DateTime.UtcNow) <= 7;
+    
+    private static int CalculateDaysUntilEaster(DateTime date)
+    {
+        int easterDay = 0;
+        int easterMonth = 0;
+        
+        switch (date.Year)
+        {
+            case 2019:
+                easterMonth = 4;
+                easterDay = 21;
+                break;
+            case 2020:
+                easterMonth = 4;
+                easterDay = 12;
+                break;
+            case 2021:
+                easterMonth = 4;
+                easterDay = 04;
+                break;
+            case 2022:
+                easterMonth = 4;
+                easterDay = 17;
+                break;
+            case 2023:
+                easterMonth = 4;
+                easterDay = 09;
+                break;
+            case 2024:
+                easterMonth = 3;
+                easterDay = 31;
+                break;
+            case 2025: 
+                easterMonth = 4;
+                easterDay = 20;
+                break;
+            case 2026: 
+                easterMonth = 4;
+                easterDay = 05;
+                break;
+            case 2027: 
+                easterMonth = 3;
+                easterDay = 28;
+                break; 
+            case 2028:
+                easterMonth = 4;
+                easterDay = 16;
+                break;
+            case 2029:
+                easterMonth = 4;
+                easterDay = 01;
+                break;
+            case 2030:
+                easterMonth = 4;
+                easterDay = 21;
+                break;
+            case 2031:
+                easterMonth = 4;
+                easterDay = 13;
+                break;
+            case 2032:
+                easterMonth = 3;
+                easterDay = 28;
+                break; 
+            case 2033:
+                easterMonth = 4;
+                easterDay = 17;
+                break; 
+            case 2034:
+                easterMonth = 4;
+                easterDay = 09;
+                break; 
+            case 2035:
+                easterMonth = 3;
+                easterDay = 25;
+                break;
+            case 2036:
+                easterMonth = 4;
+                easterDay = 13;
+                break;
+            case 2037:
+                easterMonth = 4;
+                easterDay = 05;
+                break;
+            case 2038:
+                easterMonth = 4;
+                easterDay = 25;
+                break;
+            case 2039:
+                easterMonth = 4;
+                easterDay = 10;
+                break;
+        }
+
+        if (easterDay == 0 || easterMonth == 0)
+        {
+            return int.MaxValue;
+        }
+
+        DateTime easter = new DateTime(date.Year, easterMonth, easterDay);
+        return Mathf.Abs((int)date.Subtract(easter).TotalDays);
+    }
+}

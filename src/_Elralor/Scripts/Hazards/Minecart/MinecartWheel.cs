@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class MinecartWheel : MonoBehaviour
+{
+    [HideInInspector]
+    public Collider[] Colliders;
+
+    [HideInInspector]
+    public MeshRenderer Model;
+
+    void Awake()
+    {
+        Colliders = GetComponentsInChildren<Collider>();
+        Model = GetComponentInChildren<MeshRenderer>();
+    }
+}
