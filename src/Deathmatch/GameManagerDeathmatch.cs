@@ -5,6 +5,7 @@ using UnityEngine.SceneManagement;
 using Deform;
 using MEC;
 using Rewired;
+using SBM.UI.Screens;
 
 
 public class GameManagerDeathmatch : GameManager{

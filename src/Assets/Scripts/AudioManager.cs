@@ -176,7 +176,7 @@ public class AudioManager : MonoBehaviour
 		AMG_Sound_Default.audioMixer.SetFloat("VolumeSound", attenuationNew);
 	}
 
-	public void PlayClipAtPosition(AudioClip clip, Vector3 position, float volume, float pitch, bool ignoreUnderwater)
+	public void PlayClipAtPosition(AudioClip clip, Vector3 position, float volume, float pitch = 1f, bool ignoreUnderwater = false)
 	{
 		AudioSource oneshotSource = oneshotPool.FirstOrDefault(a => !a.gameObject.activeSelf);
 

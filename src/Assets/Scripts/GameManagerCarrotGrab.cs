@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MEC;
 using UnityEngine;
+using SBM.UI.Screens;
 
 public class GameManagerCarrotGrab : GameManager
 {

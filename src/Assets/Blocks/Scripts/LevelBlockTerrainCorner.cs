@@ -7,6 +7,7 @@ public class LevelBlockTerrainCorner : LevelBlockTerrain
 {
     [Header("Terrain Corner")]
     [SerializeField] CornerDirection direction;
+    [SerializeField] bool rotateCW = true; // Direction in which OnRotated cycles the corner
 
     // Assign the prefab corresponding to the name
     [SerializeField] GameObject Prefab_CornerLeftUp;

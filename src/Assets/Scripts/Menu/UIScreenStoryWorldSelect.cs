@@ -482,7 +482,7 @@ public class UIScreenStoryWorldSelect : UIScreen
 			if (SelectedButton == Button_NetworkDisconnect_Yes)
 			{
 				UIManager.Instance.PlayUISoundEffect(UISoundEffect.Submit);
-				NetworkManager.Instance.Disconnect(sendMessage: true, disconnectType: DisconnectType.LocalPlayerLeft);
+				NetworkManager.Instance.Disconnect(sendDisconnectSignal: true, disconnectReason: DisconnectType.LocalPlayerLeft);
 				Panel_NetworkDisconnect.DoLerp(LerpType.Out);
 				SelectedButton = null;
 

@@ -9,7 +9,7 @@ using UnityEngine.Analytics;
 using UnityEngine.SceneManagement;
 
 public enum NetworkClientType { Server, Client }
-public enum DisconnectType { RemotePlayerLeft, ApplicationClosed, NotApplicable, MatchEndedWithWinner, ConnectionTimedOut, MatchReset }
+public enum DisconnectType { RemotePlayerLeft, ApplicationClosed, NotApplicable, MatchEndedWithWinner, ConnectionTimedOut, MatchReset, LocalPlayerLeft, SteamConnectionError }
 
 public class NetworkManager : MonoBehaviour, IWorldResettable
 {
@@ -783,7 +783,7 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
             if (LastReceived.StoryLevelState.WorldResetCount > GameManagerStory.Instance.WorldResetCount)
             {
                 GameManagerStory.Instance.WorldResetCount = LastReceived.StoryLevelState.WorldResetCount;
-                GameManagerStory.Instance.ResetStoryWorld(bufferRequiredPlayers: false);
+                GameManagerStory.Instance.ResetStoryWorld(incrementWorldResetCount: false);
             }
         }
 

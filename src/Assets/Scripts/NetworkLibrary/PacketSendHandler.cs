@@ -22,7 +22,7 @@ public static class PacketSendHandler
             SendPacket(steamId, sessionId, sendType);
     }
 
-    public static void SendBytes(PacketType type, byte[] bytes, int byteCount, ulong steamId, ulong sessionId, Networking.SendType sendType, int repeats = 0)
+    public static void SendBytes(PacketType type, byte[] bytes, int byteCount, ulong steamId, ulong sessionId, Networking.SendType sendType = Networking.SendType.UnreliableNoDelay, int repeats = 0)
     {
         PacketBytes[8] = (byte)type;
 

@@ -6,6 +6,7 @@ using Rewired;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using SBM.UI.Screens;
 
 public enum TransitionDirection
 {
@@ -44,6 +45,7 @@ public enum UIScreenType
     Settings,
     Quit,
     StoryWorldSelect,
+    LevelSelect = StoryWorldSelect,
     PartyMode,
     GameMode_Story,
     GameMode_Basketball,
@@ -58,6 +60,7 @@ public enum UISoundEffect
     Cancel,
     Move,
     Invalid,
+    Error = Invalid,
     SBM_Scream
 }
 
@@ -532,8 +535,9 @@ public class UIManager : MonoBehaviour {
         }
     }
 
-    public void FadeOutToScene(string sceneName, bool fadeOutMusic)
+    public void FadeOutToScene(string sceneName, bool fadeOutMusic = false, bool forceExitPause = false, bool hideGUI = false, bool playTransitionImmediately = false, bool pauseGameOnFade = false)
     {
+        PrepareFadeOut(forceExitPause, hideGUI, pauseGameOnFade);
         if (fadeOutMusic)
         {
             //fade volume to 0
@@ -541,12 +545,13 @@ public class UIManager : MonoBehaviour {
         }
 
         Timing.KillCoroutines(ch_fadingOutToScene);
-        ch_fadingOutToScene = Timing.RunCoroutine(_FadeOutToScene(sceneName));
+        ch_fadingOutToScene = Timing.RunCoroutine(_FadeOutToScene(sceneName, playTransitionImmediately));
     }
 
-    public void FadeOutToScene(int sceneBuildIndex, bool fadeOutMusic)
+    public void FadeOutToScene(int sceneBuildIndex, bool fadeOutMusic = false, bool forceExitPause = false, bool hideGUI = false, bool playTransitionImmediately = false, bool pauseGameOnFade = false)
     {
-        Timing.RunCoroutine(_FadeOutToScene(sceneBuildIndex));
+        PrepareFadeOut(forceExitPause, hideGUI, pauseGameOnFade);
+        Timing.RunCoroutine(_FadeOutToScene(sceneBuildIndex, playTransitionImmediately));
 
         if (fadeOutMusic)
         {
@@ -555,12 +560,28 @@ public class UIManager : MonoBehaviour {
         }
     }
 
-    IEnumerator<float> _FadeOutToScene(string sceneName)
+    void PrepareFadeOut(bool forceExitPause, bool hideGUI, bool pauseGameOnFade)
+    {
+        if (forceExitPause)
+        {
+            gamePaused = false;
+            Time.timeScale = 1f;
+        }
+        if (hideGUI)
+            DeactivateAllScreens();
+        if (pauseGameOnFade)
+            Time.timeScale = 0f; // OnSceneLoaded sets it back to 1
+    }
+
+    IEnumerator<float> _FadeOutToScene(string sceneName, bool playTransitionImmediately)
     {
         NextSceneIndex = GetSceneBuildIndexFromName(sceneName);
 
-        ch_screenFade = Timing.RunCoroutine(_ScreenFade(TransitionType.Out));
-        yield return Timing.WaitUntilDone(ch_screenFade);
+        if (!playTransitionImmediately)
+        {
+            ch_screenFade = Timing.RunCoroutine(_ScreenFade(TransitionType.Out));
+            yield return Timing.WaitUntilDone(ch_screenFade);
+        }
 
         DeactivateAllScreens();
 
@@ -571,12 +592,15 @@ public class UIManager : MonoBehaviour {
         //OnSceneLoaded() called
     }
 
-    IEnumerator<float> _FadeOutToScene(int sceneBuildIndex)
+    IEnumerator<float> _FadeOutToScene(int sceneBuildIndex, bool playTransitionImmediately)
     {
         NextSceneIndex = sceneBuildIndex;
 
-        ch_screenFade = Timing.RunCoroutine(_ScreenFade(TransitionType.Out));
-        yield return Timing.WaitUntilDone(ch_screenFade);
+        if (!playTransitionImmediately)
+        {
+            ch_screenFade = Timing.RunCoroutine(_ScreenFade(TransitionType.Out));
+            yield return Timing.WaitUntilDone(ch_screenFade);
+        }
 
         DeactivateAllScreens();
 

@@ -277,7 +277,7 @@ public static class ExtensionMethods {
     return new Color(r, g, b, a);
   }
   
-  public static Color ColorFromHexCode(string hexCode) {
+  public static Color ColorFromHexCode(this string hexCode) {
     System.Globalization.NumberStyles Base16FormatStyle = System.Globalization.NumberStyles.AllowHexSpecifier | System.Globalization.NumberStyles.HexNumber;
     float r255 = Int32.Parse(hexCode.Substring(0,2), Base16FormatStyle);
     float g255 = Int32.Parse(hexCode.Substring(2,2), Base16FormatStyle);

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using MEC;
+using SBM.UI.Screens;
 
 /// <summary>
 /// Provides accessible components of this screen's UI, such as for editing text values.
@@ -244,7 +245,7 @@ public class UIScreenStoryMode : UIScreenGameMode, IWorldResettable {
 
 		// Restart level
 		if (SelectedButton == Button_LC_Restart) {
-			GameManagerStory.Instance.ResetStoryWorld(doCallUIScreenResetMethod: true);
+			GameManagerStory.Instance.ResetStoryWorld(incrementWorldResetCount: true);
 		}
 
 		// Exit to menu, LC

@@ -144,7 +144,7 @@ public class UIScreenSettings : UIScreen
             {
                 if (joystick.GetAnyButtonDown())
                 {
-                    Player player = ReInput.players.GetPlayer(selectedPlayerIndex - 1);
+                    Rewired.Player player = ReInput.players.GetPlayer(selectedPlayerIndex - 1);
                     foreach(Joystick j in player.controllers.Joysticks.ToArray())
                     {
                         player.controllers.RemoveController(ControllerType.Joystick, j.id);

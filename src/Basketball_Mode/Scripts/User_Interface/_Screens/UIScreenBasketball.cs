@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using SBM.UI.Screens;
 
 public class UIScreenBasketball : UIScreenGameMode {
 

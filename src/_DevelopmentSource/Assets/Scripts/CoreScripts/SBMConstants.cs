@@ -2,6 +2,9 @@ using UnityEngine;
 
 public static class SBMConstants
 {
+    // Players.
+    public const int MAX_PLAYER_COUNT = 4;
+
     // Menu transitions.
     public static float UIPanelTransitionsDuration = 0.5f;
 

@@ -1,0 +1,101 @@
+// The start: plays Unity's part for the game's scripts. It builds the scenes' root objects (Scenes.cs), runs the
+// frame loop of the engine stand-in, feeds input and prints the log. Commands come one a line from a script file
+// or standard input (see README.md).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using SickDev.CommandSystem;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Start();
+            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            string line;
+            while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+                if (!Execute(line)) break;
+            return 0;
+        }
+
+        /// Sets the build list and the scene builder, and loads the first scene.
+        public static void Start()
+        {
+            SceneManager.BuildList = Scenes.BuildList;
+            SceneManager.SceneBuilder = Scenes.Build;
+            SceneManager.LoadScene(0);
+            Engine.Step();
+        }
+
+        /// Runs one command line; false once the run should end.
+        public static bool Execute(string line)
+        {
+            string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0 || w[0].StartsWith("#")) return true;
+            switch (w[0])
+            {
+                case "wait":
+                    for (float t = 0; t < Float(w[1]) && !Application.QuitRequested; t += Engine.FrameTime) Engine.Step();
+                    break;
+                case "press": Rewired.ReInput.SetButton(int.Parse(w[1]), w[2], true); Engine.Step(); break;
+                case "release": Rewired.ReInput.SetButton(int.Parse(w[1]), w[2], false); Engine.Step(); break;
+                case "tap":
+                    Rewired.ReInput.SetButton(int.Parse(w[1]), w[2], true);
+                    Engine.Step();
+                    Rewired.ReInput.SetButton(int.Parse(w[1]), w[2], false);
+                    Engine.Step();
+                    break;
+                case "key":
+                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
+                    Input.SetKey(key, true);
+                    Engine.Step();
+                    Input.SetKey(key, false);
+                    Engine.Step();
+                    break;
+                case "put":
+                    GameObject go = GameObject.Find(w[1]);
+                    if (go == null) { Console.WriteLine("no object " + w[1]); break; }
+                    go.transform.position = new Vector3(Float(w[2]), Float(w[3]), Float(w[4]));
+                    var rb = go.GetComponent<Rigidbody>();
+                    if (rb != null) rb.position = go.transform.position;
+                    break;
+                case "screen": Console.Write(Screen()); break;
+                case "show": Console.WriteLine(Show(w[1])); break;
+                case "quit": return false;
+                default: DevConsole.singleton.RunCommand(line.Trim()); break;
+            }
+            return !Application.QuitRequested;
+        }
+
+        static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        /// The plain stand-in for the renderer: the active screens and each active Text with its text.
+        public static string Screen()
+        {
+            var o = new System.Text.StringBuilder();
+            foreach (UIScreen s in UnityEngine.Object.FindObjectsOfType<UIScreen>())
+                o.AppendLine("[screen] " + s.name);
+            foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)))
+                o.AppendLine("  " + Path(t.transform) + ": " + t.text.Replace("\n", " / "));
+            return o.ToString();
+        }
+
+        public static string Show(string name)
+        {
+            GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+            if (go == null) return "no object " + name;
+            var rb = go.GetComponent<Rigidbody>();
+            return string.Format(CultureInfo.InvariantCulture, "{0} at {1} velocity {2} {3}", name, go.transform.position,
+                rb != null ? rb.velocity : Vector3.zero, go.activeInHierarchy ? "active" : "inactive");
+        }
+
+        static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+}

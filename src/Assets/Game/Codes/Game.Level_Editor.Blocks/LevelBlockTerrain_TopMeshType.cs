@@ -1,0 +1,1 @@
+public enum LevelBlockTerrain_TopMeshType { None, LeftCorner, Middle, RightCorner, UnitBlock }

@@ -1,0 +1,1 @@
+public enum LevelEditorMode { Edit, Play }

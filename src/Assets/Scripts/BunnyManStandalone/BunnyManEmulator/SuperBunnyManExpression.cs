@@ -1,0 +1,1 @@
+public enum SuperBunnyManExpression { Default, Scared, WTF, Dead }

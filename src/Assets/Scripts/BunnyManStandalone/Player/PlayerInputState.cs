@@ -1,0 +1,7 @@
+[System.Serializable]
+public struct PlayerInputState
+{
+    public sbyte Roll; // -127..127
+    public byte Jump;
+    public byte Grab;
+}

@@ -1,0 +1,1 @@
+public enum DeathType { Falling, Impalement, Drowning, BrokenNeck, Explosion, Burning }

@@ -1,0 +1,7 @@
+public enum Team
+{
+    Red,
+    Blue,
+    None,
+    Orange = Red // the name BasketballHoop.cs gives the first team
+}

@@ -1,0 +1,1 @@
+public enum TeamSide { Left, Right }

@@ -1,0 +1,1 @@
+public enum LevelBlockType { Terrain, TerrainCorner, KillZone, Spikes, Spring }

@@ -1,0 +1,5 @@
+public interface IPlayerGrabbable
+{
+    void OnGrabbedByPlayer(Player grabbedBy);
+    void OnReleasedByPlayer(Player releasedBy);
+}

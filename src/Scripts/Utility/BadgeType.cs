@@ -1,0 +1,1 @@
+public enum BadgeType { Completion, Carrot, TimeAttack, CoopCompletion }

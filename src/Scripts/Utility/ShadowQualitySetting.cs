@@ -1,0 +1,2 @@
+// Contiguous from 0: UIScreenSettings steps through it as an int.
+public enum ShadowQualitySetting { Off, Low, Medium, High, VeryHigh }

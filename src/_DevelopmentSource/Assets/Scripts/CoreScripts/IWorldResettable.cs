@@ -1,0 +1,4 @@
+public interface IWorldResettable
+{
+    void OnWorldReset();
+}

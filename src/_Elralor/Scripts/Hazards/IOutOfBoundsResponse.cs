@@ -1,0 +1,4 @@
+public interface IOutOfBoundsResponse
+{
+    void OutOfBoundsResponse();
+}

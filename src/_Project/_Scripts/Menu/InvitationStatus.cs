@@ -1,0 +1,4 @@
+public enum InvitationStatus
+{
+    Idle, CreatingLobby, WaitingForAccept, InvitionAccepted, SteamClientDisconnected, LobbyInvalid
+}

@@ -1,0 +1,191 @@
+// Stand-in for UnityEngine (Unity engine core): Time, Application, Debug, Screen, Cursor, QualitySettings, PlayerPrefs.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static bool s_InFixedStep;
+        internal static double s_Time, s_FixedTime, s_Unscaled, s_LevelLoad;
+        internal static float s_DeltaTime;
+        public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
+        public static float fixedTime => (float)s_FixedTime;
+        public static float unscaledTime => (float)s_Unscaled;
+        public static float realtimeSinceStartup => (float)s_Unscaled;
+        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
+        public static int frameCount { get; internal set; }
+        public static float timeScale { get; set; } = 1f;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float maximumDeltaTime { get; set; } = 1f / 3f;
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_DeltaTime;
+        public static float fixedUnscaledDeltaTime => timeScale == 0f ? fixedDeltaTime : fixedDeltaTime / timeScale;
+        public static bool inFixedTimeStep => s_InFixedStep;
+        public static float smoothDeltaTime => deltaTime;
+
+        internal static void Reset()
+        {
+            s_Time = s_FixedTime = s_Unscaled = s_LevelLoad = 0;
+            s_DeltaTime = unscaledDeltaTime = 0f;
+            frameCount = 0;
+            timeScale = 1f;
+            fixedDeltaTime = 0.02f;
+            s_InFixedStep = false;
+        }
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
+
+    public static class Application
+    {
+        public static bool QuitRequested { get; set; }
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static string version { get; set; } = "1.0";
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string p = Environment.GetEnvironmentVariable("SBM_DATA_PATH");
+                if (string.IsNullOrEmpty(p)) p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "SuperBunnyMan");
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
+
+        public static void Quit() => QuitRequested = true;
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild => false;
+        static void Print(string kind, object message) => Console.WriteLine(kind + (message ?? "Null"));
+        public static void Log(object message) => Print("", message);
+        public static void Log(object message, Object context) => Print("", message);
+        public static void LogWarning(object message) => Print("Warning: ", message);
+        public static void LogWarning(object message, Object context) => Print("Warning: ", message);
+        public static void LogError(object message) => Print("Error: ", message);
+        public static void LogError(object message, Object context) => Print("Error: ", message);
+        public static void LogException(Exception exception, Object context = null) =>
+            Print("Exception: ", $"{exception.GetType().FullName}: {exception.Message} {exception.StackTrace?.Split('\n')[0].Trim()}");
+        public static void LogFormat(string format, params object[] args) => Print("", string.Format(format, args));
+        public static void LogWarningFormat(string format, params object[] args) => Print("Warning: ", string.Format(format, args));
+        public static void LogErrorFormat(string format, params object[] args) => Print("Error: ", string.Format(format, args));
+
+        public static void Assert(bool condition, object message = null)
+        {
+            if (!condition) Print("Assertion failed: ", message ?? "");
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true)
+        {
+        }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+    public static class Screen
+    {
+        public static Resolution[] resolutions { get; set; } =
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+        };
+
+        public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static int width => currentResolution.width;
+        public static int height => currentResolution.height;
+        public static bool fullScreen { get; set; } = true;
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
+        {
+            currentResolution = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate == 0 ? currentResolution.refreshRate : preferredRefreshRate };
+            fullScreen = fullscreen;
+        }
+    }
+
+    public static class ScreenCapture
+    {
+        public static void CaptureScreenshot(string filename, int superSize = 1) => Debug.Log($"Screenshot: {filename}");
+    }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
+    public enum ShadowResolution { Low = 0, Medium = 1, High = 2, VeryHigh = 3 }
+
+    public static class QualitySettings
+    {
+        public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
+        public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.VeryHigh;
+        public static int shadowCascades { get; set; } = 4;
+        public static int antiAliasing { get; set; }
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, string> s_Values;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (s_Values != null) return s_Values;
+                s_Values = new Dictionary<string, string>();
+                if (File.Exists(FilePath))
+                    foreach (string line in File.ReadAllLines(FilePath))
+                    {
+                        int i = line.IndexOf('\t');
+                        if (i > 0) s_Values[Unescape(line.Substring(0, i))] = Unescape(line.Substring(i + 1));
+                    }
+                return s_Values;
+            }
+        }
+
+        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
+        static string Unescape(string s) => s.Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
+        static string Get(string key) => Values.TryGetValue(key, out string v) ? v : null;
+
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) => Values.Remove(key);
+        public static void DeleteAll() => Values.Clear();
+        public static void SetString(string key, string value) => Values[key] = value ?? "";
+        public static void SetInt(string key, int value) => Values[key] = value.ToString(CultureInfo.InvariantCulture);
+        public static void SetFloat(string key, float value) => Values[key] = value.ToString("R", CultureInfo.InvariantCulture);
+        public static string GetString(string key, string defaultValue = "") => Get(key) ?? defaultValue;
+        public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => float.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
+
+        public static void Save() => File.WriteAllLines(FilePath, Values.Select(kv => Escape(kv.Key) + "\t" + Escape(kv.Value)));
+
+        internal static void Reset() => s_Values = null;
+    }
+}

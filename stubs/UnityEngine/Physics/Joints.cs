@@ -1,0 +1,123 @@
+// Stand-in for UnityEngine (Unity physics module): joints keep their settings (no solving: current force is zero).
+namespace UnityEngine
+{
+    public enum ConfigurableJointMotion { Locked = 0, Limited = 1, Free = 2 }
+
+    public struct JointDrive
+    {
+        public float positionSpring;
+        public float positionDamper;
+        public float maximumForce;
+    }
+
+    public struct SoftJointLimit
+    {
+        public float limit;
+    }
+
+    public struct JointSpring
+    {
+        public float spring;
+        public float damper;
+        public float targetPosition;
+    }
+
+    public struct JointLimits
+    {
+        public float min;
+        public float max;
+    }
+
+    public class Joint : Component
+    {
+        Rigidbody m_ConnectedBody;
+        Vector3 m_Anchor, m_ConnectedAnchor;
+        bool m_AutoConfigure = true, m_Configured;
+
+        public Vector3 axis { get; set; } = Vector3.right;
+        public float breakForce { get; set; } = float.PositiveInfinity;
+        public float breakTorque { get; set; } = float.PositiveInfinity;
+        public bool enableCollision { get; set; }
+        public bool enablePreprocessing { get; set; } = true;
+        public Vector3 currentForce => Vector3.zero;
+        public Vector3 currentTorque => Vector3.zero;
+
+        public Rigidbody connectedBody
+        {
+            get => m_ConnectedBody;
+            set
+            {
+                m_ConnectedBody = value;
+                Configure();
+            }
+        }
+
+        public Vector3 anchor
+        {
+            get => m_Anchor;
+            set
+            {
+                m_Anchor = value;
+                Configure();
+            }
+        }
+
+        public bool autoConfigureConnectedAnchor
+        {
+            get => m_AutoConfigure;
+            set
+            {
+                m_AutoConfigure = value;
+                Configure();
+            }
+        }
+
+        // With auto configuration the connected anchor is where the anchor is now, in the connected body's space
+        // (in world space when there is none), worked out whenever the joint is configured.
+        public Vector3 connectedAnchor
+        {
+            get
+            {
+                if (!m_Configured) Configure();
+                return m_ConnectedAnchor;
+            }
+            set
+            {
+                m_ConnectedAnchor = value;
+                m_Configured = true;
+            }
+        }
+
+        void Configure()
+        {
+            m_Configured = true;
+            if (!m_AutoConfigure || transform == null) return;
+            Vector3 world = transform.TransformPoint(m_Anchor);
+            m_ConnectedAnchor = m_ConnectedBody != null ? m_ConnectedBody.transform.InverseTransformPoint(world) : world;
+        }
+    }
+
+    public class ConfigurableJoint : Joint
+    {
+        static readonly JointDrive DefaultDrive = new JointDrive { maximumForce = float.MaxValue };
+
+        public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion yMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion zMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
+        public SoftJointLimit linearLimit { get; set; }
+        public SoftJointLimit angularZLimit { get; set; }
+        public JointDrive yDrive { get; set; } = DefaultDrive;
+        public JointDrive angularYZDrive { get; set; } = DefaultDrive;
+        public Vector3 targetPosition { get; set; }
+        public Quaternion targetRotation { get; set; } = Quaternion.identity;
+    }
+
+    public class HingeJoint : Joint
+    {
+        public JointSpring spring { get; set; }
+        public JointLimits limits { get; set; }
+    }
+}

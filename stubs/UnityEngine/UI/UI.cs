@@ -1,0 +1,184 @@
+// Stand-in for UnityEngine.UI (Unity UI): Graphic, Text, Image, RawImage, Selectable, Button, Toggle, ToggleGroup, Shadow,
+// Outline; and UnityEngine's Canvas, CanvasGroup. Values are kept, nothing is drawn or laid out.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public sealed class Canvas : Behaviour
+    {
+        public int sortingOrder { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+
+        // Unity UI objects carry a RectTransform; one is put in place of a plain Transform on first use.
+        public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
+        public Canvas canvas => GetComponentInParent<Canvas>();
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+
+    public class Text : MaskableGraphic
+    {
+        string m_Text = "";
+
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        float m_FillAmount = 1f;
+
+        public Sprite sprite { get; set; }
+        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+
+        public virtual bool IsInteractable() => interactable && isActiveAndEnabled;
+
+        public virtual void Select()
+        {
+            EventSystem es = EventSystem.current;
+            if (es != null && !es.alreadySelecting) es.SetSelectedGameObject(gameObject);
+        }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+        void Press()
+        {
+            if (IsActive() && IsInteractable()) m_OnClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) => Press();
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        bool m_IsOn;
+        ToggleGroup m_Group;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set
+            {
+                m_Group = value;
+                if (m_IsOn && value != null) value.NotifyToggleOn(this);
+            }
+        }
+
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                if (!value && m_Group != null && !m_Group.allowSwitchOff && !m_Group.ActiveToggles().Any(t => t != this)) return;
+                m_IsOn = value;
+                if (value && m_Group != null) m_Group.NotifyToggleOn(this);
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) => isOn = !isOn;
+        public virtual void OnSubmit(BaseEventData eventData) => isOn = !isOn;
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff { get; set; }
+
+        IEnumerable<Toggle> Members() => FindObjectsOfType<Toggle>(true).Where(t => t.group == this);
+
+        public IEnumerable<Toggle> ActiveToggles() => Members().Where(t => t.isOn);
+        public bool AnyTogglesOn() => ActiveToggles().Any();
+
+        public void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (Toggle t in Members())
+                if (t != toggle && t.isOn)
+                {
+                    bool allow = allowSwitchOff;
+                    allowSwitchOff = true;
+                    t.isOn = false;
+                    allowSwitchOff = allow;
+                }
+        }
+
+        public void SetAllTogglesOff()
+        {
+            bool allow = allowSwitchOff;
+            allowSwitchOff = true;
+            foreach (Toggle t in Members()) t.isOn = false;
+            allowSwitchOff = allow;
+        }
+    }
+
+    public abstract class BaseMeshEffect : UIBehaviour
+    {
+        public Graphic graphic => GetComponent<Graphic>();
+    }
+
+    public class Shadow : BaseMeshEffect
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+        public bool useGraphicAlpha { get; set; } = true;
+    }
+
+    public class Outline : Shadow
+    {
+    }
+}
