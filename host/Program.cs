@@ -30,6 +30,7 @@ namespace Host
         {
             SceneManager.BuildList = Scenes.BuildList;
             SceneManager.SceneBuilder = Scenes.Build;
+            Scenes.Prefabs();
             SceneManager.LoadScene(0);
             Engine.Step();
         }
