@@ -60,15 +60,25 @@ namespace Host
                     Input.SetKey(key, false);
                     Engine.Step();
                     break;
+                case "joystick": Console.WriteLine("joystick " + Rewired.ReInput.AddJoystick(string.Join(" ", w.Skip(1))).id); Engine.Step(); break;
+                case "jtap":
+                    var pad = Rewired.ReInput.controllers.GetJoystick(int.Parse(w[1]));
+                    if (pad == null) { Console.WriteLine("no joystick " + w[1]); break; }
+                    pad.SetButton(int.Parse(w[2]), true);
+                    Engine.Step();
+                    pad.SetButton(int.Parse(w[2]), false);
+                    Engine.Step();
+                    break;
                 case "put":
-                    GameObject go = GameObject.Find(w[1]);
-                    if (go == null) { Console.WriteLine("no object " + w[1]); break; }
-                    go.transform.position = new Vector3(Float(w[2]), Float(w[3]), Float(w[4]));
+                    string name = string.Join(" ", w.Skip(1).Take(w.Length - 4)); // names may hold spaces ("Player 1")
+                    GameObject go = GameObject.Find(name);
+                    if (go == null) { Console.WriteLine("no object " + name); break; }
+                    go.transform.position = new Vector3(Float(w[^3]), Float(w[^2]), Float(w[^1]));
                     var rb = go.GetComponent<Rigidbody>();
                     if (rb != null) rb.position = go.transform.position;
                     break;
                 case "screen": Console.Write(Screen()); break;
-                case "show": Console.WriteLine(Show(w[1])); break;
+                case "show": Console.WriteLine(Show(string.Join(" ", w.Skip(1)))); break;
                 case "quit": return false;
                 default: DevConsole.singleton.RunCommand(line.Trim()); break;
             }
@@ -77,15 +87,40 @@ namespace Host
 
         static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-        /// The plain stand-in for the renderer: the active screens and each active Text with its text.
+        /// The plain stand-in for the renderer: each active screen with its visible texts in hierarchy order ("name: text",
+        /// or a line per panel or row of [buttons], ">" before the selected one), then the other texts and the screen fade.
         public static string Screen()
         {
             var o = new System.Text.StringBuilder();
+            var texts = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).OrderBy(t => Order(t.transform), StringComparer.Ordinal).ToList();
             foreach (UIScreen s in UnityEngine.Object.FindObjectsOfType<UIScreen>())
-                o.AppendLine("[screen] " + s.name);
-            foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)))
-                o.AppendLine("  " + Path(t.transform) + ": " + t.text.Replace("\n", " / "));
+            {
+                o.AppendLine("[screen] " + s.name + (s.transitionState == TransitionState.Idle ? "" : " (" + s.transitionState + ")"));
+                foreach (var line in texts.Where(t => t.transform.IsChildOf(s.transform)).GroupBy(Holder))
+                    o.AppendLine("    " + (line.Key == s.transform ? "" : line.Key.name + ": ") + string.Join("  ", line.Select(Item)));
+            }
+            foreach (Text t in texts.Where(t => t.GetComponentInParent<UIScreen>() == null))
+                o.AppendLine("  " + t.name + ": " + Item(t));
+            if (UnityEngine.Object.FindObjectOfType<UIManager>() is UIManager ui && ui.ScreenIsFading)
+                o.AppendLine("[fade]");
             return o.ToString();
+        }
+
+        static string Order(Transform t) => t.parent == null ? "" : Order(t.parent) + t.GetSiblingIndex().ToString("D4");
+
+        // A line per group of buttons with the texts beside them (a panel, a row); any other text on its own line.
+        static Transform Holder(Text t)
+        {
+            UIButton b = t.GetComponentInParent<UIButton>();
+            Transform p = b != null ? b.transform.parent : t.transform.parent;
+            return b != null || p.GetComponentsInChildren<UIButton>().Any(x => x.transform.parent == p) ? p : t.transform;
+        }
+
+        static string Item(Text t)
+        {
+            string text = t.text.Replace("\n", " / ");
+            UIButton b = t.GetComponentInParent<UIButton>();
+            return b == null ? text : (b.IsSelected ? ">" : "") + (b is UIButtonActionBinding a ? a.ActionName + "=" : "") + "[" + text + "]";
         }
 
         public static string Show(string name)
@@ -97,6 +132,5 @@ namespace Host
                 rb != null ? rb.velocity : Vector3.zero, go.activeInHierarchy ? "active" : "inactive");
         }
 
-        static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
     }
 }

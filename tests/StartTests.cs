@@ -38,15 +38,31 @@ namespace Tests
     public class StartTests : GameTest
     {
         [Fact]
-        public void LogoFadesThenMenuComesUpOnceWithTitleScreen()
+        public void LogoFadesThenMenuComesUpOnceWithTitleScreenFilesAndTheme()
         {
             Program.Start();
             Assert.Equal("Logo", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Run("wait 4");
+            var logo = UnityEngine.Object.FindObjectOfType<UnityEngine.UI.Image>();
+            Run("wait 1.5");
+            Assert.Equal(1f, logo.color.a, 3);
+            Run("wait 1.3");
+            Assert.InRange(logo.color.a, 0.01f, 0.5f);
+            Run("wait 1.2");
             Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<UIManager>());
             Assert.True(File.Exists(Path.Combine(DataPath, "SBM_Settings.set")));
+            Assert.True(File.Exists(Path.Combine(DataPath, "SBM_SaveData.sav")));
+            Assert.Contains("[screen] Screen_Start", Program.Screen());
             Assert.Contains("Early Access V", Program.Screen());
+            Assert.Equal("Theme0_Main", AudioManager.Instance.GetComponent<AudioSource>().clip.name);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Menu"); // the menu again: the managers stay, once each
+            Run("wait 1");
+            foreach (Type t in new[] { typeof(UIManager), typeof(AudioManager), typeof(NetworkManager), typeof(SBM_InputManager) })
+            {
+                var found = UnityEngine.Object.FindObjectsOfType(t);
+                Assert.Single(found);
+                Assert.Equal("DontDestroyOnLoad", ((Component)found[0]).gameObject.scene.name);
+            }
         }
     }
 }

@@ -78,6 +78,12 @@ public class GameManagerDeathmatch : GameManager{
 		RestartRound();
 	}
 
+	void Update(){
+		if (PickupsEnabled && !RoundOver){
+			UpdatePickupSpawning();
+		}
+	}
+
 	public void RestartRound(){
 		this.RoundOver = false;
 		WorldResetHandler.ResetWorld();

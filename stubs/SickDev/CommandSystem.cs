@@ -99,8 +99,14 @@ namespace SickDev.CommandSystem
             commands = new List<KeyValuePair<string, MethodInfo>>();
             scannedAssemblies = assemblies.Length;
             const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            string self = typeof(CommandAttribute).Assembly.GetName().Name;
             foreach (Assembly assembly in assemblies)
             {
+                // Only assemblies that reference this one can hold commands (others may not even load their attributes).
+                if (assembly.GetName().Name != self && !Array.Exists(assembly.GetReferencedAssemblies(), a => a.Name == self))
+                {
+                    continue;
+                }
                 Type[] types;
                 try
                 {

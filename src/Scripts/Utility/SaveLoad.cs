@@ -344,7 +344,7 @@ public static class SaveLoad
                         Log("Backup loaded successfully. Saving as new file...");
                         SettingsLoaded = true;
                         Save(SBMFileType.Settings);
-                        return;
+                        createNewDataFile = false;
                     }
                     else
                     {
@@ -538,6 +538,9 @@ public static class SaveLoad
                 break;
             case BadgeType.TimeAttack:
                 levelDataKey = LevelDataKeyType.BadgeUnlocked_TimeAttack;
+                break;
+            case BadgeType.CoopCompletion:
+                levelDataKey = LevelDataKeyType.BadgeUnlocked_CoopCompletion;
                 break;
         }
 

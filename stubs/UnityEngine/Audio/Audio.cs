@@ -129,9 +129,13 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
+        // Host/tests: each one-shot as it starts (nothing is heard, so this is how a sound is seen).
+        public static event Action<AudioSource, AudioClip> OneShotPlayed;
+
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null || m_Pitch == 0f) return;
+            OneShotPlayed?.Invoke(this, clip);
             m_OneShotEnd = Math.Max(m_OneShotEnd, Now + clip.length / Math.Abs(m_Pitch));
         }
 

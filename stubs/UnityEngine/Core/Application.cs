@@ -43,9 +43,9 @@ namespace UnityEngine
     public static class Application
     {
         public static bool QuitRequested { get; set; }
-        public static bool isEditor => false;
+        public static bool isEditor { get; set; } // the host may run as the editor (editor-only tools)
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer; // the player the game was built for
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }

@@ -63,8 +63,20 @@ namespace UnityEngine
             for (int n = (int)Math.Ceiling(seconds / FrameTime - 1e-4); n > 0; n--) Step();
         }
 
+        // Set by the host when this process plays with another one (Steam stand-in): frames then keep to the wall
+        // clock at 60 per second, as a frame-limited player would (late frames are not made up for).
+        public static bool RealTime;
+        static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+        static double s_FrameDue;
+
         public static void Step()
         {
+            if (RealTime)
+            {
+                double wait = s_FrameDue - s_Clock.Elapsed.TotalSeconds;
+                if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
+                s_FrameDue = Math.Max(s_FrameDue, s_Clock.Elapsed.TotalSeconds) + FrameTime;
+            }
             Time.unscaledDeltaTime = FrameTime;
             Time.s_DeltaTime = Math.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
             Time.s_Unscaled += FrameTime;
@@ -99,8 +111,11 @@ namespace UnityEngine
         public static void Reset()
         {
             s_Building = 0;
+            RealTime = false;
             s_Deferred.Clear();
-            foreach (GameObject g in s_Objects.Where(g => g.m_Transform.m_Parent == null).ToArray()) Object.DestroyImmediate(g);
+            // again for objects made while destroying (e.g. MEC's runner, by a coroutine started in OnDestroy)
+            for (int pass = 0; pass < 4 && s_Objects.Count > 0; pass++)
+                foreach (GameObject g in s_Objects.Where(g => g.m_Transform.m_Parent == null).ToArray()) Object.DestroyImmediate(g);
             s_Objects.Clear();
             s_PendingDestroy.Clear();
             s_Invokes.Clear();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (Unity physics module): joints keep their settings (no solving: current force is zero).
+// Stand-in for UnityEngine (Unity physics module): joints keep their settings (no solving); the force and torque they
+// report are what would pull their anchors and their bodies' rotation at connection back together in one fixed step.
 namespace UnityEngine
 {
     public enum ConfigurableJointMotion { Locked = 0, Limited = 1, Free = 2 }
@@ -39,8 +40,35 @@ namespace UnityEngine
         public float breakTorque { get; set; } = float.PositiveInfinity;
         public bool enableCollision { get; set; }
         public bool enablePreprocessing { get; set; } = true;
-        public Vector3 currentForce => Vector3.zero;
-        public Vector3 currentTorque => Vector3.zero;
+        Quaternion? m_RestRotation;
+
+        // The body's rotation relative to the connected body (or the world) when it was connected.
+        void Rest() => m_RestRotation = (m_ConnectedBody != null ? Quaternion.Inverse(m_ConnectedBody.transform.rotation) : Quaternion.identity) * transform.rotation;
+
+        public Vector3 currentForce
+        {
+            get
+            {
+                Rigidbody own = GetComponent<Rigidbody>();
+                if (own == null) return Vector3.zero;
+                Vector3 target = m_ConnectedBody != null ? m_ConnectedBody.transform.TransformPoint(connectedAnchor) : connectedAnchor;
+                return (target - transform.TransformPoint(m_Anchor)) * (own.mass / (Time.fixedDeltaTime * Time.fixedDeltaTime));
+            }
+        }
+
+        public Vector3 currentTorque
+        {
+            get
+            {
+                Rigidbody own = GetComponent<Rigidbody>();
+                if (own == null) return Vector3.zero;
+                if (m_RestRotation == null) Rest();
+                Quaternion rest = (m_ConnectedBody != null ? m_ConnectedBody.transform.rotation : Quaternion.identity) * m_RestRotation.Value;
+                (rest * Quaternion.Inverse(transform.rotation)).ToAngleAxis(out float angle, out Vector3 axis);
+                Vector3 inertia = own.inertiaTensor;
+                return axis * (angle * Mathf.Deg2Rad * (inertia.x + inertia.y + inertia.z) / 3f / (Time.fixedDeltaTime * Time.fixedDeltaTime));
+            }
+        }
 
         public Rigidbody connectedBody
         {
@@ -48,6 +76,7 @@ namespace UnityEngine
             set
             {
                 m_ConnectedBody = value;
+                if (transform != null) Rest();
                 Configure();
             }
         }

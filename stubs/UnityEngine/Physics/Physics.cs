@@ -107,6 +107,19 @@ namespace UnityEngine
             else s_Ignored.Remove(Key(collider1, collider2));
         }
 
+        // The layer collision matrix (project settings): pairs of layers whose colliders never touch.
+        static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = layer1 < layer2 ? (layer1, layer2) : (layer2, layer1);
+            if (ignore) s_IgnoredLayers.Add(key);
+            else s_IgnoredLayers.Remove(key);
+        }
+
+        static bool LayersIgnored(int layer1, int layer2) =>
+            s_IgnoredLayers.Contains(layer1 < layer2 ? (layer1, layer2) : (layer2, layer1));
+
         // ---- queries ----
         static IEnumerable<Collider> Live(int mask, QueryTriggerInteraction q) =>
             Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (mask & (1 << c.gameObject.layer)) != 0
@@ -258,7 +271,7 @@ namespace UnityEngine
                     if (A.rb == null && B.rb == null || A.rb == B.rb) continue;
                     if (A.rb != null && !A.rb.detectCollisions || B.rb != null && !B.rb.detectCollisions) continue;
                     var key = Key(A.c, B.c);
-                    if (s_Ignored.Contains(key)) continue;
+                    if (s_Ignored.Contains(key) || LayersIgnored(A.c.gameObject.layer, B.c.gameObject.layer)) continue;
                     bool trigger = A.c.isTrigger || B.c.isTrigger;
                     if (!trigger)
                     {

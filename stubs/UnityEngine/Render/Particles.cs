@@ -163,7 +163,7 @@ namespace UnityEngine
                 float life = m_StartLifetime.Evaluate(t, 0.5f);
                 m_Particles.Add(new Particle
                 {
-                    position = m_ShapePosition,
+                    position = m_ShapePosition + ShapePoint(),
                     velocity = Vector3.forward * m_StartSpeed.Evaluate(t, 0.5f),
                     startSize = m_StartSize.Evaluate(t, 0.5f),
                     rotation = m_StartRotation.Evaluate(t, 0.5f) * Mathf.Rad2Deg,
@@ -172,6 +172,28 @@ namespace UnityEngine
                     startColor = m_StartColor.Evaluate(t, 0.5f)
                 });
             }
+        }
+
+        // Where a particle starts on the emitter's shape: box (volume, or shell surface) or sphere surface, scaled;
+        // successive particles spread over the shape by a low-discrepancy sequence (so runs repeat exactly).
+        int m_ShapeEmitted;
+        Vector3 ShapePoint()
+        {
+            if (!m_ShapeEnabled) return Vector3.zero;
+            int n = m_ShapeEmitted++;
+            float u = (n * 0.618034f) % 1f, v = (n * 0.7548777f) % 1f, w = (n * 0.5698403f) % 1f;
+            switch (m_ShapeType)
+            {
+                case ParticleSystemShapeType.Box:
+                case ParticleSystemShapeType.BoxShell:
+                    var p = new Vector3(u - 0.5f, v - 0.5f, w - 0.5f);
+                    if (m_ShapeType == ParticleSystemShapeType.BoxShell) p[n % 3] = p[n % 3] < 0f ? -0.5f : 0.5f;
+                    return Vector3.Scale(p, m_ShapeScale);
+                case ParticleSystemShapeType.Sphere:
+                    float z = 2f * v - 1f, r = Mathf.Sqrt(1f - z * z), a = 2f * Mathf.PI * u;
+                    return Vector3.Scale(new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z) * m_Radius, m_ShapeScale);
+            }
+            return Vector3.zero;
         }
 
         // Emits the bursts whose time lies in (from, to] of play time, cycle by cycle when looping.

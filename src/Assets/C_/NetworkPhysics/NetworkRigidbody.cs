@@ -360,7 +360,7 @@ public class NetworkRigidbody : MonoBehaviour, IWorldResettable
 
   public void ApplyState(RigidbodyState state)
   {
-    if (base.gameObject.layer == (int)LayerHelper.HiddenMask)
+    if (base.gameObject.layer == LayerHelper.HiddenLayer)
       return;
 
     rb.MovePosition(state.Position);

@@ -162,6 +162,7 @@ public static class NetworkRigidbodySerializer
                                                                         + TickNumber + "][sceneIndex=" + SceneIndex + "][worldResetCount=" + WorldResetCount + "][networkRigidbodyCount="
                                                                         + nwrCount + "][i=" + i + "]"
                                                                         );
+        currReadIndex += 3 * Marshal.SizeOf<Vector3>() + Marshal.SizeOf<Quaternion>();
         continue;
       }
 

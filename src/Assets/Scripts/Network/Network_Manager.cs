@@ -726,9 +726,11 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
                 // If we're in the "Menu" scene then transitioning MUST be done through the story world select screen
                 if (SceneManager.GetActiveScene().name == "Menu")
                 {
-                    if (UIScreenStoryWorldSelect.Instance.IsTransitioningOutToStoryLevel == false)
+                    // The remote sends a build index; the world select takes the level number of "Level_N"
+                    if (UIScreenStoryWorldSelect.Instance.IsTransitioningOutToStoryLevel == false &&
+                        int.TryParse(System.IO.Path.GetFileNameWithoutExtension(lastReceivedSceneFilePath).Replace("Level_", ""), out int levelIndex))
                     {
-                        UIScreenStoryWorldSelect.Instance.TransitionOutToLevel(LastReceived.SceneState.TargetSceneIndex);
+                        UIScreenStoryWorldSelect.Instance.TransitionOutToLevel(levelIndex);
                     }
                 }
                 // Otherwise, we're in a gameplay scene and can transition using fade transition
@@ -760,7 +762,9 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
         // If we're currently fading or transitioning, override our message target scene index to update clients earlier
         if (UIManager.Instance.ScreenIsFading || UIScreenStoryWorldSelect.Instance.IsTransitioningOutToStoryLevel)
         {
-            sceneState.TargetSceneIndex = (byte)UIManager.Instance.NextSceneIndex;
+            // Before its fade, the world select's transition keeps the level number (not a build index) in NextSceneIndex
+            sceneState.TargetSceneIndex = (byte)(UIManager.Instance.FadingOutToScene || !UIScreenStoryWorldSelect.Instance.IsTransitioningOutToStoryLevel ? UIManager.Instance.NextSceneIndex
+                : SceneUtility.GetBuildIndexByScenePath("Assets/Scenes/Level_" + UIManager.Instance.NextSceneIndex + ".unity"));
         }
 
         // Send this packet regardless of processing pending status

@@ -13,6 +13,7 @@ public class LocalizableText : MonoBehaviour
     private void Start()
     {
         text = GetComponent<Text>();
+        SetLanguage(CurrentLanguage);
     }
 
     public void SetLanguage( Language language )

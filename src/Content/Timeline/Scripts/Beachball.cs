@@ -45,7 +45,7 @@ public class Beachball : MonoBehaviour, IWorldResettable
   {
     col.enabled = true;
     rb.isKinematic = false;
-    playerGrabModifier.CanBeGrabbed = false;
+    playerGrabModifier.CanBeGrabbed = true;
     bursting = false;
     BurstAnimElapsed = 0;
     SetBurstAmount(0);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Facepunch.Steamworks;
 using MEC;
 using UnityEngine;
@@ -80,7 +79,13 @@ public static class PlayerInvitation
 		Debug.Log("PlayerInvitation: Created lobby " + lobbyId + ", invited " + (steamId != 0UL ? client.Friends.GetName(steamId) : "friends") + ".");
 		Status = InvitationStatus.WaitingForAccept;
 
+		// The joining client leaves the lobby as soon as it is in (NetworkManager's OnLobbyJoined), so its entry is caught as it happens
 		ulong joinedSteamId = 0UL;
+		client.Lobby.OnLobbyStateChanged = (Lobby.MemberStateChange change, ulong initiatorId, ulong userId) =>
+		{
+			if (change == Lobby.MemberStateChange.Entered && userId != client.SteamId && joinedSteamId == 0UL)
+				joinedSteamId = userId;
+		};
 		while (joinedSteamId == 0UL)
 		{
 			if (!client.IsValid)
@@ -96,9 +101,7 @@ public static class PlayerInvitation
 				yield break;
 			}
 
-			joinedSteamId = client.Lobby.GetMemberIDs().FirstOrDefault(id => id != client.SteamId);
-			if (joinedSteamId == 0UL)
-				yield return Timing.WaitForOneFrame;
+			yield return Timing.WaitForOneFrame;
 		}
 
 		Debug.Log("PlayerInvitation: " + client.Friends.GetName(joinedSteamId) + " [steamId = " + joinedSteamId + "] joined lobby " + lobbyId + ".");

@@ -208,9 +208,9 @@ public class UIPanelNetworkInvite : MonoBehaviour {
 		bool remotePlayerInMenuScene = false;
 		sbyte menuSceneIndex = ( sbyte ) SceneManager.GetSceneByName ( "Menu" ).buildIndex;
 
-		while ( !badgeDataReceived && !remotePlayerInMenuScene ) {
+		while ( !badgeDataReceived || !remotePlayerInMenuScene ) {
 
-			badgeDataReceived = NetworkManager.Instance.LastReceived.RemotePlayerBadgeData.TickNumber == 0;
+			badgeDataReceived = NetworkManager.Instance.LastReceived.RemotePlayerBadgeData.TickNumber != 0;
 			remotePlayerInMenuScene = NetworkManager.Instance.LastReceived.SceneState.CurrentSceneIndex == menuSceneIndex;
 
 			yield return Timing.WaitForOneFrame;

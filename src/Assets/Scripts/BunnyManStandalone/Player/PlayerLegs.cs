@@ -394,7 +394,7 @@ public class PlayerLegs : MonoBehaviour
         audioSource_Jump.clip   = successfulJump ? SE_JumpSuccess : SE_JumpFail;
         audioSource_Jump.pitch  = successfulJump ? UnityEngine.Random.Range(MinJumpPitch_Success, MaxJumpPitch_Success) : UnityEngine.Random.Range(MinJumpPitch_Fail, MaxJumpPitch_Fail);
         audioSource_Jump.Play();
-        attachedPlayer.PlayVoiceSound(successfulJump ? VoiceType.Jump : VoiceType.Grunt);
+        attachedPlayer.PlayVoiceSound(successfulJump ? VoiceType.JumpSuccess : VoiceType.JumpFail);
         ControllerVibration.Vibrate(attachedPlayer.PlayerIndex, ControllerVibration.MotorSide.Left, successfulJump ? controllerVibrationLevel_JumpSuccess : controllerVibrationLevel_JumpFail,
             successfulJump ? controllerVibrationDuration_JumpSuccess : controllerVibrationDuration_JumpFail);
         ControllerVibration.Vibrate(attachedPlayer.PlayerIndex, ControllerVibration.MotorSide.Right, successfulJump ? controllerVibrationLevel_JumpSuccess : controllerVibrationLevel_JumpFail,

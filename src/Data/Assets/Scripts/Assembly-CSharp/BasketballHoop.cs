@@ -71,7 +71,7 @@ public class BasketballHoop : MonoBehaviour
 		{
 			GameManagerBasketball.Instance.OnHoopScored(this);
 			Team team = this.Team;
-			if (team != Team.Orange)
+			if (team != Team.Red)
 			{
 				if (team == Team.Blue)
 				{

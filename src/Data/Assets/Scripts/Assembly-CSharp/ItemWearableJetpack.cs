@@ -161,6 +161,7 @@ public class ItemWearableJetpack : ItemWearable
 			if (this.DestroyWhenFuelIsZero)
 			{
 				Timing.RunCoroutine(this._Despawn().CancelWith(base.gameObject));
+				this.DestroyWhenFuelIsZero = false;
 			}
 		}
 	}

@@ -34,14 +34,6 @@ public class UIButtonSounds : MonoBehaviour
         });
         et.triggers.Add(entry);
             
-        entry = new EventTrigger.Entry();
-        entry.eventID = EventTriggerType.Submit;
-        entry.callback.AddListener(delegate(BaseEventData eventData) 
-        {
-            OnButtonSubmit();
-        });
-        et.triggers.Add(entry);
-            
         EventTrigger.Entry entry2 = new EventTrigger.Entry();
         entry2.eventID = EventTriggerType.PointerClick;
         entry2.callback.AddListener(delegate(BaseEventData eventData) 

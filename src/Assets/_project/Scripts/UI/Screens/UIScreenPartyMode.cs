@@ -329,6 +329,7 @@ public class UIScreenPartyMode : UIScreen
 
             if(resetTeams || Player.GetTeamSize(Team.Red) == 0 || Player.GetTeamSize(Team.Blue) == 0)
             {
+                resetTeams = false;
                 if(Player.PlayerCount == 2)
                 {
                     Player.SetPlayerTeam(1, Team.Red);

@@ -150,7 +150,7 @@ public class UILevelButton : MonoBehaviour
         Panel_Padlock.gameObject.SetActive(IsLocked);
         if (IsLocked)
         {
-            ButtonImage.color = UIManager.Instance.LockedLevelColor;
+            ButtonImage.color = ButtonDefaultColor = UIManager.Instance.LockedLevelColor;
         }
 
         LevelIndex = levelIndex;

@@ -1,0 +1,292 @@
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class WorldTests : GameTest
+    {
+        Player p1;
+
+        /// The test level as a user reaches it: the menu (its managers stay for the levels), then the dev command.
+        void Level()
+        {
+            Program.Start();
+            Run("wait 4", "testLevel", "wait 1");
+            Assert.True(SceneManager.GetActiveScene().name == "TestLevel", SceneManager.GetActiveScene().name + " t=" + Time.time + " ts=" + Time.timeScale + " q=" + Application.QuitRequested + " logo=" + Object.FindObjectsOfType<LogoScreen>().Length);
+            p1 = Player.GetByIndex(1);
+        }
+
+        static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>(true).First(c => c.name == name);
+
+        void Put(Component c, float x, float y, Vector3 velocity = default)
+        {
+            c.transform.position = new Vector3(x, y, 0f);
+            var rb = c.GetComponent<Rigidbody>();
+            if (rb != null) rb.velocity = velocity;
+        }
+
+        [Fact]
+        public void PlayerPutOntoSpikesDiesImpaledAndRestartBringsHimBack()
+        {
+            Level();
+            Put(p1, 6f, 0f);
+            Run("wait 0.1");
+            Assert.False(p1.Alive);
+            Assert.Equal(DeathType.Impalement, p1.LastDeathType);
+            Assert.Contains(p1.Ragdoll.GetBodyPartCollider(BodyPartType.Head), Find<Spikes>("Spikes").GetComponent<Spikes>() is Spikes s ? Scenes.Get<List<Collider>>(s, "ImpaledColliders") : null);
+            Run("wait 0.5", "tap 0 Restart", "wait 0.1");
+            Assert.True(p1.Alive);
+            Assert.Empty(Scenes.Get<List<Collider>>(Find<Spikes>("Spikes"), "ImpaledColliders"));
+        }
+
+        [Fact]
+        public void SeaMineTouchedExplodesPushesBodiesAwayAndItsSpikesFlyAndKill()
+        {
+            Level();
+            var crate = Find<Rigidbody>("Crate");
+            Put(crate, 21.5f, -3.5f);
+            Run("wait 0.02");
+            Player.SetAllFrozen(false); // as his first input does
+            Put(p1, 22.4f, -3.886f); // his head against the mine's left side
+            Run("wait 0.2");
+            Assert.False(Find<Rigidbody>("Head").gameObject.activeSelf);
+            Assert.True(crate.velocity.x < -0.5f);
+            var spikes = Enumerable.Range(0, 4).Select(i => Find<Rigidbody>("Spike_" + i)).ToArray();
+            Assert.All(spikes, s => Assert.True(Vector3.Dot(s.velocity, s.transform.up) > 5f));
+            Assert.False(p1.Alive);
+            Assert.Equal(DeathType.Explosion, p1.LastDeathType);
+            Run("tap 0 Restart", "wait 0.1");
+            Assert.True(Find<Rigidbody>("Head").gameObject.activeSelf);
+            Assert.All(spikes, s => Assert.False(s.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void BodyDroppedIntoWaterFloatsMakesWavesAndSplashes()
+        {
+            Level();
+            var crate = Find<Rigidbody>("Crate");
+            var water = Find<Water>("Water");
+            Put(crate, 18f, -0.2f, new Vector3(0f, -4f, 0f));
+            Run("wait 0.5");
+            Assert.True(Water.PointIsUnderwater(crate.position, out float depth) && depth < 0f);
+            Assert.True(Water.ColliderIsInWater(crate.GetComponent<Collider>()));
+            Assert.Contains(Scenes.Get<List<WaterPoint>>(water, "waterPoints"), p => Mathf.Abs(p.Velocity) > 0.03f);
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), ps => ps.name.StartsWith("Particles_Splash") && ps.particleCount > 0);
+            Run("wait 1");
+            Assert.True(crate.velocity.y > 0f);
+            float deepest = crate.position.y;
+            while (crate.velocity.y > 0f && Water.ColliderIsInWater(crate.GetComponent<Collider>())) Engine.Step();
+            Assert.True(crate.position.y > -1.5f, "floated up from " + deepest + " to " + crate.position.y); // the surface is at -1
+            Assert.False(Water.PointIsUnderwater(new Vector3(18f, 1f, 0f)));
+        }
+
+        [Fact]
+        public void LitFlammableBurnsSpreadsSmokesAndRestartPutsItOut()
+        {
+            Level();
+            var crate = Find<Flammable>("WoodenCrate");
+            var sausage = Find<Flammable>("Sausage_0");
+            Assert.True(Find<Flammable>("BurningPlatform").Ignited);
+            Run("wait 1");
+            Assert.True(crate.Ignited);
+            Run("wait 5");
+            Assert.True(sausage.Ignited);
+            Assert.NotEqual(Color.white, Find<SkinnedMeshRenderer>("Mesh").materials[0].color);
+            Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), ps => ps.name.StartsWith("Particles_Fire_Smoke") && ps.particleCount > 0);
+            Run("tap 0 Restart");
+            Assert.False(crate.Ignited);
+            Assert.False(sausage.Ignited);
+            Assert.Equal(0f, sausage.CurrentFireStrength);
+            Assert.True(Find<Flammable>("BurningPlatform").Ignited);
+        }
+
+        [Fact]
+        public void WorldResetReachesSceneAndSpawnedResettablesAndDropsDestroyedOnes()
+        {
+            Level();
+            var list = (List<IWorldResettable>)typeof(WorldResetHandler).GetField("resettables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Contains(Find<Water>("Water"), list);
+            Assert.Contains(Find<Spikes>("Spikes"), list);
+            Run("wait 0.5");
+            var spawned = Object.FindObjectsOfType<Carrot>().Where(c => c.name == "Carrot(Clone)").ToArray();
+            Assert.NotEmpty(spawned);
+            Assert.All(spawned, c => Assert.Contains(c, list));
+            Assert.All(spawned, c => Assert.False(c.LockZPosition));
+            Object.Destroy(spawned[0].gameObject);
+            Run("wait 0.02");
+            WorldResetHandler.ResetWorld();
+            Assert.DoesNotContain(list, r => r is Carrot c && c == spawned[0]);
+            Assert.All(spawned.Skip(1), c => Assert.True(c.LockZPosition));
+        }
+
+        [Fact]
+        public void KillZoneOutOfBoundsAndStalagmiteKillOrRespond()
+        {
+            Level();
+            Put(p1, 10f, 0f);
+            Run("wait 0.1");
+            Assert.False(p1.Alive);
+            Assert.Equal(DeathType.Falling, p1.LastDeathType);
+            Run("wait 3.5"); // the story manager restarts the world after a death
+            Assert.True(p1.Alive);
+            Put(p1, 0f, -30f);
+            Run("wait 0.1");
+            Assert.False(p1.Alive);
+
+            var stalagmite = Find<Rigidbody>("Stalagmite");
+            var crate = Find<Rigidbody>("Crate");
+            Put(crate, 34f, 2f, new Vector3(1f, 0f, 0f));
+            Run("wait 0.1");
+            crate.velocity = Vector3.zero;
+            Assert.NotNull(stalagmite.transform.parent);
+            Run("wait 0.5");
+            Assert.Null(stalagmite.transform.parent);
+            Assert.Equal(RigidbodyConstraints.None, stalagmite.constraints);
+            stalagmite.velocity = new Vector3(0f, -8f, 0f); // gravity's part: the stand-in has none
+            Run("wait 0.5");
+            Assert.Contains(stalagmite.GetComponents<ConfigurableJoint>(), j => j.connectedBody == crate);
+        }
+
+        [Fact]
+        public void MasherAndBumperBarFollowTheirCurves()
+        {
+            Level();
+            var masher = Scenes.Get<ConfigurableJoint>(Find<Masher>("Masher"), "MasherJoint");
+            var bar = Find<ConfigurableJoint>("ShaftLower");
+            var heights = new List<float>();
+            var angles = new List<float>();
+            for (int i = 0; i < 40; i++)
+            {
+                Run("wait 0.05");
+                heights.Add(masher.targetPosition.y);
+                angles.Add(Mathf.DeltaAngle(0f, bar.targetRotation.eulerAngles.z));
+            }
+            Assert.InRange(heights.Min(), -1.01f, -0.9f);
+            Assert.InRange(heights.Max(), 0.9f, 1.01f);
+            Assert.InRange(angles.Min(), -45.1f, -40f);
+            Assert.InRange(angles.Max(), 40f, 45.1f);
+            Assert.Equal(float.MaxValue, masher.yDrive.maximumForce);
+        }
+
+        [Fact]
+        public void SpringTrapLaunchesBeachballBurstsAndRestartMakesItGrabbableAgain()
+        {
+            Level();
+            var crate = Find<Rigidbody>("Crate");
+            Put(crate, 38f, 0.9f, new Vector3(0f, -1f, 0f));
+            Run("wait 0.1");
+            Assert.True(crate.velocity.y > 50f);
+            var ball = Find<Beachball>("Beachball");
+            Player.SetAllFrozen(false);
+            Put(p1, 46f, 0.7f); // his chest on the ball
+            Run("wait 0.1");
+            Assert.False(ball.GetComponent<Collider>().enabled);
+            Assert.False(ball.GetComponent<PlayerGrabModifier>().CanBeGrabbed);
+            Run("tap 0 Restart");
+            Assert.True(ball.GetComponent<Collider>().enabled);
+            Assert.True(ball.GetComponent<PlayerGrabModifier>().CanBeGrabbed);
+        }
+
+        [Fact]
+        public void SpawnersSpawnOnScheduleAndTheirTriggersRemoveWhatTheySpawned()
+        {
+            Level();
+            Run("wait 2.2");
+            var boulders = Object.FindObjectsOfType<Boulder>(true);
+            Assert.Equal(4, boulders.Length);
+            Assert.Single(boulders, b => b.gameObject.activeSelf && b.GetComponent<Rigidbody>().velocity.y < -4f);
+            Run("wait 2");
+            Assert.DoesNotContain(boulders, b => b.gameObject.activeSelf && b.transform.position.y < -5.6f);
+            Assert.InRange(Object.FindObjectsOfType<Carrot>().Count(c => c.name == "Carrot(Clone)"), 1, 4);
+            var clouds = Find<CloudSpawner>("CloudSpawner").transform.Cast<Transform>().Where(t => t.GetComponent<Cloud>() != null).ToArray();
+            Assert.Equal(5, clouds.Length);
+            Assert.All(clouds, c => Assert.InRange(c.position.x, -41f, 100f));
+        }
+
+        [Fact]
+        public void WormholePullsBodiesSucksInTheCarrotAndCompletesTheLevelWhenThePlayerIsIn()
+        {
+            Level();
+            var crate = Find<Rigidbody>("Crate");
+            Put(crate, 73f, 0f);
+            Run("wait 0.5");
+            Assert.True(crate.velocity.x < -1f);
+            var carrot = Find<Carrot>("Carrot");
+            Put(carrot, 70f, 0f);
+            Run("wait 0.2");
+            Assert.True(carrot.wormholeSuckableMesh.SuckedIntoWormhole);
+            Assert.True(GameManagerStory.Instance.CarrotCaptured);
+            Assert.False(GameManagerStory.Instance.LevelComplete);
+            Player.SetAllFrozen(false);
+            Put(p1, 70f, 0f);
+            Run("wait 0.2");
+            Assert.True(GameManagerStory.Instance.LevelComplete);
+            Assert.Equal(1, Player.WormholeCapturedPlayerCount);
+        }
+
+        [Fact]
+        public void JetskiDrivesWhileGrabbedUnderWater()
+        {
+            Level();
+            var jetski = Find<Rigidbody>("Jetski");
+            Player.SetAllFrozen(false);
+            Put(p1, 16f, -3f);
+            Put(jetski, 16f, -3f); // round his hands
+            Run("wait 0.04");
+            Assert.True(jetski.velocity.x < 0.1f);
+            Run("press 0 Grab", "wait 0.3");
+            Assert.Equal(jetski, p1.arms.GetGrabbedRigidbody());
+            Assert.True(jetski.velocity.x > 3f);
+            Assert.True(jetski.GetComponentInChildren<CameraTarget>().TrackingEnabled);
+        }
+
+        [Fact]
+        public void KartWheelsMinecartPalmLeafFireworksCrowdAndSeaweedAct()
+        {
+            Level();
+            var kart = Find<Rigidbody>("HotdogKart");
+            var wheelModel = kart.GetComponentInChildren<HotdogKartWheel>().transform.Find("Model");
+            kart.velocity = new Vector3(3f, 0f, 0f);
+            Run("wait 0.5");
+            Assert.InRange(wheelModel.localEulerAngles.z, 1f, 10f);
+
+            var cart = Find<Rigidbody>("RailJoint");
+            var railJoint = cart.GetComponent<ConfigurableJoint>();
+            Run("wait 0.1");
+            Assert.Equal(ConfigurableJointMotion.Locked, railJoint.yMotion);
+            Assert.Equal(0.6f, railJoint.connectedAnchor.y, 2);
+            Assert.Equal(cart.position.x, railJoint.connectedAnchor.x, 1);
+            cart.velocity = new Vector3(2f, 0f, 0f);
+            Run("wait 0.3");
+            Assert.Equal(cart.position.x, railJoint.connectedAnchor.x, 1);
+            Assert.NotEqual(0f, Find<MinecartWheel>("MinecartWheel").transform.localEulerAngles.z);
+
+            var leaf = Find<PalmTreeLeaf>("PalmLeaf");
+            Object.Destroy(leaf.GetComponent<ConfigurableJoint>()); // past its break torque, as PhysX breaks a joint
+            Run("wait 0.1");
+            Assert.Null(leaf.transform.parent);
+            Assert.True(leaf.GetComponent<AudioSource>().isPlaying);
+
+            var fireworks = Find<Transform>("Fireworks").GetComponent<Fireworks>();
+            var particles = Scenes.Get<GameObject>(fireworks, "ScoreParticles_A");
+            Assert.False(particles.activeSelf);
+            Player.SetAllFrozen(false);
+            Put(p1, 126f, 0.5f);
+            Run("wait 0.1");
+            Assert.True(particles.activeSelf);
+
+            Assert.Equal(6, Find<Crowd>("Crowd").transform.childCount);
+            var bone = Find<Transform>("Bone_2");
+            float angle = bone.localEulerAngles.z;
+            Run("wait 0.3", "tap 0 Restart");
+            Assert.NotEqual(angle, bone.localEulerAngles.z);
+            Assert.Equal(Find<Rigidbody>("Trunk").transform, leaf.transform.parent);
+            Assert.NotNull(leaf.GetComponent<ConfigurableJoint>());
+            Assert.False(particles.activeSelf);
+        }
+    }
+}
