@@ -12,9 +12,6 @@ namespace Host
         [ModuleInitializer]
         internal static void KeepToWallClock() => Engine.RealTime = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SBM_STEAM_ID"));
 
-        /// Called by BuildMenu with the NetworkManager object and the UIManager.
-        static partial void BuildNetwork(GameObject network, GameObject ui);
-
         static partial void BuildNetwork(GameObject network, GameObject ui)
         {
             // The prefab's interpolation rates toward received states, per second (its values are not here: a guess).

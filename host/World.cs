@@ -40,6 +40,7 @@ namespace Host
             if (Resources.Load("Prefabs/Level/TimeAttackGhost") == null)
                 Resources.Register("Prefabs/Level/TimeAttackGhost", Engine.Prefab("TimeAttackGhost"));
             SpawnFlag(new Vector3(0f, 0f, 0f));
+            SpawnFlag(new Vector3(2f, 0f, 0f));
             GameCamera();
             Obj("GameManager").AddComponent<GameManagerStory>();
 
@@ -85,7 +86,8 @@ namespace Host
             Set(carrots, "InitialForce", -5f);
             Set(carrots, "TimeVsRot", Curve(0f, -20f, 1f, 20f, 2f, -20f));
             var destroyer = At(Obj("CarrotDestroyer"), 54f, -5f);
-            destroyer.AddComponent<BoxCollider>().isTrigger = true;
+            destroyer.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 1f);
+            destroyer.GetComponent<BoxCollider>().isTrigger = true;
             destroyer.AddComponent<CarrotDestroyer>();
             var clouds = At(Obj("CloudSpawner"), 0f, 30f).AddComponent<CloudSpawner>();
             var start = At(Obj("StartBounds", clouds.transform), -40f, 30f).AddComponent<BoxCollider>();
@@ -129,6 +131,17 @@ namespace Host
             Set(seaweed, "SwayPeriod", 2f);
             Set(seaweed, "BonesSwayPeriodOffset", new[] { 0f, 0.5f, 1f });
             Set(seaweed, "BonesSwayAmplitude", new[] { 5f, 10f, 15f });
+            BuildDirtBike(At(Obj("DirtBike"), 95f, 1f));
+            BuildRopeSwing(At(Obj("RopeSwing"), 136f, 6f));
+            var panelA = At(Obj("ScaffoldPanel_A"), 140f, 0f);
+            var panelB = At(Obj("ScaffoldPanel_B"), 141f, 0f);
+            panelB.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+            foreach (var panel in new[] { panelA, panelB })
+            {
+                panel.AddComponent<BoxCollider>().size = new Vector3(1f, 0.1f, 1f);
+                panel.AddComponent<MeshRenderer>();
+                panel.AddComponent<ScaffoldPanel>();
+            }
             var single = Engine.Prefab("CrowdSingle");
             single.AddComponent<MeshRenderer>();
             var crowd = At(Obj("Crowd"), 130f, 0f).AddComponent<Crowd>();
@@ -378,6 +391,46 @@ namespace Host
             Set(joint, "wheel_L", wheels[0]);
             Set(joint, "wheel_R", wheels[1]);
             Set(joint, "wheelAngSpeedFactor", 100f);
+        }
+
+        static void BuildDirtBike(GameObject go)
+        {
+            Solid(go, new Vector3(1f, 0.8f, 1f));
+            var seat = At(Obj("Seat", go.transform), 94.8f, 1.5f).AddComponent<BoxCollider>();
+            var tank = At(Obj("Tank", go.transform), 95.3f, 1.5f).AddComponent<BoxCollider>();
+            seat.size = tank.size = new Vector3(0.4f, 0.2f, 0.5f);
+            var swingArm = Solid(At(Obj("SwingArm", go.transform), 94.6f, 0.9f), new Vector3(0.1f, 0.1f, 0.1f));
+            var front = Solid(At(Obj("WheelFront", go.transform), 96f, 0.45f), new Vector3(0.8f, 0.8f, 0.8f), sphere: true);
+            var rear = Solid(At(Obj("WheelRear", go.transform), 94f, 0.45f), new Vector3(0.8f, 0.8f, 0.8f), sphere: true);
+            rear.gameObject.AddComponent<PlayerGrabModifier>().CanBeGrabbed = true;
+            rear.gameObject.AddComponent<DirtBikeRearWheel>().Radius = 0.5f;
+            Obj("CameraTarget", go.transform).AddComponent<CameraTarget>();
+            var bike = go.AddComponent<DirtBike>();
+            Set(bike, "seatCollider", seat);
+            Set(bike, "tankCollider", tank);
+            Set(bike, "swingArm", swingArm);
+            Set(bike, "wheelFront", front);
+            Set(bike, "wheelRear", rear.GetComponent<DirtBikeRearWheel>());
+        }
+
+        /// A rope of segments (made by the rope's own regenerate tool, as the editor saved them) with a swing below.
+        static void BuildRopeSwing(GameObject go)
+        {
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<TubeRenderer>();
+            go.AddComponent<SplineMaker>();
+            var rope = go.AddComponent<Rope>();
+            rope.LengthVsMass = Curve(0f, 0.2f, 1f, 0.1f);
+            rope.LengthVsMaxBendAngle = Curve(0f, 30f, 1f, 30f);
+            rope.RegenerateRope();
+            var pendulum = Obj("Pendulum", go.transform);
+            Solid(pendulum, new Vector3(1f, 0.2f, 0.5f));
+            pendulum.AddComponent<ConfigurableJoint>();
+            var swing = go.AddComponent<RopeSwing>();
+            Set(swing, "RopeSwingPendulum", pendulum);
+            Set(swing, "PendulumOffset", 0.1f);
         }
 
         static void BuildPalmTree(GameObject go)

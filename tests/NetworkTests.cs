@@ -136,6 +136,17 @@ namespace Tests
             Assert.Equal("Level_1", SceneManager.GetActiveScene().name);
             Assert.Equal("Player 1 RC", Player.GetByIndex(1).name);
             Assert.False(Physics.autoSimulation);
+
+            // The host's pause and world reset follow.
+            Pump(0.5f, () => Send(PacketType.SceneState, new SceneState { TickNumber = ++tick, CurrentSceneIndex = 2, TargetSceneIndex = 2, TimeScale = 0 }));
+            Assert.True(UIManager.Instance.GameIsPaused);
+            Pump(1f, () =>
+            {
+                Send(PacketType.SceneState, new SceneState { TickNumber = ++tick, CurrentSceneIndex = 2, TargetSceneIndex = 2, TimeScale = 1 });
+                Send(PacketType.StoryLevelState, new StoryLevelState { TickNumber = tick, WorldResetCount = 1, SceneIndex = 2 });
+            });
+            Assert.False(UIManager.Instance.GameIsPaused);
+            Assert.Equal(1, GameManagerStory.Instance.WorldResetCount);
         }
 
         [Fact]

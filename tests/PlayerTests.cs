@@ -185,15 +185,18 @@ namespace Tests
             p1 = Player.GetByIndex(1);
         }
 
+        void Put(Vector3 at) => Run(FormattableString.Invariant($"put Player 1 {at.x} {at.y} {at.z}"), "wait 0.1");
+
         [Fact]
         public void SpikesMakeTheBodyBleedAndKillThroughTheNeck()
         {
             TestLevel();
-            Run("put Player 1 6 0.9 0", "wait 0.1");
+            Vector3 spikes = GameObject.Find("Spikes").transform.position;
+            Put(spikes + new Vector3(0f, .9f, 0f));
             Assert.True(p1.Alive);
             Assert.StartsWith("V_ImpaleNonLethal", Voice(p1).clip.name);
             Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), ps => ps.name.StartsWith("Particles_Blood") && ps.transform.position.x > 5f);
-            Run("put Player 1 6 0.2 0", "wait 0.1");
+            Put(spikes + new Vector3(0f, .2f, 0f));
             Assert.Equal(DeathType.Impalement, p1.LastDeathType);
             Assert.True(p1.Dead);
         }
@@ -236,7 +239,8 @@ namespace Tests
         public void DrowningAfterTenSecondsUnderWater()
         {
             TestLevel();
-            Run("put Player 1 20 -3 0", "wait 9.5");
+            Put(GameObject.Find("Water").transform.position + new Vector3(6f, 3f, 0f)); // under the surface at +5
+            Run("wait 9.4");
             Assert.True(p1.Alive);
             Assert.True(p1.GetComponentInChildren<BubbleParticles>().GetComponent<ParticleSystem>().emission.enabled);
             Run("wait 0.6");

@@ -14,6 +14,7 @@ namespace Tests
         /// The test level as a user reaches it: the menu (its managers stay for the levels), then the dev command.
         void Level()
         {
+            Player.PlayerCount = 1;
             Program.Start();
             Run("wait 4", "testLevel", "wait 1");
             Assert.True(SceneManager.GetActiveScene().name == "TestLevel", SceneManager.GetActiveScene().name + " t=" + Time.time + " ts=" + Time.timeScale + " q=" + Application.QuitRequested + " logo=" + Object.FindObjectsOfType<LogoScreen>().Length);
@@ -201,7 +202,16 @@ namespace Tests
             Assert.Single(boulders, b => b.gameObject.activeSelf && b.GetComponent<Rigidbody>().velocity.y < -4f);
             Run("wait 2");
             Assert.DoesNotContain(boulders, b => b.gameObject.activeSelf && b.transform.position.y < -5.6f);
-            Assert.InRange(Object.FindObjectsOfType<Carrot>().Count(c => c.name == "Carrot(Clone)"), 1, 4);
+            var seen = new HashSet<Carrot>();
+            for (int frame = 0; frame < 300; frame++)
+            {
+                Engine.Step();
+                var live = Object.FindObjectsOfType<Carrot>().Where(c => c.name == "Carrot(Clone)").ToArray();
+                Assert.InRange(live.Length, 0, 4);
+                Assert.DoesNotContain(live, c => c.transform.position.y < -5.6f);
+                seen.UnionWith(live);
+            }
+            Assert.True(seen.Count > 4); // the destroyer made room for more
             var clouds = Find<CloudSpawner>("CloudSpawner").transform.Cast<Transform>().Where(t => t.GetComponent<Cloud>() != null).ToArray();
             Assert.Equal(5, clouds.Length);
             Assert.All(clouds, c => Assert.InRange(c.position.x, -41f, 100f));
@@ -287,6 +297,35 @@ namespace Tests
             Assert.Equal(Find<Rigidbody>("Trunk").transform, leaf.transform.parent);
             Assert.NotNull(leaf.GetComponent<ConfigurableJoint>());
             Assert.False(particles.activeSelf);
+        }
+
+        [Fact]
+        public void DirtBikeDrivesWhileGrabbedRopeSwingHangsAndScaffoldPanelsSizeThemselves()
+        {
+            Level();
+            var bike = Find<DirtBike>("DirtBike");
+            var swingArm = Find<Rigidbody>("SwingArm");
+            Player.SetAllFrozen(false);
+            Put(p1, 95f, 1f);
+            Put(bike, 95f, 1f); // round his hands
+            Run("press 0 Grab", "wait 0.3");
+            Assert.True(Scenes.Get<bool>(bike, "engineOn"));
+            Assert.True(swingArm.velocity.x > 0.5f);
+            Run("release 0 Grab", "wait 0.1");
+            Assert.False(Scenes.Get<bool>(bike, "engineOn"));
+
+            var rope = Find<Rope>("RopeSwing");
+            var segments = rope.GetRopeSegments();
+            Assert.Equal(5, segments.Count);
+            var pendulum = Find<ConfigurableJoint>("Pendulum");
+            Assert.Equal(segments.Last().GetComponent<Rigidbody>(), pendulum.connectedBody);
+            Assert.True(pendulum.transform.position.y < segments.Last().transform.position.y - rope.SegmentHeight);
+            Assert.Equal(6, rope.GetComponent<SplineMaker>().anchorPoints.Length); // a point a segment and the rope's end
+            Assert.Equal(rope.GetComponent<SplineMaker>().points, rope.GetComponent<TubeRenderer>().points);
+
+            ScaffoldPanel.AutosizeAllPanels();
+            Assert.Equal(1f - ScaffoldPanel.SidePanelsRightAngleGap, Find<ScaffoldPanel>("ScaffoldPanel_A").transform.localScale.x, 3);
+            Assert.Equal(1f, Find<ScaffoldPanel>("ScaffoldPanel_B").transform.localScale.x, 3);
         }
     }
 }

@@ -49,7 +49,7 @@ public class CarrotSpawner : MonoBehaviour
     }
 
     SpawnedCarrots = SpawnedCarrots.Distinct().ToList();
-    SpawnedCarrots.Remove(null);
+    SpawnedCarrots.RemoveAll(c => c == null);
 
     elapsed += Time.deltaTime;
     if (elapsed >= TimeVsRot.keys.Last().time)
