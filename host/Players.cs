@@ -48,18 +48,19 @@ namespace Host
             var wormholeMesh = Obj("WormholeSuckableMesh", root.transform);
             var cameraTarget = Obj("CameraTarget", root.transform);
 
-            // The parts: a rigidbody, a collider, its network body and its flammable each.
-            var chest = Part(root, BodyPartType.Chest, Capsule(root, .15f, .45f, 1), 2f);
-            Part(head, BodyPartType.Head, Sphere(head, .13f), .5f);
-            Part(ears, BodyPartType.Ears, Capsule(ears, .04f, .25f, 0), .1f);
-            Part(armUpperR, BodyPartType.Arm_Upper_R, Capsule(armUpperR, .04f, .16f, 1), .1f);
-            Part(armUpperL, BodyPartType.Arm_Upper_L, Capsule(armUpperL, .04f, .16f, 1), .1f);
-            Part(armLowerR, BodyPartType.Arm_Lower_R, Capsule(armLowerR, .04f, .25f, 0), .1f);
-            Part(armLowerL, BodyPartType.Arm_Lower_L, Capsule(armLowerL, .04f, .25f, 0), .1f);
-            Part(hips, BodyPartType.Hips, Sphere(hips, .1f), .5f);
-            Part(tail, BodyPartType.Tail, Sphere(tail, .05f), .05f);
-            foreach (var thigh in thighs) Part(thigh, thigh.name == "Thigh_L" ? BodyPartType.Thigh_L : BodyPartType.Thigh_R, Capsule(thigh, .05f, .3f, 0), .3f);
-            foreach (var shin in shins) Part(shin, shin.name == "Shin_L" ? BodyPartType.Shin_L : BodyPartType.Shin_R, Capsule(shin, .045f, .3f, 0), .2f);
+            // The parts: a rigidbody, a collider and a flammable each. Network bodies only where PlayerBody.PlayerIndex
+            // numbers them (the player's chest, head and legs: ids 1-6; the ragdoll's parts but the tail: 7-18).
+            var chest = Part(root, BodyPartType.Chest, Capsule(root, .15f, .45f, 1), 2f, true);
+            Part(head, BodyPartType.Head, Sphere(head, .13f), .5f, true);
+            Part(ears, BodyPartType.Ears, Capsule(ears, .04f, .25f, 0), .1f, !player);
+            Part(armUpperR, BodyPartType.Arm_Upper_R, Capsule(armUpperR, .04f, .16f, 1), .1f, !player);
+            Part(armUpperL, BodyPartType.Arm_Upper_L, Capsule(armUpperL, .04f, .16f, 1), .1f, !player);
+            Part(armLowerR, BodyPartType.Arm_Lower_R, Capsule(armLowerR, .04f, .25f, 0), .1f, !player);
+            Part(armLowerL, BodyPartType.Arm_Lower_L, Capsule(armLowerL, .04f, .25f, 0), .1f, !player);
+            Part(hips, BodyPartType.Hips, Sphere(hips, .1f), .5f, !player);
+            Part(tail, BodyPartType.Tail, Sphere(tail, .05f), .05f, false);
+            foreach (var thigh in thighs) Part(thigh, thigh.name == "Thigh_L" ? BodyPartType.Thigh_L : BodyPartType.Thigh_R, Capsule(thigh, .05f, .3f, 0), .3f, true);
+            foreach (var shin in shins) Part(shin, shin.name == "Shin_L" ? BodyPartType.Shin_L : BodyPartType.Shin_R, Capsule(shin, .045f, .3f, 0), .2f, true);
 
             // Joints: the neck and the limbs hold to the chest, the legs hinge at hips and knees.
             var neck = head.AddComponent<ConfigurableJoint>();
@@ -145,12 +146,12 @@ namespace Host
         }
 
         // The shape comes first: a Flammable requires a collider.
-        static Rigidbody Part(GameObject go, BodyPartType type, Collider shape, float mass)
+        static Rigidbody Part(GameObject go, BodyPartType type, Collider shape, float mass, bool networked)
         {
             var rb = go.AddComponent<Rigidbody>();
             rb.mass = mass;
             go.AddComponent<BodyPart>().PartType = type;
-            go.AddComponent<NetworkRigidbody>().AutoAssignId = false; // ids come from the player index
+            if (networked) go.AddComponent<NetworkRigidbody>().AutoAssignId = false; // ids come from the player index
             go.AddComponent<Flammable>();
             return rb;
         }

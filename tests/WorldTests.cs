@@ -17,7 +17,7 @@ namespace Tests
             Player.PlayerCount = 1;
             Program.Start();
             Run("wait 4", "testLevel", "wait 1");
-            Assert.True(SceneManager.GetActiveScene().name == "TestLevel", SceneManager.GetActiveScene().name + " t=" + Time.time + " ts=" + Time.timeScale + " q=" + Application.QuitRequested + " logo=" + Object.FindObjectsOfType<LogoScreen>().Length);
+            Assert.Equal("TestLevel", SceneManager.GetActiveScene().name);
             p1 = Player.GetByIndex(1);
         }
 
@@ -38,7 +38,8 @@ namespace Tests
             Run("wait 0.1");
             Assert.False(p1.Alive);
             Assert.Equal(DeathType.Impalement, p1.LastDeathType);
-            Assert.Contains(p1.Ragdoll.GetBodyPartCollider(BodyPartType.Head), Find<Spikes>("Spikes").GetComponent<Spikes>() is Spikes s ? Scenes.Get<List<Collider>>(s, "ImpaledColliders") : null);
+            var impaled = Scenes.Get<List<Collider>>(Find<Spikes>("Spikes"), "ImpaledColliders");
+            Assert.Contains(p1.Ragdoll.GetBodyPartCollider(BodyPartType.Head), impaled); // the ragdoll's head stays on the spikes
             Run("wait 0.5", "tap 0 Restart", "wait 0.1");
             Assert.True(p1.Alive);
             Assert.Empty(Scenes.Get<List<Collider>>(Find<Spikes>("Spikes"), "ImpaledColliders"));
@@ -106,15 +107,38 @@ namespace Tests
         }
 
         [Fact]
+        public void FireGoesOutWhenItsBodyIsShakenAndLeavesSmoke()
+        {
+            Level();
+            var sausage = Find<Flammable>("Sausage_1");
+            var body = sausage.GetComponent<Rigidbody>();
+            while (!sausage.Ignited) Engine.Step();
+            int smokeBefore = Object.FindObjectsOfType<ParticleSystem>().Count(ps => ps.name.StartsWith("Particles_Fire_Smoke"));
+            for (int frame = 0; frame < 60; frame++)
+            {
+                body.velocity = new Vector3(frame % 2 == 0 ? 3f : -3f, 0f, 0f);
+                Engine.Step();
+            }
+            Assert.True(sausage.Ignited); // a second's grace after lighting, then the shaking takes its strength
+            for (int frame = 0; frame < 120 && sausage.Ignited; frame++)
+            {
+                body.velocity = new Vector3(frame % 2 == 0 ? 3f : -3f, 0f, 0f);
+                Engine.Step();
+            }
+            Assert.False(sausage.Ignited);
+            Assert.True(Object.FindObjectsOfType<ParticleSystem>().Count(ps => ps.name.StartsWith("Particles_Fire_Smoke")) > smokeBefore);
+        }
+
+        [Fact]
         public void WorldResetReachesSceneAndSpawnedResettablesAndDropsDestroyedOnes()
         {
             Level();
             var list = (List<IWorldResettable>)typeof(WorldResetHandler).GetField("resettables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             Assert.Contains(Find<Water>("Water"), list);
             Assert.Contains(Find<Spikes>("Spikes"), list);
-            Run("wait 0.5");
+            Run("wait 0.6");
             var spawned = Object.FindObjectsOfType<Carrot>().Where(c => c.name == "Carrot(Clone)").ToArray();
-            Assert.NotEmpty(spawned);
+            Assert.True(spawned.Length >= 2);
             Assert.All(spawned, c => Assert.Contains(c, list));
             Assert.All(spawned, c => Assert.False(c.LockZPosition));
             Object.Destroy(spawned[0].gameObject);

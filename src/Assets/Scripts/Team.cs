@@ -2,5 +2,6 @@ public enum Team
 {
     Red,
     Blue,
-    None
+    None,
+    Orange
 }
