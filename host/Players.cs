@@ -249,6 +249,17 @@ namespace Host
             return pickup;
         }
 
+        /// The test level's player corner: a floor under the spawn flags, a box at the first player's hand, and to the left
+        /// the jetpack and magnet gloves pickups with an iron block.
+        static void BuildPlayerCorner()
+        {
+            At(Obj("SpawnFloor"), -3f, -.5f).AddComponent<BoxCollider>().size = new Vector3(14f, 1f, 4f);
+            Solid(At(Obj("Box"), .22f, 1.02f), Vector3.one * .3f);
+            Pickup(Jetpack(), new Vector3(-4f, .73f, 0f));
+            Pickup(MagnetGloves(), new Vector3(-8f, .73f, 0f));
+            Solid(At(Obj("Iron"), -8f, 5f), Vector3.one * 3f).gameObject.AddComponent<Magnetic>();
+        }
+
         // ---- level pieces around the players ----
 
         /// A spawn flag with the trigger volume that tells whether a body stands on it.

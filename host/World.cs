@@ -42,6 +42,7 @@ namespace Host
             SpawnFlag(new Vector3(0f, 0f, 0f));
             SpawnFlag(new Vector3(2f, 0f, 0f));
             GameCamera();
+            BuildPlayerCorner();
             Obj("GameManager").AddComponent<GameManagerStory>();
 
             // Killing hazards
@@ -59,7 +60,7 @@ namespace Host
             outOfBounds.GetComponent<BoxCollider>().isTrigger = true;
             outOfBounds.AddComponent<OutOfBoundsTrigger>();
             BuildWater(At(Obj("Water"), 14f, -6f), 12f, 5f);
-            Solid(At(Obj("Crate"), 18f, 3f), Vector3.one);
+            Solid(At(Obj("Crate"), 18f, 3f), Vector3.one).gameObject.AddComponent<ResettableTransform>();
             BuildSeaMine(At(Obj("SeaMine"), 23f, -5f));
             BuildMasher(At(Obj("Masher"), 30f, 4f));
             BuildStalagmite(At(Obj("StalagmiteBase"), 34f, 6f));
@@ -99,13 +100,14 @@ namespace Host
             Set(clouds, "MaxClouds", 5);
             clouds.CloudMoveSpeed = 20f;
 
-            // Fire: a burning platform lights the crate beside it, the crate the hotdog.
+            // Fire: a burning platform lights what is put beside it (the crate, out of its reach at first), the crate the hotdog.
             var platform = At(Obj("BurningPlatform"), 60f, 0f);
             platform.AddComponent<BoxCollider>().size = new Vector3(2f, 0.5f, 1f);
             Fuel(platform).IgnitedOnAwake = true;
             platform.AddComponent<BurningPlatform>();
-            var crate = At(Obj("WoodenCrate"), 61.5f, 0f);
+            var crate = At(Obj("WoodenCrate"), 66f, 0f);
             crate.AddComponent<BoxCollider>();
+            crate.AddComponent<ResettableTransform>();
             Fuel(crate);
             var hotdog = At(Obj("HotdogSausage"), 63f, 0f);
             At(Obj("Mesh", hotdog.transform), 63f, 0f).AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { new Material() };
@@ -173,6 +175,7 @@ namespace Host
         {
             var flammable = go.AddComponent<Flammable>();
             Set(flammable, "OverridePSMesh", null);
+            go.AddComponent<FireLog>();
             return flammable;
         }
 
@@ -297,7 +300,10 @@ namespace Host
         {
             var end = Solid(At(Obj("MasherEnd", go.transform), 30f, 3f), new Vector3(1f, 0.3f, 1f));
             var joint = end.gameObject.AddComponent<ConfigurableJoint>();
-            Set(end.gameObject.AddComponent<MasherHead>(), "squishBoundsSize", new Vector3(1f, 0.5f, 1f));
+            var head = end.gameObject.AddComponent<MasherHead>();
+            Set(head, "squishBoundsSize", new Vector3(1f, 0.5f, 1f));
+            Set(head, "neckBreakCompressionForce", 2500f); // the drive presses up to 5000 (its spring times the half length)
+            Set(head, "legBreakCompressionForce", 1500f);
             var spikes = Obj("Spikes", end.transform);
             spikes.AddComponent<BoxCollider>().isTrigger = true;
             spikes.AddComponent<Spikes>();
@@ -470,6 +476,19 @@ namespace Host
             Set(wormhole, "ScaleCloseAnim_TimeVsScale", Curve(0f, 1f, 1f, 0f));
             foreach (string f in new[] { "raycastsPerSecond_Idle", "raycastsPerSecond_SuckIn", "raycastsPerSecond_Closing", "raycastsPerSecond_Opening" })
                 Set(wormhole, f, 10f);
+        }
+    }
+
+    /// The renderer's part for the test level's fires (flames and their going out are what a player sees): a log line.
+    class FireLog : MonoBehaviour
+    {
+        bool burning;
+
+        void Update()
+        {
+            bool now = GetComponent<Flammable>().Ignited;
+            if (now != burning) Debug.Log(name + (now ? ": on fire" : ": fire out"));
+            burning = now;
         }
     }
 }

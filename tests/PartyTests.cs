@@ -94,6 +94,7 @@ namespace Tests
         public void DeathmatchPickupsAppearAtFreeSpawnPointsAndCarrotAddsLives()
         {
             Party(2, 0, 3);
+            Scenes.Get<List<ItemSpawnData>>(GameManagerDeathmatch.Instance, "ItemsSpawnData")[1].SpawnPriority = 0; // carrots only: the lottery has its own test
             Run("wait 40");
             var pickups = Object.FindObjectsOfType<ItemPickupTrigger>();
             var points = Object.FindObjectsOfType<ItemSpawnPoint>();

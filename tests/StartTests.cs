@@ -19,6 +19,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("SBM_DATA_PATH", DataPath);
             Engine.Reset();
             Rewired.ReInput.Reset();
+            UnityEngine.Random.InitState(0);
             foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
                 typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }

@@ -94,6 +94,8 @@ namespace Tests
             var sausage = Find<Flammable>("Sausage_0");
             Assert.True(Find<Flammable>("BurningPlatform").Ignited);
             Run("wait 1");
+            Assert.False(crate.Ignited); // out of the platform's reach
+            Run("put WoodenCrate 61.5 0 0", "wait 1");
             Assert.True(crate.Ignited);
             Run("wait 5");
             Assert.True(sausage.Ignited);
@@ -103,6 +105,7 @@ namespace Tests
             Assert.False(crate.Ignited);
             Assert.False(sausage.Ignited);
             Assert.Equal(0f, sausage.CurrentFireStrength);
+            Assert.Equal(66f, crate.transform.position.x); // back where it was
             Assert.True(Find<Flammable>("BurningPlatform").Ignited);
         }
 
@@ -112,6 +115,7 @@ namespace Tests
             Level();
             var sausage = Find<Flammable>("Sausage_1");
             var body = sausage.GetComponent<Rigidbody>();
+            Run("put WoodenCrate 61.5 0 0");
             while (!sausage.Ignited) Engine.Step();
             int smokeBefore = Object.FindObjectsOfType<ParticleSystem>().Count(ps => ps.name.StartsWith("Particles_Fire_Smoke"));
             for (int frame = 0; frame < 60; frame++)
@@ -149,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void KillZoneOutOfBoundsAndStalagmiteKillOrRespond()
+        public void KillZoneOutOfBoundsStalagmiteAndMasherKillOrRespond()
         {
             Level();
             Put(p1, 10f, 0f);
@@ -174,6 +178,23 @@ namespace Tests
             stalagmite.velocity = new Vector3(0f, -8f, 0f); // gravity's part: the stand-in has none
             Run("wait 0.5");
             Assert.Contains(stalagmite.GetComponents<ConfigurableJoint>(), j => j.connectedBody == crate);
+
+            // The masher's end (held where it is: no contact solving) breaks what is in its squish bounds (y 3.75 to
+            // 4.25) once its drive presses past the part's force: legs past 1500, a neck past 2500.
+            var masher = Find<MasherHead>("MasherEnd");
+            float Force() => Scenes.Get<float>(masher, "compressionForce");
+            bool Broken(string side) => Scenes.Get<bool>(p1.legs, "legBroken_" + side);
+            Run("tap 0 Restart");
+            while (Force() > 0f) Engine.Step(); // the masher lifts
+            Put(p1, 30f, 4.6f); // his legs in the bounds, his head above
+            for (int f = 0; !Broken("L"); f++, Engine.Step()) Assert.True(f < 300 && Force() < 1500f);
+            Assert.True(Force() >= 1500f && Broken("R") && p1.Alive);
+            Run("tap 0 Restart");
+            while (Force() > 0f) Engine.Step();
+            Put(p1, 30f, 3.62f); // his head in the bounds
+            for (int f = 0; p1.Alive; f++, Engine.Step()) Assert.True(f < 300 && Force() < 2500f);
+            Assert.True(Force() >= 2500f);
+            Assert.Equal(DeathType.BrokenNeck, p1.LastDeathType);
         }
 
         [Fact]

@@ -32,8 +32,6 @@ namespace Facepunch.Steamworks
         internal Friends(Client client) { this.client = client; }
 
         public IEnumerable<SteamFriend> All => client.peers.Values.Where(f => f.IsFriend).ToList();
-        public IEnumerable<SteamFriend> AllFriends => All;
-        public SteamFriend Get(ulong steamId) => client.peers.TryGetValue(steamId, out var f) ? f : null;
 
         public string GetName(ulong steamId) =>
             steamId == client.SteamId ? client.Username : client.peers.TryGetValue(steamId, out var f) ? f.Name : "[unknown]";

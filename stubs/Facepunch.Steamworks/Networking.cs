@@ -114,9 +114,7 @@ namespace Facepunch.Steamworks
         public ulong Owner { get; private set; }
         public Type LobbyType { get; private set; }
         public int MaxMembers { get; private set; }
-        public int NumMembers => members.Count;
         public bool IsValid => CurrentLobby != 0;
-        public ulong[] GetMemberIDs() => members.ToArray();
 
         public void Create(Type lobbyType, int maxMembers)
         {

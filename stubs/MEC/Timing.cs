@@ -24,14 +24,11 @@ namespace MEC
         }
 
         internal int Id => id;
-        public bool IsValid => id != 0;
         public bool IsRunning => id != 0 && Timing.IsRunningId(id);
 
         public bool Equals(CoroutineHandle other) => id == other.id;
         public override bool Equals(object other) => other is CoroutineHandle h && h.id == id;
         public override int GetHashCode() => id;
-        public static bool operator ==(CoroutineHandle a, CoroutineHandle b) => a.id == b.id;
-        public static bool operator !=(CoroutineHandle a, CoroutineHandle b) => a.id != b.id;
     }
 
     public class Timing : MonoBehaviour
@@ -41,7 +38,6 @@ namespace MEC
             public int Id;
             public IEnumerator<float> Routine;
             public Segment Segment;
-            public string Tag;
             public float WaitUntil = float.NegativeInfinity;
             public Func<bool> Waiting;
             public bool Dead;
@@ -57,7 +53,6 @@ namespace MEC
         private readonly Dictionary<int, Proc> running = new Dictionary<int, Proc>();
         private readonly List<Proc>[] lists = { new List<Proc>(), new List<Proc>(), new List<Proc>(), new List<Proc>() };
         private readonly float[] localTimes = new float[4];
-        private readonly float[] deltaTimes = new float[4];
 
         public static Timing Instance
         {
@@ -74,23 +69,17 @@ namespace MEC
         }
 
         public static float LocalTime => Instance.localTimes[(int)currentSegment];
-        public static float DeltaTime => Instance.deltaTimes[(int)currentSegment];
 
         internal static bool IsRunningId(int id) => instance != null && instance.running.ContainsKey(id);
 
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, string tag)
-        {
-            return RunCoroutine(coroutine, Segment.Update, tag);
-        }
-
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, Segment segment = Segment.Update, string tag = null)
+        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, Segment segment = Segment.Update)
         {
             if (coroutine == null)
             {
                 return default;
             }
             Timing t = Instance;
-            Proc p = new Proc { Id = ++nextId, Routine = coroutine, Segment = segment, Tag = tag };
+            Proc p = new Proc { Id = ++nextId, Routine = coroutine, Segment = segment };
             t.running[p.Id] = p;
             t.lists[(int)segment].Add(p);
             t.Step(p);
@@ -139,37 +128,6 @@ namespace MEC
             return 1;
         }
 
-        public static int KillCoroutines(string tag)
-        {
-            return KillWhere(p => p.Tag == tag);
-        }
-
-        public static int KillCoroutines()
-        {
-            return KillWhere(p => true);
-        }
-
-        private static int KillWhere(Predicate<Proc> match)
-        {
-            if (instance == null)
-            {
-                return 0;
-            }
-            List<Proc> doomed = new List<Proc>();
-            foreach (Proc p in instance.running.Values)
-            {
-                if (match(p))
-                {
-                    doomed.Add(p);
-                }
-            }
-            foreach (Proc p in doomed)
-            {
-                instance.Kill(p);
-            }
-            return doomed.Count;
-        }
-
         private void Kill(Proc p)
         {
             p.Dead = true;
@@ -210,7 +168,6 @@ namespace MEC
         private void Process(Segment segment, float deltaTime)
         {
             int s = (int)segment;
-            deltaTimes[s] = deltaTime;
             localTimes[s] += deltaTime;
             foreach (Proc p in lists[s].ToArray())
             {

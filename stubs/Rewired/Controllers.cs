@@ -25,7 +25,6 @@ namespace Rewired
         public string name { get; protected set; }
         public abstract ControllerType type { get; }
         public bool enabled { get; set; } = true;
-        public bool isConnected { get; internal set; } = true;
 
         public abstract int buttonCount { get; }
         public abstract bool GetButton(int index);
@@ -33,7 +32,6 @@ namespace Rewired
         public abstract string GetElementIdentifierName(int elementIdentifierId);
         public abstract ControllerPollingInfo PollForFirstElementDown();
 
-        public bool GetAnyButton() => Enumerable.Range(0, buttonCount).Any(GetButton);
         public bool GetAnyButtonDown() => Enumerable.Range(0, buttonCount).Any(GetButtonDown);
 
         protected ControllerPollingInfo Polled(ControllerElementType elementType, int elementId, Pole pole) => new ControllerPollingInfo
@@ -110,11 +108,9 @@ namespace Rewired
 
         public override ControllerType type => ControllerType.Joystick;
         public override int buttonCount => ElementNames.Length - AxisCount;
-        public int axisCount => AxisCount;
 
         // Host feed: button index 0..13 (element 6 + index), axis index 0..5 with a value in -1..1.
         public void SetButton(int buttonIndex, bool down) => Set(AxisCount + buttonIndex, down ? 1f : 0f);
-        public void SetAxis(int axisIndex, float value) => Set(axisIndex, Mathf.Clamp(value, -1f, 1f));
 
         void Set(int elementId, float value)
         {
@@ -129,7 +125,6 @@ namespace Rewired
 
         public override bool GetButton(int index) => elements[AxisCount + index].value >= 0.5f;
         public override bool GetButtonDown(int index) => ReInput.IsEdge(elements[AxisCount + index].posDown);
-        public float GetAxis(int index) => elements[index].value;
         public override string GetElementIdentifierName(int elementIdentifierId) =>
             elementIdentifierId >= 0 && elementIdentifierId < ElementNames.Length ? ElementNames[elementIdentifierId] : "";
 
@@ -166,10 +161,5 @@ namespace Rewired
 
         public float GetVibration(int motorIndex) =>
             Time.realtimeSinceStartup < motorEnd[motorIndex] ? motorLevel[motorIndex] : 0f;
-
-        public void StopVibration()
-        {
-            motorLevel[0] = motorLevel[1] = 0f;
-        }
     }
 }

@@ -21,7 +21,6 @@ namespace Rewired
         public Pole axisContribution { get; internal set; }
         public bool invert { get; internal set; }
         public bool enabled { get; set; } = true;
-        public KeyCode keyCode => controllerMap != null && controllerMap.controllerType == ControllerType.Keyboard ? (KeyCode)elementIdentifierId : KeyCode.None;
         public string elementIdentifierName => controllerMap == null ? "" : controllerMap.controllerType == ControllerType.Keyboard
             ? Keyboard.KeyName((KeyCode)elementIdentifierId) : elementIdentifierId >= 0 && elementIdentifierId < Joystick.ElementNames.Length
             ? Joystick.ElementNames[elementIdentifierId] : "";
@@ -78,8 +77,6 @@ namespace Rewired
         public ControllerType controllerType { get; internal set; }
         public int controllerId { get; internal set; }
         public int controllerMapId { get; internal set; }
-        public int elementMapId => elementMap.id;
-        public int actionId => elementMap.actionId;
         public InputAction action => ReInput.mapping.GetAction(elementMap.actionId);
         public ActionElementMap elementMap { get; internal set; }
     }
@@ -107,11 +104,8 @@ namespace Rewired
         public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
         public string categoryName => ReInput.mapping.GetMapCategoryName(categoryId);
         public IList<ActionElementMap> AllMaps => elementMaps;
-        public IEnumerable<ActionElementMap> ElementMaps => elementMaps;
 
         public ActionElementMap GetElementMap(int elementMapId) => elementMaps.FirstOrDefault(m => m.id == elementMapId);
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) => elementMaps.Where(m => m.actionId == actionId);
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName) => ElementMapsWithAction(ReInput.mapping.GetActionId(actionName));
 
         public ActionElementMap GetFirstElementMapWithAction(int actionId, bool skipDisabledMaps = false) =>
             elementMaps.FirstOrDefault(m => m.actionId == actionId && (!skipDisabledMaps || m.enabled));
@@ -144,8 +138,6 @@ namespace Rewired
             });
 
         public bool DeleteElementMap(int elementMapId) => elementMaps.RemoveAll(m => m.id == elementMapId) > 0;
-        public bool DeleteElementMapsWithAction(int actionId) => elementMaps.RemoveAll(m => m.actionId == actionId) > 0;
-        public void ClearElementMaps() => elementMaps.Clear();
 
         // Text form kept by UserDataStore_PlayerPrefs: "Action,elementType,elementId,axisRange,axisContribution,invert;..."
         public string ToDataString() => string.Join(";", elementMaps.Select(m => string.Join(",",

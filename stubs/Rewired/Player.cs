@@ -26,7 +26,6 @@ namespace Rewired
 
         public int id { get; }
         public string name { get; set; }
-        public string descriptiveName => name;
         public bool isPlaying { get; set; } = true;
         public ControllerHelper controllers { get; }
 
@@ -75,21 +74,12 @@ namespace Rewired
 
         public bool GetButton(string actionName) => Pressed(Read(actionName, out _, out _));
         public bool GetButtonDown(string actionName) { Read(actionName, out bool d, out _); return d; }
-        public bool GetButtonUp(string actionName) { Read(actionName, out _, out bool u); return u; }
         public float GetAxis(string actionName) => Mathf.Clamp(Read(actionName, out _, out _), -1f, 1f);
-        public float GetAxisRaw(string actionName) => GetAxis(actionName);
-        public bool GetAnyButton() => ReInput.mapping.Actions.Any(a => GetButton(a.name));
-        public bool GetAnyButtonDown() => ReInput.mapping.Actions.Any(a => GetButtonDown(a.name));
 
         // Vibration goes to every joystick the player holds.
         public void SetVibration(int motorIndex, float motorLevel, float duration)
         {
             foreach (var j in controllers.Joysticks) j.SetVibration(motorIndex, motorLevel, duration);
-        }
-
-        public void StopVibration()
-        {
-            foreach (var j in controllers.Joysticks) j.StopVibration();
         }
 
         public class ControllerHelper
@@ -105,10 +95,8 @@ namespace Rewired
 
             public bool hasKeyboard { get; set; }
             public MapHelper maps { get; }
-            public Keyboard Keyboard => hasKeyboard ? ReInput.controllers.Keyboard : null;
             public IList<Joystick> Joysticks => joysticks;
             public int joystickCount => joysticks.Count;
-            public IEnumerable<Controller> Controllers => (hasKeyboard ? new Controller[] { ReInput.controllers.Keyboard } : new Controller[0]).Concat(joysticks);
 
             public bool ContainsController(ControllerType type, int controllerId) =>
                 type == ControllerType.Keyboard ? hasKeyboard : type == ControllerType.Joystick && joysticks.Any(j => j.id == controllerId);
@@ -150,13 +138,6 @@ namespace Rewired
                 maps.RemoveMaps(ControllerType.Joystick, joystick.id);
                 return true;
             }
-
-            public void ClearAllControllers()
-            {
-                foreach (var j in joysticks.ToArray()) RemoveController(j);
-                hasKeyboard = false;
-            }
-
         }
 
         public class MapHelper
@@ -177,9 +158,6 @@ namespace Rewired
                 maps.Where(m => m.categoryId == categoryId && m.controllerType == type);
             public IEnumerable<ControllerMap> GetAllMapsInCategory(string categoryName, ControllerType type) =>
                 GetAllMapsInCategory(ReInput.mapping.GetMapCategoryId(categoryName), type);
-
-            public ControllerMap GetMap(ControllerType type, int controllerId, int categoryId, int layoutId) =>
-                maps.FirstOrDefault(m => m.controllerType == type && m.controllerId == controllerId && m.categoryId == categoryId && m.layoutId == layoutId);
 
             // Replaces the maps of a controller type by the Input Manager's defaults (keyboard, or each held joystick).
             public void LoadDefaultMaps(ControllerType type)

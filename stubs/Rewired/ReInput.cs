@@ -60,7 +60,6 @@ namespace Rewired
 
         // Host feed: the named action of a player is held down / released, or set to an axis value.
         public static void SetButton(int playerId, string action, bool down) => players.GetPlayer(playerId).Feed(action, down ? 1f : 0f);
-        public static void SetAxis(int playerId, string action, float value) => players.GetPlayer(playerId).Feed(action, value);
 
         // Host: plug in a joystick. It goes to its saved owner, else to the first player without a joystick.
         public static Joystick AddJoystick(string name)
@@ -75,17 +74,6 @@ namespace Rewired
         }
 
         // Host: unplug a joystick.
-        public static void RemoveJoystick(int joystickId)
-        {
-            var joystick = controllers.GetJoystick(joystickId);
-            if (joystick == null) return;
-            var args = new ControllerStatusChangedEventArgs(joystick.name, joystickId, ControllerType.Joystick);
-            ControllerPreDisconnectEvent?.Invoke(args);
-            foreach (var p in players.AllPlayers) p.controllers.RemoveController(joystick);
-            controllers.joysticks.Remove(joystick);
-            joystick.isConnected = false;
-            ControllerDisconnectedEvent?.Invoke(args);
-        }
 
         // A change fed between frames (at Time.frameCount == n) is "down/up this frame" during the next frame, n.
         internal static bool IsEdge(int frame) => frame == Time.frameCount;
@@ -121,29 +109,14 @@ namespace Rewired
             internal int nextJoystickId;
             public Keyboard Keyboard { get; } = new Keyboard();
             public IList<Joystick> Joysticks => joysticks;
-            public int joystickCount => joysticks.Count;
 
             public Joystick GetJoystick(int joystickId) => joysticks.FirstOrDefault(j => j.id == joystickId);
 
             public Controller GetController(ControllerType type, int controllerId) =>
                 type == ControllerType.Keyboard ? Keyboard : type == ControllerType.Joystick ? GetJoystick(controllerId) : null;
 
-            public IEnumerable<Controller> Controllers => new Controller[] { Keyboard }.Concat(joysticks);
-
             public bool IsControllerAssigned(ControllerType type, int controllerId) =>
                 players.Players.Any(p => p.controllers.ContainsController(type, controllerId));
-
-            public bool GetAnyButtonDown() => Controllers.Any(c => c.GetAnyButtonDown());
-
-            public ControllerPollingInfo PollAllControllersForFirstElementDown()
-            {
-                foreach (var c in Controllers)
-                {
-                    var info = c.PollForFirstElementDown();
-                    if (info.success) return info;
-                }
-                return default;
-            }
 
             public ControllerPollingInfo PollControllerForFirstElementDown(ControllerType type, int controllerId) =>
                 GetController(type, controllerId)?.PollForFirstElementDown() ?? default;
@@ -165,7 +138,6 @@ namespace Rewired
                 actions.Sort((a, b) => a.id.CompareTo(b.id));
             }
 
-            public IList<InputAction> Actions => actions;
             public InputAction GetAction(int actionId) => actions.FirstOrDefault(a => a.id == actionId);
             public InputAction GetAction(string actionName) => actions.FirstOrDefault(a => a.name == actionName);
             public int GetActionId(string actionName) => GetAction(actionName)?.id ?? -1;
@@ -197,12 +169,5 @@ namespace RewiredConsts
     public static partial class Category
     {
         public const int Game = 0;
-        public const int Menu = 1;
-    }
-
-    public static partial class Layout
-    {
-        public static partial class Keyboard { public const int Default = 0; }
-        public static partial class Joystick { public const int Default = 0; }
     }
 }

@@ -12,7 +12,6 @@ namespace SickDev.CommandSystem
     public class CommandAttribute : Attribute
     {
         public string alias;
-        public string description;
 
         public CommandAttribute()
         {
@@ -21,12 +20,6 @@ namespace SickDev.CommandSystem
         public CommandAttribute(string alias)
         {
             this.alias = alias;
-        }
-
-        public CommandAttribute(string alias, string description)
-        {
-            this.alias = alias;
-            this.description = description;
         }
     }
 

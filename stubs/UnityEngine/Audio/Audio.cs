@@ -11,7 +11,6 @@ namespace UnityEngine
         public float length { get; private set; }
         public int samples { get; private set; }
         public int frequency { get; private set; } = 44100;
-        public int channels { get; private set; } = 1;
 
         public AudioClip()
         {
@@ -24,16 +23,6 @@ namespace UnityEngine
             this.length = length;
             samples = (int)(length * frequency);
         }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip
-            {
-                name = name,
-                samples = lengthSamples,
-                channels = channels,
-                frequency = frequency,
-                length = frequency > 0 ? (float)lengthSamples / frequency : 0f
-            };
     }
 
     public static class AudioSettings
@@ -166,7 +155,6 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => m_Floats.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_Floats.Remove(name);
     }
 
     public class AudioMixerGroup : Object

@@ -13,19 +13,13 @@ namespace UnityEngine
         internal static double s_Time, s_FixedTime, s_Unscaled, s_LevelLoad;
         internal static float s_DeltaTime;
         public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
-        public static float fixedTime => (float)s_FixedTime;
-        public static float unscaledTime => (float)s_Unscaled;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float unscaledDeltaTime { get; internal set; }
         public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_DeltaTime;
-        public static float fixedUnscaledDeltaTime => timeScale == 0f ? fixedDeltaTime : fixedDeltaTime / timeScale;
-        public static bool inFixedTimeStep => s_InFixedStep;
-        public static float smoothDeltaTime => deltaTime;
 
         internal static void Reset()
         {
@@ -48,7 +42,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer; // the player the game was built for
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static string persistentDataPath
         {
@@ -69,21 +62,9 @@ namespace UnityEngine
         public static bool isDebugBuild => false;
         static void Print(string kind, object message) => Console.WriteLine(kind + (message ?? "Null"));
         public static void Log(object message) => Print("", message);
-        public static void Log(object message, Object context) => Print("", message);
-        public static void LogWarning(object message) => Print("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Print("Warning: ", message);
         public static void LogError(object message) => Print("Error: ", message);
-        public static void LogError(object message, Object context) => Print("Error: ", message);
         public static void LogException(Exception exception, Object context = null) =>
             Print("Exception: ", $"{exception.GetType().FullName}: {exception.Message} {exception.StackTrace?.Split('\n')[0].Trim()}");
-        public static void LogFormat(string format, params object[] args) => Print("", string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Print("Warning: ", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Print("Error: ", string.Format(format, args));
-
-        public static void Assert(bool condition, object message = null)
-        {
-            if (!condition) Print("Assertion failed: ", message ?? "");
-        }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true)
         {
@@ -101,8 +82,6 @@ namespace UnityEngine
         public int refreshRate { get; set; }
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
-
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
     public static class Screen
     {
@@ -129,12 +108,9 @@ namespace UnityEngine
         public static void CaptureScreenshot(string filename, int superSize = 1) => Debug.Log($"Screenshot: {filename}");
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
@@ -175,14 +151,8 @@ namespace UnityEngine
         static string Get(string key) => Values.TryGetValue(key, out string v) ? v : null;
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static void SetInt(string key, int value) => Values[key] = value.ToString(CultureInfo.InvariantCulture);
-        public static void SetFloat(string key, float value) => Values[key] = value.ToString("R", CultureInfo.InvariantCulture);
         public static string GetString(string key, string defaultValue = "") => Get(key) ?? defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => float.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
 
         public static void Save() => File.WriteAllLines(FilePath, Values.Select(kv => Escape(kv.Key) + "\t" + Escape(kv.Value)));
 

@@ -9,12 +9,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) => m_Seconds = seconds;
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction
     {
     }
@@ -23,62 +17,18 @@ namespace UnityEngine
     {
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_Until = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) => waitTime = time;
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0) m_Until = Time.s_Unscaled + waitTime;
-                bool wait = Time.s_Unscaled < m_Until;
-                if (!wait) m_Until = -1;
-                return wait;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Seconds, Custom, EndOfFrame, Fixed, Child, Async }
+        internal enum Wait { Frame, EndOfFrame, Fixed, Child, Async }
 
         static readonly List<Coroutine> s_All = new List<Coroutine>();
         static int s_Pass;
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_Method;
         internal bool m_Done;
         Wait m_Wait;
         object m_On;
         int m_Frame, m_Pass;
-        double m_Until;
         readonly List<Coroutine> m_Waiters = new List<Coroutine>();
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
@@ -120,8 +70,6 @@ namespace UnityEngine
             switch (m_Wait)
             {
                 case Wait.Frame: return true;
-                case Wait.Seconds: return Time.s_Time >= m_Until;
-                case Wait.Custom: return !((CustomYieldInstruction)m_On).keepWaiting;
                 case Wait.Async: return ((AsyncOperation)m_On).isDone;
                 default: return false;
             }
@@ -162,9 +110,6 @@ namespace UnityEngine
                     m_Wait = Wait.Child;
                     c.m_Waiters.Add(this);
                     break;
-                case CustomYieldInstruction _:
-                    m_Wait = Wait.Custom;
-                    break;
                 case IEnumerator e:
                     Coroutine child = Start(m_Owner, e);
                     if (!child.m_Done)
@@ -172,10 +117,6 @@ namespace UnityEngine
                         m_Wait = Wait.Child;
                         child.m_Waiters.Add(this);
                     }
-                    break;
-                case WaitForSeconds w:
-                    m_Wait = Wait.Seconds;
-                    m_Until = Time.s_Time + w.m_Seconds;
                     break;
                 case WaitForEndOfFrame _:
                     m_Wait = Wait.EndOfFrame;

@@ -12,14 +12,6 @@ namespace UnityEngine
     {
         public const float FrameTime = 1f / 60f;
 
-        internal class Invocation
-        {
-            public MonoBehaviour Owner;
-            public string Method;
-            public double Due;
-            public float Repeat;
-        }
-
         sealed class Scope : IDisposable
         {
             bool m_Disposed;
@@ -41,7 +33,6 @@ namespace UnityEngine
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<Component> s_Deferred = new List<Component>();
         static readonly List<(Object obj, double at)> s_PendingDestroy = new List<(Object, double)>();
-        internal static readonly List<Invocation> s_Invokes = new List<Invocation>();
         static readonly Dictionary<(Type, string), MethodInfo[]> s_Methods = new Dictionary<(Type, string), MethodInfo[]>();
         static int s_Building;
 
@@ -56,11 +47,6 @@ namespace UnityEngine
             var g = new GameObject(name);
             SetAsset(g, true);
             return g;
-        }
-
-        public static void Run(float seconds)
-        {
-            for (int n = (int)Math.Ceiling(seconds / FrameTime - 1e-4); n > 0; n--) Step();
         }
 
         // Set by the host when this process plays with another one (Steam stand-in): frames then keep to the wall
@@ -99,7 +85,6 @@ namespace UnityEngine
             }
             RunStarts();
             Broadcast("Update");
-            RunInvokes();
             Coroutine.Resume(Coroutine.Wait.Frame);
             Broadcast("LateUpdate");
             Coroutine.Resume(Coroutine.Wait.EndOfFrame);
@@ -118,7 +103,6 @@ namespace UnityEngine
                 foreach (GameObject g in s_Objects.Where(g => g.m_Transform.m_Parent == null).ToArray()) Object.DestroyImmediate(g);
             s_Objects.Clear();
             s_PendingDestroy.Clear();
-            s_Invokes.Clear();
             Coroutine.Reset();
             Time.Reset();
             SceneManager.Reset();
@@ -226,17 +210,6 @@ namespace UnityEngine
                 if (c is Behaviour b && b.m_Started && b && b.isActiveAndEnabled) SendTo(b, message);
         }
 
-        static void RunInvokes()
-        {
-            foreach (Invocation i in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(i) || i.Due > Time.s_Time) continue;
-                if (i.Repeat > 0f) i.Due += i.Repeat;
-                else s_Invokes.Remove(i);
-                if (i.Owner) Call(i.Owner, i.Method, null);
-            }
-        }
-
         // Destruction
 
         internal static void ScheduleDestroy(Object obj, double at) => s_PendingDestroy.Add((obj, at));
@@ -287,7 +260,6 @@ namespace UnityEngine
         {
             c.m_Destroyed = true;
             Coroutine.StopWhere(co => ReferenceEquals(co.m_Owner, c));
-            s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, c));
         }
 
         // Messages by reflection (any access level, cached per type)
@@ -311,17 +283,6 @@ namespace UnityEngine
             if (m == null) return false;
             Invoke(target, m, m.GetParameters().Length == 0 ? null : new[] { arg });
             return true;
-        }
-
-        internal static object Call(MonoBehaviour target, string name, object arg)
-        {
-            MethodInfo m = Methods(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == (arg == null ? 0 : 1));
-            if (m == null)
-            {
-                Debug.LogError($"Trying to Invoke method: {target.GetType().Name}.{name} couldn't be called.");
-                return null;
-            }
-            return m.Invoke(target, arg == null ? null : new[] { arg });
         }
 
         static void Invoke(Object target, MethodInfo m, object[] args)

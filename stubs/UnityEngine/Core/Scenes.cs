@@ -10,9 +10,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
@@ -50,13 +47,8 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) => m_Handle = handle;
         SceneManager.Info Info => SceneManager.s_Scenes.TryGetValue(m_Handle, out SceneManager.Info i) ? i : null;
 
-        public int handle => m_Handle;
         public string name => Info?.Name;
-        public string path => Info == null ? "" : SceneManager.PathOf(Info.Name);
         public int buildIndex => Info?.BuildIndex ?? -1;
-        public bool isLoaded => Info != null && Info.Loaded;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => Info != null;
         public GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
@@ -66,8 +58,6 @@ namespace UnityEngine.SceneManagement
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
         public override bool Equals(object other) => other is Scene s && Equals(s);
         public override int GetHashCode() => m_Handle;
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
     }
 
     public static class SceneManager
@@ -76,7 +66,6 @@ namespace UnityEngine.SceneManagement
         {
             public string Name;
             public int BuildIndex;
-            public bool Loaded = true;
         }
 
         internal const int DontDestroyScene = -1;
@@ -108,12 +97,10 @@ namespace UnityEngine.SceneManagement
         static string NameOf(string nameOrPath) => nameOrPath.Contains('/') ? Path.GetFileNameWithoutExtension(nameOrPath) : nameOrPath;
 
         public static int sceneCountInBuildSettings => BuildList.Length;
-        public static int sceneCount => s_Scenes.Count(kv => kv.Key > 0);
         public static Scene GetActiveScene() => new Scene(ActiveHandle);
 
         public static Scene GetSceneByName(string name) => Loaded(i => i.Name == NameOf(name));
         public static Scene GetSceneByPath(string scenePath) => Loaded(i => PathOf(i.Name) == scenePath);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => Loaded(i => i.BuildIndex == buildIndex);
         static Scene Loaded(Func<Info, bool> match) => new Scene(s_Scenes.FirstOrDefault(kv => kv.Key > 0 && match(kv.Value)).Key);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);

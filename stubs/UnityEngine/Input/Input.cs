@@ -25,8 +25,6 @@ namespace UnityEngine
         static readonly Dictionary<KeyCode, State> s_Keys = new Dictionary<KeyCode, State>();
         static readonly Dictionary<string, State> s_Buttons = new Dictionary<string, State>();
 
-        public static Vector3 mousePosition { get; set; }
-
         public static void SetKey(KeyCode key, bool down)
         {
             if (!s_Keys.TryGetValue(key, out State s)) s_Keys[key] = s = new State();
@@ -40,25 +38,16 @@ namespace UnityEngine
             s.Set(down);
         }
 
-        public static void ResetInputAxes()
-        {
-            s_Keys.Clear();
-            foreach (string b in s_Buttons.Keys.ToList()) s_Buttons[b] = new State();
-        }
-
         static State Key(KeyCode key) => s_Keys.TryGetValue(key, out State s) ? s : null;
 
         public static bool GetKey(KeyCode key) => Key(key)?.down == true;
         public static bool GetKeyDown(KeyCode key) => Key(key)?.downFrame == Time.frameCount;
         public static bool GetKeyUp(KeyCode key) => Key(key)?.upFrame == Time.frameCount;
-        public static bool anyKey => s_Keys.Values.Any(s => s.down);
         public static bool anyKeyDown => s_Keys.Values.Any(s => s.downFrame == Time.frameCount);
 
         static State Button(string buttonName) => s_Buttons.TryGetValue(buttonName, out State s) ? s
             : throw new ArgumentException("Input Button " + buttonName + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
 
-        public static bool GetButton(string buttonName) => Button(buttonName).down;
         public static bool GetButtonDown(string buttonName) => Button(buttonName).downFrame == Time.frameCount;
-        public static bool GetButtonUp(string buttonName) => Button(buttonName).upFrame == Time.frameCount;
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine (Unity physics module): joints keep their settings (no solving); the force and torque they
-// report are what would pull their anchors and their bodies' rotation at connection back together in one fixed step.
+// report are what would pull their anchors and their bodies' rotation at connection back together in one fixed step,
+// plus a ConfigurableJoint's y drive.
 namespace UnityEngine
 {
     public enum ConfigurableJointMotion { Locked = 0, Limited = 1, Free = 2 }
@@ -52,9 +53,11 @@ namespace UnityEngine
                 Rigidbody own = GetComponent<Rigidbody>();
                 if (own == null) return Vector3.zero;
                 Vector3 target = m_ConnectedBody != null ? m_ConnectedBody.transform.TransformPoint(connectedAnchor) : connectedAnchor;
-                return (target - transform.TransformPoint(m_Anchor)) * (own.mass / (Time.fixedDeltaTime * Time.fixedDeltaTime));
+                return (target - transform.TransformPoint(m_Anchor)) * (own.mass / (Time.fixedDeltaTime * Time.fixedDeltaTime)) + DriveForce(own);
             }
         }
+
+        internal virtual Vector3 DriveForce(Rigidbody own) => Vector3.zero;
 
         public Vector3 currentTorque
         {
@@ -142,6 +145,19 @@ namespace UnityEngine
         public JointDrive angularYZDrive { get; set; } = DefaultDrive;
         public Vector3 targetPosition { get; set; }
         public Quaternion targetRotation { get; set; } = Quaternion.identity;
+
+        // The y drive's spring and damper (as Unity, it drives the anchor towards -targetPosition along the joint's y,
+        // the body's local y here), up to the drive's maximum, as the reaction on what holds the joint: up while it
+        // presses its body down (the stand-in solves no joints, so the body stays where it is held).
+        internal override Vector3 DriveForce(Rigidbody own)
+        {
+            JointDrive drive = yDrive;
+            if (yMotion == ConfigurableJointMotion.Locked || drive.positionSpring == 0f && drive.positionDamper == 0f) return Vector3.zero;
+            Vector3 up = transform.up, held = connectedBody != null ? connectedBody.transform.TransformPoint(connectedAnchor) : connectedAnchor;
+            float offset = Vector3.Dot(transform.TransformPoint(anchor) - held, up);
+            float speed = Vector3.Dot(own.velocity - (connectedBody != null ? connectedBody.velocity : Vector3.zero), up);
+            return up * Mathf.Clamp(drive.positionSpring * (targetPosition.y + offset) + drive.positionDamper * speed, -drive.maximumForce, drive.maximumForce);
+        }
     }
 
     public class HingeJoint : Joint

@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
     public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -22,11 +21,6 @@ namespace UnityEngine
     {
         public PhysicMaterial()
         {
-        }
-
-        public PhysicMaterial(string name)
-        {
-            this.name = name;
         }
     }
 

@@ -13,13 +13,10 @@ namespace UnityEngine
         Quaternion? m_MoveRotation;
 
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
         public float maxDepenetrationVelocity { get; set; } = 1e32f;

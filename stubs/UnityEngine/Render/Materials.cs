@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity rendering): Shader, Material, MaterialPropertyBlock, textures, Sprite, Font, TextAsset. Values are kept, nothing is drawn.
+// Stand-in for UnityEngine (Unity rendering): Shader, Material, MaterialPropertyBlock, textures, Font, TextAsset. Values are kept, nothing is drawn.
 using System.Collections.Generic;
 using System.Text;
 
@@ -8,22 +8,11 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
 
-        public Shader()
-        {
-        }
-
-        public Shader(string name)
-        {
-            this.name = name;
-        }
-
         public static int PropertyToID(string name)
         {
             if (!s_Ids.TryGetValue(name, out int id)) s_Ids[name] = id = s_Ids.Count + 1;
             return id;
         }
-
-        public static Shader Find(string name) => new Shader(name);
     }
 
     // Property values keyed by Shader.PropertyToID; colors and vectors convert into each other as in Unity.
@@ -33,8 +22,6 @@ namespace UnityEngine
 
         internal void Set(int id, object value) => m_Values[id] = value;
         internal bool Has(int id) => m_Values.ContainsKey(id);
-
-        internal float GetFloat(int id) => m_Values.TryGetValue(id, out object v) && v is float f ? f : 0f;
 
         internal Vector4 GetVector(int id)
         {
@@ -70,12 +57,6 @@ namespace UnityEngine
         {
         }
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-            name = shader != null ? shader.name : "";
-        }
-
         public Material(Material source)
         {
             shader = source.shader;
@@ -92,21 +73,12 @@ namespace UnityEngine
 
         public bool HasProperty(string name) => m_Props.Has(Id(name));
         public void SetFloat(string name, float value) => m_Props.Set(Id(name), value);
-        public void SetFloat(int nameID, float value) => m_Props.Set(nameID, value);
-        public float GetFloat(string name) => m_Props.GetFloat(Id(name));
-        public float GetFloat(int nameID) => m_Props.GetFloat(nameID);
         public void SetColor(string name, Color value) => m_Props.Set(Id(name), value);
-        public void SetColor(int nameID, Color value) => m_Props.Set(nameID, value);
         public Color GetColor(string name) => m_Props.GetColor(Id(name));
-        public Color GetColor(int nameID) => m_Props.GetColor(nameID);
-        public void SetVector(string name, Vector4 value) => m_Props.Set(Id(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Props.Set(nameID, value);
-        public Vector4 GetVector(string name) => m_Props.GetVector(Id(name));
         public Vector4 GetVector(int nameID) => m_Props.GetVector(nameID);
         public void SetTexture(string name, Texture value) => m_Props.Set(Id(name), value);
-        public void SetTexture(int nameID, Texture value) => m_Props.Set(nameID, value);
         public Texture GetTexture(string name) => m_Props.GetTexture(Id(name));
-        public Texture GetTexture(int nameID) => m_Props.GetTexture(nameID);
 
         // Tiling and offset live in "<name>_ST" as (scale.x, scale.y, offset.x, offset.y), as in Unity shaders.
         Vector4 ST(string name) => ST(Id(name));
@@ -147,16 +119,8 @@ namespace UnityEngine
     {
         internal PropertySheet m_Props = new PropertySheet();
 
-        public bool isEmpty => m_Props.m_Values.Count == 0;
-        public void Clear() => m_Props.m_Values.Clear();
         public void SetFloat(string name, float value) => m_Props.Set(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => m_Props.Set(nameID, value);
-        public float GetFloat(string name) => m_Props.GetFloat(Shader.PropertyToID(name));
         public void SetColor(string name, Color value) => m_Props.Set(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => m_Props.Set(nameID, value);
-        public Color GetColor(string name) => m_Props.GetColor(Shader.PropertyToID(name));
-        public void SetVector(string name, Vector4 value) => m_Props.Set(Shader.PropertyToID(name), value);
-        public Vector4 GetVector(string name) => m_Props.GetVector(Shader.PropertyToID(name));
     }
 
     public class Texture : Object
@@ -180,21 +144,8 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-    }
-
     public class Font : Object
     {
-        public Font()
-        {
-        }
-
-        public Font(string name)
-        {
-            this.name = name;
-        }
     }
 
     public class TextAsset : Object
@@ -205,18 +156,12 @@ namespace UnityEngine
         {
         }
 
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         public TextAsset(byte[] bytes)
         {
             m_Bytes = bytes ?? new byte[0];
         }
 
         public byte[] bytes => (byte[])m_Bytes.Clone();
-        public string text => Encoding.UTF8.GetString(m_Bytes);
     }
 }
 

@@ -15,14 +15,7 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
         public int vertexCount => m_Vertices.Length;
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])(m_UVs[0] ?? new Vector2[0]).Clone(); set => m_UVs[0] = (Vector2[])value.Clone(); }
-
-        public int[] triangles
-        {
-            get => m_SubMeshes.SelectMany(t => t).ToArray();
-            set => m_SubMeshes = new[] { (int[])value.Clone() };
-        }
 
         public int subMeshCount
         {
@@ -45,7 +38,6 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => m_Normals = inNormals.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => m_UVs[channel] = uvs.ToArray();
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
         public void SetTriangles(int[] triangles, int submesh)
@@ -54,8 +46,6 @@ namespace UnityEngine
             m_SubMeshes = (int[][])m_SubMeshes.Clone();
             m_SubMeshes[submesh] = (int[])triangles.Clone();
         }
-
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
 
         public void RecalculateBounds()
         {
@@ -101,9 +91,6 @@ namespace UnityEngine
 
     public struct CombineInstance
     {
-        public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
-        public Matrix4x4 transform { get; set; }
     }
 
     public sealed class MeshFilter : Component
@@ -171,12 +158,6 @@ namespace UnityEngine
             m_Block.CopyFrom(properties.m_Props);
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            if (m_Block != null) dest.m_Props.CopyFrom(m_Block);
-            else dest.Clear();
-        }
-
         internal virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
 
         // World-space box around the mesh's local bounds, as Unity's Renderer.bounds.
@@ -222,8 +203,6 @@ namespace UnityEngine
         float m_Aspect = -1f;
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
 
         public float aspect
         {
@@ -251,13 +230,9 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public Color color { get; set; } = Color.white;
     }
 }

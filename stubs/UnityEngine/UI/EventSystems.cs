@@ -20,9 +20,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        public bool used { get; private set; }
-        public virtual void Use() => used = true;
-        public virtual void Reset() => used = false;
     }
 
     public class BaseEventData : AbstractEventData
@@ -33,19 +30,6 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-        public BaseInputModule currentInputModule => eventSystem != null ? eventSystem.currentInputModule : null;
-        public GameObject selectedObject
-        {
-            get => eventSystem != null ? eventSystem.currentSelectedGameObject : null;
-            set => eventSystem?.SetSelectedGameObject(value, this);
-        }
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -76,8 +60,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject => m_Selected ? m_Selected : null;
-        public bool sendNavigationEvents { get; set; } = true;
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
         public bool alreadySelecting { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
@@ -104,10 +86,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected EventSystem eventSystem => GetComponent<EventSystem>();
-        public virtual void Process()
-        {
-        }
     }
 
     public class StandaloneInputModule : BaseInputModule
@@ -142,13 +120,8 @@ namespace UnityEngine.EventSystems
                 if (e.eventID == id) e.callback?.Invoke(eventData);
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
         public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
         public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
-        public virtual void OnMove(AxisEventData eventData) => Execute(EventTriggerType.Move, eventData);
         public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
-        public virtual void OnCancel(BaseEventData eventData) => Execute(EventTriggerType.Cancel, eventData);
     }
 }

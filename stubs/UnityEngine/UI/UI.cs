@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI (Unity UI): Graphic, Text, Image, RawImage, Selectable, Button, Toggle, ToggleGroup, Shadow,
-// Outline; and UnityEngine's Canvas, CanvasGroup. Values are kept, nothing is drawn or laid out.
+// Outline. Values are kept, nothing is drawn or laid out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,18 +8,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public sealed class Canvas : Behaviour
-    {
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-    }
 }
 
 namespace UnityEngine.UI
@@ -28,16 +16,13 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
 
         // Unity UI objects carry a RectTransform; one is put in place of a plain Transform on first use.
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
-        public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Text : MaskableGraphic
@@ -51,10 +36,6 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        float m_FillAmount = 1f;
-
-        public Sprite sprite { get; set; }
-        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
     public class RawImage : MaskableGraphic
@@ -66,15 +47,8 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
 
         public virtual bool IsInteractable() => interactable && isActiveAndEnabled;
-
-        public virtual void Select()
-        {
-            EventSystem es = EventSystem.current;
-            if (es != null && !es.alreadySelecting) es.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable
@@ -93,7 +67,6 @@ namespace UnityEngine.UI
             if (IsActive() && IsInteractable()) m_OnClick.Invoke();
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
@@ -131,9 +104,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData) => isOn = !isOn;
-        public virtual void OnSubmit(BaseEventData eventData) => isOn = !isOn;
     }
 
     public class ToggleGroup : UIBehaviour
@@ -143,7 +113,6 @@ namespace UnityEngine.UI
         IEnumerable<Toggle> Members() => FindObjectsOfType<Toggle>(true).Where(t => t.group == this);
 
         public IEnumerable<Toggle> ActiveToggles() => Members().Where(t => t.isOn);
-        public bool AnyTogglesOn() => ActiveToggles().Any();
 
         public void NotifyToggleOn(Toggle toggle)
         {
@@ -156,26 +125,16 @@ namespace UnityEngine.UI
                     allowSwitchOff = allow;
                 }
         }
-
-        public void SetAllTogglesOff()
-        {
-            bool allow = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in Members()) t.isOn = false;
-            allowSwitchOff = allow;
-        }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        public Graphic graphic => GetComponent<Graphic>();
     }
 
     public class Shadow : BaseMeshEffect
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public class Outline : Shadow
