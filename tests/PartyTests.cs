@@ -240,5 +240,16 @@ namespace Tests
             Run("tap 0 Menu_Right", "tap 0 Menu_Submit", "wait 2");
             Assert.Equal("Deathmatch_2", Scene);
         }
+
+        [Fact]
+        public void EasterPeriodIsTheWeekEitherSideOfTheTablesEasterDay()
+        {
+            var days = typeof(Easter).GetMethod("CalculateDaysUntilEaster", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            int Days(int y, int m, int d) => (int)days.Invoke(null, new object[] { new System.DateTime(y, m, d) });
+            Assert.Equal(7, Days(2027, 3, 21)); // Easter 2027 is 28 March
+            Assert.Equal(7, Days(2027, 4, 4));
+            Assert.Equal(8, Days(2027, 4, 5));
+            Assert.Equal(int.MaxValue, Days(2040, 4, 1)); // past the table: never
+        }
     }
 }
