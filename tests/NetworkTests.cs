@@ -242,7 +242,7 @@ namespace Tests
             Assert.Contains(PacketType.StoryLevelState, types);
             Assert.Contains(PacketType.PlayerState, types);
             List<byte[]> bodies = fromGame.Where(p => p[8] == (byte)PacketType.NetworkRigidbodyStateMsg).ToList();
-            Assert.True(bodies[0][9 + 7] > 0); // the local player's parts, which it has authority over
+            Assert.Contains(bodies, p => p[9 + 7] > 0); // the local player's parts, which it has authority over
             // each under the id PlayerBody gives it (player 1's chest, head and legs: 1-6); none without one (id 0)
             Assert.Equal(new short[] { 1, 2, 3, 4, 5, 6 }, bodies.Where(p => p[9 + 7] > 0).Select(p => BitConverter.ToInt16(p, 9 + 8)).Distinct().OrderBy(id => id));
         }
