@@ -1,7 +1,5 @@
 // Online play between two host processes over the Steam stand-in (see README): the NetworkManager prefab's settings and
-// the ping readout, and the wall clock for a process given a Steam id (SBM_STEAM_ID), which plays with another process.
-using System;
-using System.Runtime.CompilerServices;
+// the ping readout.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,9 +7,6 @@ namespace Host
 {
     public static partial class Scenes
     {
-        [ModuleInitializer]
-        internal static void KeepToWallClock() => Engine.RealTime = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SBM_STEAM_ID"));
-
         static partial void BuildNetwork(GameObject network, GameObject ui)
         {
             // The prefab's interpolation rates toward received states, per second (its values are not here: a guess).

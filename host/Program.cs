@@ -17,6 +17,8 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            // A process given a Steam id (SBM_STEAM_ID) plays with another process: both keep to the wall clock.
+            Engine.RealTime = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SBM_STEAM_ID"));
             Start();
             TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
             string line;

@@ -39,7 +39,6 @@ namespace Tests
             friend.Networking.OnP2PData = (id, data, length, channel) => fromGame.Add(data.Take(length).ToArray());
             Steam(GameId, "Player", FriendId + ":Friend:" + friend.Port);
             Program.Start();
-            Engine.RealTime = false;
             Run("wait 5");
             return NetworkManager.Instance;
         }

@@ -36,7 +36,6 @@ namespace Tests
         /// Puts a player onto the kill zone.
         void Kill(int playerIndex) => Run("put Player " + playerIndex + " 0 -10 0", "wait 0.1");
 
-        static string Scene => SceneManager.GetActiveScene().name;
 
         static string Lives(int playerIndex) => Scenes.Get<Text[]>(UIScreenDeathmatch.Instance, "Texts_PlayerLives")[playerIndex - 1].text;
 

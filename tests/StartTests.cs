@@ -24,6 +24,8 @@ namespace Tests
                 typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
 
+        protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
         protected void Run(params string[] lines)
         {
             foreach (string line in lines) Program.Execute(line);
@@ -42,14 +44,14 @@ namespace Tests
         public void LogoFadesThenMenuComesUpOnceWithTitleScreenFilesAndTheme()
         {
             Program.Start();
-            Assert.Equal("Logo", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("Logo", Scene);
             var logo = UnityEngine.Object.FindObjectOfType<UnityEngine.UI.Image>();
             Run("wait 1.5");
             Assert.Equal(1f, logo.color.a, 3);
             Run("wait 1.3");
             Assert.InRange(logo.color.a, 0.01f, 0.5f);
             Run("wait 1.2");
-            Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("Menu", Scene);
             Assert.True(File.Exists(Path.Combine(DataPath, "SBM_Settings.set")));
             Assert.True(File.Exists(Path.Combine(DataPath, "SBM_SaveData.sav")));
             Assert.Contains("[screen] Screen_Start", Program.Screen());

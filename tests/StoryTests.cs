@@ -31,7 +31,6 @@ namespace Tests
         }
 
         static T Get<T>(object o, string field) => Scenes.Get<T>(o, field);
-        static string Scene => SceneManager.GetActiveScene().name;
         static GameManagerStory Game => GameManagerStory.Instance;
         static UIScreenStoryMode Hud => UIScreenStoryMode.Instance;
         static UIScreenStoryWorldSelect Select => UIScreenStoryWorldSelect.Instance;
