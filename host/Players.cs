@@ -285,6 +285,7 @@ namespace Host
             go.AddComponent<Camera>();
             var camera = go.AddComponent<TrackingCamera>();
             Set(camera, "FastestTargetSpeedVsSmoothDampTime", new AnimationCurve(new Keyframe(0f, .3f), new Keyframe(20f, .1f)));
+            go.AddComponent<ScreenshotCamera>();
             return camera;
         }
     }

@@ -19,21 +19,33 @@ namespace Host
         {
             // A process given a Steam id (SBM_STEAM_ID) plays with another process: both keep to the wall clock.
             Engine.RealTime = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SBM_STEAM_ID"));
-            Start();
-            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            // --editor: runs as in the Unity editor (its editor-only tools); --scene NAME: starts in that scene.
+            var rest = new List<string>(args);
+            if (rest.Remove("--editor"))
+            {
+                Application.isEditor = true;
+                Application.platform = RuntimePlatform.WindowsEditor;
+            }
+            int scene = rest.IndexOf("--scene");
+            Start(scene >= 0 ? rest[scene + 1] : null);
+            if (scene >= 0) rest.RemoveRange(scene, 2);
+            TextReader input = rest.Count > 0 ? new StreamReader(rest[0]) : Console.In;
             string line;
             while (!Application.QuitRequested && (line = input.ReadLine()) != null)
                 if (!Execute(line)) break;
             return 0;
         }
 
-        /// Sets the build list and the scene builder, and loads the first scene.
-        public static void Start()
+        /// Sets the build list and the scene builder, and loads the first scene (or the one named). In the editor the
+        /// managers' prefabs are there too, for a level scene started directly.
+        public static void Start(string scene = null)
         {
             SceneManager.BuildList = Scenes.BuildList;
             SceneManager.SceneBuilder = Scenes.Build;
             Scenes.Prefabs();
-            SceneManager.LoadScene(0);
+            if (Application.isEditor) Scenes.RegisterManagerPrefabs();
+            if (scene == null) SceneManager.LoadScene(0);
+            else SceneManager.LoadScene(scene);
             Engine.Step();
         }
 
@@ -57,9 +69,20 @@ namespace Host
                     break;
                 case "key":
                     var key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
-                    Input.SetKey(key, true);
+                    Input.SetKey(key, w.Length < 3 || w[2] == "down");
                     Engine.Step();
+                    if (w.Length > 2) break;
                     Input.SetKey(key, false);
+                    Engine.Step();
+                    break;
+                case "mouse":
+                    Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(Float(w[1]), Float(w[2]), 0f));
+                    Engine.Step();
+                    break;
+                case "click":
+                    var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == string.Join(" ", w.Skip(1)));
+                    if (button == null) { Console.WriteLine("no button " + string.Join(" ", w.Skip(1))); break; }
+                    button.onClick.Invoke();
                     Engine.Step();
                     break;
                 case "joystick": Console.WriteLine("joystick " + Rewired.ReInput.AddJoystick(string.Join(" ", w.Skip(1))).id); Engine.Step(); break;
@@ -130,8 +153,10 @@ namespace Host
             GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
             if (go == null) return "no object " + name;
             var rb = go.GetComponent<Rigidbody>();
+            var held = go.transform.Cast<Transform>().Select(c => c.name + (c.localEulerAngles == Vector3.zero ? "" : " " + c.localEulerAngles));
             return string.Format(CultureInfo.InvariantCulture, "{0} at {1} velocity {2} {3}", name, go.transform.position,
-                rb != null ? rb.velocity : Vector3.zero, go.activeInHierarchy ? "active" : "inactive");
+                rb != null ? rb.velocity : Vector3.zero, go.activeInHierarchy ? "active" : "inactive")
+                + (go.transform.childCount > 0 ? "\n  holds: " + string.Join(", ", held) : "");
         }
 
     }

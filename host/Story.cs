@@ -103,16 +103,6 @@ namespace Host
                 buttons[i].ButtonDown = i < 5 ? buttons[i + 5] : null;
             }
 
-            // The 3D world models, 5 units apart, and their camera.
-            var models = Obj("UIWorldModels");
-            for (int w = 1; w <= 5; w++)
-                Obj("WorldModel_" + w, models.transform).transform.localPosition = new Vector3((w - 1) * 5f, 0f, 0f);
-            models.AddComponent<UIWorldModels>();
-            Obj("WorldModelCamera").AddComponent<Camera>().gameObject.AddComponent<WorldModelCamera>();
-            var hole = Obj("Wormhole");
-            hole.transform.position = new Vector3(0f, 1f, 25f);
-            BuildWormhole(hole);
-
             // The story level HUD, pause and level-complete panels.
             var story = ui.GetComponentInChildren<UIScreenStoryMode>(true);
             Bars(Get<UIBars>(story, "UI_Bars"));
@@ -140,6 +130,19 @@ namespace Host
             restart.Button_Up = lcMenu.Button_Up = next;
             restart.Button_Right = lcMenu;
             lcMenu.Button_Left = restart;
+        }
+
+        /// The Menu scene's part of world select: the 3D world models, 5 units apart, their camera and the wormhole.
+        static void BuildWorldModels()
+        {
+            var models = Obj("UIWorldModels");
+            for (int w = 1; w <= 5; w++)
+                Obj("WorldModel_" + w, models.transform).transform.localPosition = new Vector3((w - 1) * 5f, 0f, 0f);
+            models.AddComponent<UIWorldModels>();
+            Obj("WorldModelCamera").AddComponent<Camera>().gameObject.AddComponent<WorldModelCamera>();
+            var hole = Obj("Wormhole");
+            hole.transform.position = new Vector3(0f, 1f, 25f);
+            BuildWormhole(hole);
         }
 
         /// The colour lerpers of a UIBars' two scrolling bars.

@@ -20,6 +20,7 @@ namespace Tests
             Engine.Reset();
             Rewired.ReInput.Reset();
             UnityEngine.Random.InitState(0);
+            Player.PlayerCount = 1;
             foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
                 typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }

@@ -105,7 +105,41 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        public static void CaptureScreenshot(string filename, int superSize = 1) => Debug.Log($"Screenshot: {filename}");
+        // Nothing is rendered here: the PNG is blank (black), Screen's size times superSize.
+        public static void CaptureScreenshot(string filename, int superSize = 1)
+        {
+            int width = Screen.width * Math.Max(1, superSize), height = Screen.height * Math.Max(1, superSize);
+            using var file = File.Create(filename);
+            file.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            var header = new byte[13];
+            BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(width)).CopyTo(header, 0);
+            BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(height)).CopyTo(header, 4);
+            header[8] = 8; // 8 bits a channel, RGB
+            header[9] = 2;
+            Chunk(file, "IHDR", header);
+            var data = new MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(data, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + width * 3]; // filter byte 0, then the pixels
+                for (int y = 0; y < height; y++) z.Write(row);
+            }
+            Chunk(file, "IDAT", data.ToArray());
+            Chunk(file, "IEND", Array.Empty<byte>());
+        }
+
+        static void Chunk(Stream file, string type, byte[] data)
+        {
+            byte[] body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in body)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
+            }
+            file.Write(BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(data.Length)));
+            file.Write(body);
+            file.Write(BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(~crc)));
+        }
     }
 
     public static class Cursor

@@ -45,6 +45,13 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => Key(key)?.upFrame == Time.frameCount;
         public static bool anyKeyDown => s_Keys.Values.Any(s => s.downFrame == Time.frameCount);
 
+        // The pointer in screen pixels (0, 0 bottom left); the host sets it. The buttons are the keys Mouse0 + button.
+        public static Vector3 mousePosition { get; set; }
+
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+
         static State Button(string buttonName) => s_Buttons.TryGetValue(buttonName, out State s) ? s
             : throw new ArgumentException("Input Button " + buttonName + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
 

@@ -228,6 +228,21 @@ namespace UnityEngine
             float y = local.y / (local.z * tanHalf);
             return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, local.z);
         }
+
+        // Screen pixels: the viewport point scaled by the screen's size; z stays the distance in front of the camera.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            float tanHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float x = (position.x / Screen.width * 2f - 1f) * position.z * tanHalf * aspect;
+            float y = (position.y / Screen.height * 2f - 1f) * position.z * tanHalf;
+            return transform.position + transform.rotation * new Vector3(x, y, position.z);
+        }
     }
 
     public class Light : Behaviour

@@ -15,5 +15,7 @@ public class LevelEditorToolboxButton : MonoBehaviour
 
     public void OnClick()
     {
+        FindObjectOfType<LevelEditor>().SelectedBlockType = BlockType;
+        FindObjectOfType<LevelEditorUI>().SetSelectedIcon(BlockType);
     }
 }

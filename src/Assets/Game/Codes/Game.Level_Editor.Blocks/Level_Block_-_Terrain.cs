@@ -99,27 +99,27 @@ public class LevelBlockTerrain : LevelBlock
         {
             if (side == LevelBlock_SideType.Front)
             {
-                Destroy(FaceFront.gameObject);
+                if (FaceFront != null) Destroy(FaceFront.gameObject);
             }
             else if (side == LevelBlock_SideType.Back)
             {
-                Destroy(FaceBack.gameObject);
+                if (FaceBack != null) Destroy(FaceBack.gameObject);
             }
             else if (side == LevelBlock_SideType.Left)
             {
-                Destroy(FaceLeft.gameObject);
+                if (FaceLeft != null) Destroy(FaceLeft.gameObject);
             }
             else if (side == LevelBlock_SideType.Right)
             {
-                Destroy(FaceRight.gameObject);
+                if (FaceRight != null) Destroy(FaceRight.gameObject);
             }
             else if (side == LevelBlock_SideType.Above)
             {
-                Destroy(FaceTop.gameObject);
+                if (FaceTop != null) Destroy(FaceTop.gameObject);
             }
             else if (side == LevelBlock_SideType.Below)
             {
-                Destroy(FaceBottom.gameObject);
+                if (FaceBottom != null) Destroy(FaceBottom.gameObject);
             }
         }
     }
