@@ -75,6 +75,8 @@ namespace Tests
             Assert.False(killZone.enabled);
             foreach (PlayerSpawnFlag flag in Object.FindObjectsOfType<PlayerSpawnFlag>())
                 Assert.Equal(flag.transform.position.x, Player.GetByIndex(flag.PlayerIndex).transform.position.x, 3);
+            Run("put Player 1 6 6 0", "key R"); // R respawns the players at their flags
+            Assert.Equal(PlayerSpawnFlag.GetSpawnFlagByPlayerIndex(1).transform.position.x, Player.GetByIndex(1).transform.position.x, 3);
             Run("key T");
             Assert.StartsWith("Tab - Test level", text.text);
             Assert.True(killZone.enabled);
