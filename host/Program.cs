@@ -80,8 +80,9 @@ namespace Host
                     Engine.Step();
                     break;
                 case "click":
-                    var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == string.Join(" ", w.Skip(1)));
-                    if (button == null) { Console.WriteLine("no button " + string.Join(" ", w.Skip(1))); break; }
+                    string buttonName = string.Join(" ", w.Skip(1));
+                    var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == buttonName);
+                    if (button == null) { Console.WriteLine("no button " + buttonName); break; }
                     button.onClick.Invoke();
                     Engine.Step();
                     break;

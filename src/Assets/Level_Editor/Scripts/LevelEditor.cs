@@ -114,11 +114,11 @@ public class LevelEditor : MonoBehaviour
 
         LevelBlock_SideType[] sides = { LevelBlock_SideType.Left, LevelBlock_SideType.Right, LevelBlock_SideType.Above, LevelBlock_SideType.Below };
         LevelBlock_SideType[] facingSides = { LevelBlock_SideType.Right, LevelBlock_SideType.Left, LevelBlock_SideType.Below, LevelBlock_SideType.Above };
-        for (int i = 0; i < sides.Length; i++)
+        // Only terrain hides its neighbours' faces
+        for (int i = 0; i < sides.Length && block is LevelBlockTerrain; i++)
         {
-            // Only terrain hides its neighbours' faces
             LevelBlockTerrain neighbour = block.GetAdjacentBlock(sides[i]) as LevelBlockTerrain;
-            if (neighbour != null && block is LevelBlockTerrain)
+            if (neighbour != null)
                 neighbour.SetFace(facingSides[i], true);
         }
         foreach (LevelBlock neighbour in block.GetAdjacentBlocks())
