@@ -117,6 +117,7 @@ namespace Host
             for (int i = 0; i < 4; i++) Set(legs, hingeFields[i], hinges[i]);
             foreach (string clip in new[] { "SE_JumpSuccess", "SE_JumpFail", "SE_LegBreak" }) Set(legs, clip, new AudioClip(clip, .3f));
             root.AddComponent<PlayerInputHandler>();
+            root.AddComponent<PlayerReplayRecorder>(); // editor-only: it removes itself elsewhere
             head.AddComponent<PlayerHead>();
             Set(Add<CameraTarget>(cameraTarget), "TrackedRigidbody", chest);
             return root;

@@ -37,13 +37,17 @@ namespace Host
         }
 
         /// Sets the build list and the scene builder, and loads the first scene (or the one named). In the editor the
-        /// managers' prefabs are there too, for a level scene started directly.
+        /// managers' prefabs are there too, for a level scene started directly, and the project's replays folder.
         public static void Start(string scene = null)
         {
             SceneManager.BuildList = Scenes.BuildList;
             SceneManager.SceneBuilder = Scenes.Build;
             Scenes.Prefabs();
-            if (Application.isEditor) Scenes.RegisterManagerPrefabs();
+            if (Application.isEditor)
+            {
+                Scenes.RegisterManagerPrefabs();
+                Directory.CreateDirectory(Path.GetDirectoryName(Scenes.ReplayPath(0)));
+            }
             if (scene == null) SceneManager.LoadScene(0);
             else SceneManager.LoadScene(scene);
             Engine.Step();

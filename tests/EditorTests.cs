@@ -47,6 +47,8 @@ namespace Tests
             Assert.Equal(Of("CornerRightUp(Clone)"), Holds("TerrainCorner 2 0"));
             Run("key R");
             Assert.Equal(Of("CornerRightDown(Clone)", "TopMeshRight(Clone)"), Holds("TerrainCorner 2 0"));
+            Run("mouse 2 0", "key Mouse1"); // the corner took no face away, so its delete gives none back
+            Assert.Equal(2, Holds("Terrain 1 0").Split(Right).Length); // one right face
             Run("click Button_Spikes");
             Place(5, 3);
             Run("key R");

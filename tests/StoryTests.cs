@@ -208,13 +208,11 @@ namespace Tests
             string cwd = Environment.CurrentDirectory;
             try
             {
-                Directory.CreateDirectory(Path.Combine(DataPath, "Assets/Resources/Replays"));
+                Directory.CreateDirectory(DataPath);
                 Environment.CurrentDirectory = DataPath;
                 Application.isEditor = true;
                 Application.platform = RuntimePlatform.WindowsEditor;
                 Level(1);
-                Player p = Player.GetByIndex(1);
-                p.gameObject.AddComponent<PlayerReplayRecorder>();
                 Run("wait 0.1", "key Alpha1", "tap 0 Jump", "put Carrot 12 1 0", "wait 3", "put Player 1 6 1 0", "wait 3", "put Player 1 12 1 0", "wait 6");
                 Assert.False(SaveLoad.BadgeIsUnlocked(1, BadgeType.TimeAttack));
                 byte[] replay = File.ReadAllBytes(Scenes.ReplayPath(1));

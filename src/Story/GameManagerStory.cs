@@ -28,8 +28,8 @@ public class GameManagerStory : GameManager{
 
 
 	protected override void Awake(){
-		base.Awake();
 		Instance = this;
+		base.Awake();
 		
 		//Figure out what the current level index and world index are for this level based on the sceneName
 		try{

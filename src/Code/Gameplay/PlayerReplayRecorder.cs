@@ -38,13 +38,9 @@ public class PlayerReplayRecorder : MonoBehaviour, IWorldResettable
 		if (!Application.isEditor || GameManagerStory.Instance == null)
 		{
 			DestroyImmediate(this);
+			return;
 		}
 
-		WorldResetHandler.RegisterWorldResettable(this);
-	}
-
-	private void Start()
-	{
 		player = GetComponent<Player>();
 
 		TR_Ears = player.bp_ears.gameObject.AddComponent<TransformRecorder>();
@@ -61,6 +57,11 @@ public class PlayerReplayRecorder : MonoBehaviour, IWorldResettable
 		TR_Shin_R = player.bp_shin_R.gameObject.AddComponent<TransformRecorder>();
 		TR_Shin_L = player.bp_shin_L.gameObject.AddComponent<TransformRecorder>();
 
+		WorldResetHandler.RegisterWorldResettable(this);
+	}
+
+	private void Start()
+	{
 		GameManagerStory.Instance.OnTimerStarted += () =>
 		{
 			if (RecordingEnabled)

@@ -100,7 +100,7 @@ public class LevelEditor : MonoBehaviour
     {
         LevelBlock block = Instantiate(BlockPrefabs[(int)blockType], cell, rotation);
         block.Coordinate = cell;
-        block.name = blockType + " " + cell.x + " " + cell.y;
+        block.name = blockType + " " + Mathf.RoundToInt(cell.x) + " " + Mathf.RoundToInt(cell.y);
         block.OnPlaced();
     }
 
@@ -114,8 +114,8 @@ public class LevelEditor : MonoBehaviour
 
         LevelBlock_SideType[] sides = { LevelBlock_SideType.Left, LevelBlock_SideType.Right, LevelBlock_SideType.Above, LevelBlock_SideType.Below };
         LevelBlock_SideType[] facingSides = { LevelBlock_SideType.Right, LevelBlock_SideType.Left, LevelBlock_SideType.Below, LevelBlock_SideType.Above };
-        // Only terrain hides its neighbours' faces
-        for (int i = 0; i < sides.Length && block is LevelBlockTerrain; i++)
+        // Only terrain hides its neighbours' faces (a corner never took them away)
+        for (int i = 0; i < sides.Length && block is LevelBlockTerrain && !(block is LevelBlockTerrainCorner); i++)
         {
             LevelBlockTerrain neighbour = block.GetAdjacentBlock(sides[i]) as LevelBlockTerrain;
             if (neighbour != null)
