@@ -107,7 +107,7 @@ namespace Host
                 Set(carrotGrab, "Basket_" + side, counter);
             }
             for (int i = 0; i < 4; i++)
-                PartyCarrot(Obj("Carrot_" + (i + 1))).transform.position = new Vector3(-3f + 2f * i, 2.5f, 0f);
+                At(PartyCarrot(Obj("Carrot_" + (i + 1))), -3f + 2f * i, 2.5f).AddComponent<ResettableTransform>();
             var spawner = Obj("CarrotSpawner");
             spawner.transform.position = new Vector3(0f, 5f, 0f);
             var carrotSpawner = spawner.AddComponent<CarrotSpawner>();

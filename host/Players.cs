@@ -119,6 +119,10 @@ namespace Host
             root.AddComponent<PlayerInputHandler>();
             root.AddComponent<PlayerReplayRecorder>(); // editor-only: it removes itself elsewhere
             head.AddComponent<PlayerHead>();
+            var playerEars = Add<PlayerEars>(root); // the ears swing back with the body's spin
+            Set(playerEars, "CenterRigidBody", chest);
+            Set(playerEars, "Ears", ears.transform);
+            Set(playerEars, "AngVelVsEarAngle", new AnimationCurve(new Keyframe(-20f, -60f), new Keyframe(20f, 60f)));
             Set(Add<CameraTarget>(cameraTarget), "TrackedRigidbody", chest);
             return root;
         }

@@ -33,6 +33,7 @@ namespace Host
             string line;
             while (!Application.QuitRequested && (line = input.ReadLine()) != null)
                 if (!Execute(line)) break;
+            Engine.DestroyAll(); // quitting: the objects' OnDestroy runs (the network manager tells the other side)
             return 0;
         }
 
@@ -91,9 +92,16 @@ namespace Host
                     Engine.Step();
                     break;
                 case "joystick": Console.WriteLine("joystick " + Rewired.ReInput.AddJoystick(string.Join(" ", w.Skip(1))).id); Engine.Step(); break;
+                case "unplug":
+                    var unplugged = Joystick(w[1]);
+                    if (unplugged == null) break;
+                    Rewired.ReInput.RemoveJoystick(unplugged);
+                    Console.WriteLine("joystick " + w[1] + " unplugged");
+                    Engine.Step();
+                    break;
                 case "jtap":
-                    var pad = Rewired.ReInput.controllers.GetJoystick(int.Parse(w[1]));
-                    if (pad == null) { Console.WriteLine("no joystick " + w[1]); break; }
+                    var pad = Joystick(w[1]);
+                    if (pad == null) break;
                     pad.SetButton(int.Parse(w[2]), true);
                     Engine.Step();
                     pad.SetButton(int.Parse(w[2]), false);
@@ -116,6 +124,13 @@ namespace Host
         }
 
         static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        static Rewired.Joystick Joystick(string id)
+        {
+            var pad = Rewired.ReInput.controllers.GetJoystick(int.Parse(id));
+            if (pad == null) Console.WriteLine("no joystick " + id);
+            return pad;
+        }
 
         /// The plain stand-in for the renderer: each active screen with its visible texts in hierarchy order ("name: text",
         /// or a line per panel or row of [buttons], ">" before the selected one), then the other texts and the screen fade.

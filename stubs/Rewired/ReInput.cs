@@ -73,7 +73,15 @@ namespace Rewired
             return joystick;
         }
 
-        // Host: unplug a joystick.
+        // Host: unplug a joystick. Its player loses it, between the pre-disconnect and disconnected events.
+        public static void RemoveJoystick(Joystick joystick)
+        {
+            var args = new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick);
+            ControllerPreDisconnectEvent?.Invoke(args);
+            foreach (Player player in players.AllPlayers) player.controllers.RemoveController(joystick);
+            controllers.joysticks.Remove(joystick);
+            ControllerDisconnectedEvent?.Invoke(args);
+        }
 
         // A change fed between frames (at Time.frameCount == n) is "down/up this frame" during the next frame, n.
         internal static bool IsEdge(int frame) => frame == Time.frameCount;

@@ -98,9 +98,7 @@ namespace UnityEngine
             s_Building = 0;
             RealTime = false;
             s_Deferred.Clear();
-            // again for objects made while destroying (e.g. MEC's runner, by a coroutine started in OnDestroy)
-            for (int pass = 0; pass < 4 && s_Objects.Count > 0; pass++)
-                foreach (GameObject g in s_Objects.Where(g => g.m_Transform.m_Parent == null).ToArray()) Object.DestroyImmediate(g);
+            DestroyAll();
             s_Objects.Clear();
             s_PendingDestroy.Clear();
             Coroutine.Reset();
@@ -182,6 +180,14 @@ namespace UnityEngine
             foreach (GameObject g in root.SelfAndDescendants())
                 if (g.activeInHierarchy)
                     foreach (Component c in g.m_Components.ToArray()) Wake(c);
+        }
+
+        /// The application quits: every object goes, as Unity destroys them (their OnDisable and OnDestroy run).
+        public static void DestroyAll()
+        {
+            // again for objects made while destroying (e.g. MEC's runner, by a coroutine started in OnDestroy)
+            for (int pass = 0; pass < 4 && s_Objects.Count > 0; pass++)
+                foreach (GameObject g in s_Objects.Where(g => g.m_Transform.m_Parent == null).ToArray()) Object.DestroyImmediate(g);
         }
 
         internal static void Deactivate(GameObject root)
