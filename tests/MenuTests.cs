@@ -202,6 +202,41 @@ namespace Tests
         }
 
         [Fact]
+        public void UnpluggingTheJoystickMovesTheSelectionFromItsBindingsToTheKeyboard()
+        {
+            Program.Start();
+            ToMainMenu();
+            OpenSettings(false);
+            Run("joystick Pad", "tap 0 Menu_Down", "tap 0 Menu_Right", "tap 0 Menu_Down");
+            Assert.Contains(">Jump=[A]", Program.Screen()); // the joystick's Jump binding
+            Run("unplug 0");
+            Assert.Equal(0, ReInput.players.GetPlayer(0).controllers.joystickCount);
+            Assert.Contains("Keyboard: >RollLeft=[A]", Program.Screen());
+            Assert.Contains("Assigned joystick: / None", Program.Screen());
+        }
+
+        [Fact]
+        public void MenuCloudsOrbitTheWormholeTurnsAndTheEggsShowOnlyAtEaster()
+        {
+            Program.Start();
+            Run("wait 4");
+            var clouds = UnityEngine.Object.FindObjectsOfType<OrbitAroundObject>();
+            Assert.Equal(50, clouds.Length);
+            Vector3 cloud = clouds[0].transform.position;
+            var wormhole = UnityEngine.Object.FindObjectOfType<MenuWormhole>();
+            Quaternion turn = Scenes.Get<Transform>(wormhole, "Armature").rotation;
+            Run("wait 1");
+            Assert.NotEqual(cloud, clouds[0].transform.position);
+            Assert.Equal(new Vector2(cloud.x, cloud.z).magnitude, new Vector2(clouds[0].transform.position.x, clouds[0].transform.position.z).magnitude, 3);
+            Assert.NotEqual(turn, Scenes.Get<Transform>(wormhole, "Armature").rotation);
+            Assert.True(wormhole.GetComponent<AudioSource>().isPlaying);
+            Assert.Equal("SE_WormholeAmbient", wormhole.GetComponent<AudioSource>().clip.name);
+            var eggs = UnityEngine.Object.FindObjectsOfType<EasterEgg>(true);
+            Assert.Equal(3, eggs.Length);
+            Assert.All(eggs, egg => Assert.Equal(Easter.IsEasterPeriod, egg.gameObject.activeSelf));
+        }
+
+        [Fact]
         public void QuitNoReturnsYesFadesOutAndEndsAfterThreeSeconds()
         {
             Program.Start();

@@ -218,6 +218,29 @@ namespace Tests
         }
 
         [Fact]
+        public void AnInvitationCancelledWithBackCanBeMadeAgain()
+        {
+            StartGame();
+            CoopWorldSelect();
+            Run("tap 0 Menu_Down", "tap 0 Menu_Submit", "wait 1", "tap 0 Menu_Cancel", "wait 3"); // the friend has not answered
+            Assert.Contains(">[Network Invite]", Program.Screen());
+            Run("tap 0 Menu_Down", "tap 0 Menu_Submit");
+            Pump(3f);
+            Assert.Equal(InvitationStatus.InvitionAccepted, PlayerInvitation.Status);
+        }
+
+        [Fact]
+        public void QuittingInASessionTellsTheFriendTheGameClosed()
+        {
+            Invited();
+            Pump(5f, () => InMenu());
+            fromGame.Clear();
+            Engine.DestroyAll(); // the end of the run, as the host's Main ends it
+            Pump(Engine.FrameTime);
+            Assert.Contains(PacketType.Disconnect, Received());
+        }
+
+        [Fact]
         public void ServerCommandInALevelPlaysOnlineWithTheOtherDevIdAndSendsPlayerAndBodyStates()
         {
             NetworkManager network = StartGame();

@@ -189,6 +189,12 @@ namespace Tests
             Assert.True(Player.GetByIndex(1).GetComponentInChildren<ItemWearableJetpack>().InfiniteFuel);
             Run("wait 80");
             Assert.Contains(right.Team + " team wins!", Program.Screen());
+
+            // Restart: the carrots are back at their places, and the baskets and the HUD agree on 0 : 0.
+            Run("tap 0 Menu_Left", "tap 0 Menu_Submit", "wait 1");
+            Assert.Equal(new Vector3(-3f, 2.5f, 0f), GameObject.Find("Carrot_1").transform.position);
+            Assert.Equal(0, right.CarrotCount);
+            Assert.Equal(new[] { "0", "0" }, new[] { Hud(hud, "Text_TeamScore_Left"), Hud(hud, "Text_TeamScore_Right") });
         }
 
         [Fact]

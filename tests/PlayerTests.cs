@@ -80,6 +80,7 @@ namespace Tests
             ball.gameObject.AddComponent<AddForceOnKicked>().Force = 3f;
             Run("wait 0.5", "press 0 RollRight", "wait 0.1");
             Assert.True(p1.rb_chest.angularVelocity.z < -5f);
+            Assert.InRange(p1.bp_ears.transform.localEulerAngles.y, 30f, 85f); // the ears swing back from 90 with the spin
             Run("release 0 RollRight", "press 1 Jump", "wait 0.1");
             Assert.True(p2.rb_chest.velocity.y > 6f, "kicked off the floor");
             Assert.StartsWith("V_JumpSuccess", Voice(p2).clip.name);
