@@ -177,10 +177,12 @@ namespace Host
             return c;
         }
 
-        /// Sets a GameObject field to a prefab, dropping the blank child the inspector defaults made for it.
+        /// Sets a GameObject or component field to a prefab or scene object, dropping the blank child the inspector
+        /// defaults made for it.
         static void Link(Component owner, string field, object value)
         {
-            if (Get<object>(owner, field) is GameObject blank && blank.transform.parent == owner.transform && blank.name == field)
+            var blank = Get<object>(owner, field) switch { GameObject g => g, Component c => c.gameObject, _ => null };
+            if (blank != null && blank.transform.parent == owner.transform && blank.name == field)
                 Object.DestroyImmediate(blank, true);
             Set(owner, field, value);
         }

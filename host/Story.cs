@@ -63,11 +63,8 @@ namespace Host
             invitePanel.AddComponent<UIRectLerper>();
             // The invite panel's outside parts: the world select's invite button and its players' info.
             var inviteScript = invitePanel.GetComponent<UIPanelNetworkInvite>();
-            foreach (var (field, real) in new[] { ("Button_NetworkInvite", invite.GetComponent<UIRectLerper>()), ("NetworkPlayerInfo", Get<UIRectLerper>(screen, "uiRectLerper_NetworkPlayerInfo")) })
-            {
-                Object.DestroyImmediate(Get<UIRectLerper>(inviteScript, field).gameObject, true);
-                Set(inviteScript, field, real);
-            }
+            Link(inviteScript, "Button_NetworkInvite", invite.GetComponent<UIRectLerper>());
+            Link(inviteScript, "NetworkPlayerInfo", Get<UIRectLerper>(screen, "uiRectLerper_NetworkPlayerInfo"));
             foreach (string f in new[] { "Panel_NetworkDisconnect", "Panel_NetworkDisconnectMessage" })
                 Get<UIRectLerper>(screen, f).gameObject.SetActive(false);
             invitePanel.SetActive(false);
