@@ -169,6 +169,12 @@ namespace Tests
             Send(PacketType.PingAck, new PingACK { ReturnedTimestamp = StructToBytes.ReadStructFromBytes<PingRequest>(request, 9).Timestamp, TickNumber = 1 });
             Pump(Engine.FrameTime);
             Assert.InRange(NetworkStats.Ping_Ms, 16f, 34f); // its request went out one or two frames before
+            foreach (uint tick in new uint[] { 2, 5, 6 }) // the answers to ticks 3 and 4 are lost: two of four
+            {
+                Send(PacketType.PingAck, new PingACK { ReturnedTimestamp = Time.realtimeSinceStartup, TickNumber = tick });
+                Pump(Engine.FrameTime);
+            }
+            Assert.Equal(0.5f, NetworkStats.CalculateSessionPacketLoss());
 
             InMenu(5);
             Send(PacketType.SceneState, new SceneState { TickNumber = 4, CurrentSceneIndex = 9, TargetSceneIndex = 9 }); // older: dropped
@@ -245,7 +251,7 @@ namespace Tests
         {
             NetworkManager network = StartGame();
             Run("loadLevel 1", "wait 2", "server");
-            session = (ulong)DateTime.Now.Minute;
+            session = (ulong)DateTime.Now.Minute + 1;
             Assert.Equal(FriendId, network.RemotePlayerSteamId);
             Assert.True(network.IsPlayingOnline);
             Assert.False(Physics.autoSimulation);

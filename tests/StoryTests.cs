@@ -261,6 +261,32 @@ namespace Tests
         }
 
         [Fact]
+        public void AMissingSaveFileComesBackFromItsBackupAndAnUnreadableFileAndBackupMakeANewOne()
+        {
+            Menu((1, BadgeType.Completion));
+            SaveLoad.Save(SBMFileType.SaveData); // the badge is in the .bak too
+            string file = Path.Combine(DataPath, "SBM_SaveData.sav");
+            File.Delete(file); // a save stopped between the backup and the write
+            void Restart()
+            {
+                Engine.Reset();
+                Rewired.ReInput.Reset();
+                foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
+                    typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+                ((Dictionary<string, string>)typeof(SaveLoad).GetField("SaveData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+                Program.Start();
+                Run("wait 3.5");
+            }
+            Restart();
+            Assert.True(SaveLoad.BadgeIsUnlocked(1, BadgeType.Completion));
+
+            File.WriteAllText(file, "%%% not yaml");
+            File.WriteAllText(file + ".bak", "");
+            Restart();
+            Assert.Contains("PlayerData.LastPlayedLevelCampaign: 1", File.ReadAllText(file)); // a new file with the defaults
+        }
+
+        [Fact]
         public void FifteenBadgesOpenWorldTwoWhoseLockedLevelsKeepTheLockedColour()
         {
             WorldSelect(Enumerable.Range(1, 5).SelectMany(l => new[] { (l, BadgeType.Completion), (l, BadgeType.Carrot), (l, BadgeType.TimeAttack) }).ToArray());

@@ -251,6 +251,10 @@ public static class SaveLoad
         Log("Loading data file: [CloudData]...");
 
         bool createNewDataFile = true;
+        //A backup without its data file (a save stopped between the backup and the write) is restored first.
+        if (!File.Exists(Path_SaveData) && File.Exists(Path_SaveData + ".bak"))
+            File.Move(Path_SaveData + ".bak", Path_SaveData);
+
         //Check if save file exists, and attempt to populate save dictionary
         if (File.Exists(Path_SaveData))
         {
@@ -283,7 +287,6 @@ public static class SaveLoad
                     else
                     {
                         Log("Backup load failed. Backup possibly also corrupted...");
-                        return;
                     }
                 }
             }
@@ -317,6 +320,10 @@ public static class SaveLoad
 
         bool createNewDataFile = true;
 
+        //A backup without its data file (a save stopped between the backup and the write) is restored first.
+        if (!File.Exists(Path_Settings) && File.Exists(Path_Settings + ".bak"))
+            File.Move(Path_Settings + ".bak", Path_Settings);
+
         //Check if save file exists, and attempt to populate save dictionary
         if (File.Exists(Path_Settings))
         {
@@ -349,7 +356,6 @@ public static class SaveLoad
                     else
                     {
                         Log("Backup load failed. Backup possibly also corrupted...");
-                        return;
                     }
                 }
             }

@@ -133,7 +133,7 @@ public class NetworkRigidbody : MonoBehaviour, IWorldResettable
     {
       foreach (var gMember in Group)
       {
-        gMember.Group.AddRange(Group);
+        gMember.Group.AddRangeDistinct(Group);
         gMember.Group.AddDistinct(this);
         gMember.Group.Remove(gMember);
       }
@@ -445,7 +445,7 @@ public class NetworkRigidbody : MonoBehaviour, IWorldResettable
           if (debugLogJointStateChanges)
           {
             Debug.Log("NetworkRigidbody (" + base.name + "): Changed joint[" + i + "].connectedBody at tickNumber = " + NetworkManager.Instance.LocalTickNumber
-                                                         + " (now = " + joints[i].connectedBody.name + ", prev = " + prevConnectedBody.name + ")");
+                                                         + " (now = " + joints[i].connectedBody?.name + ", prev = " + prevConnectedBody?.name + ")");
           }
         }
       }

@@ -1076,7 +1076,7 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
         if (SteamClient.SteamId == SBMConstants.SteamID_Torviza_Dev2)
             RemotePlayerSteamId = SBMConstants.SteamID_Torviza_Dev1;
 
-        SessionId = (ulong)DateTime.Now.Minute;
+        SessionId = (ulong)DateTime.Now.Minute + 1;
         TimeoutEnabled = false;
 
         if (GameManagerStory.Instance != null)

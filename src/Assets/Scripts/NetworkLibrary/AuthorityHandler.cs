@@ -78,6 +78,7 @@ public class AuthorityHandler : MonoBehaviour
     }
 
     public static AuthorityHandler Instance;
+    UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onSceneLoaded;
     void Awake()
     {
         Instance = this;
@@ -97,7 +98,7 @@ public class AuthorityHandler : MonoBehaviour
             Declarations = new List<NetworkRigidbody>();
 
             // handle new scene loading event
-            SceneManager.sceneLoaded += (Scene scene, LoadSceneMode loadSceneMode) =>
+            SceneManager.sceneLoaded += onSceneLoaded = (Scene scene, LoadSceneMode loadSceneMode) =>
             {
                 // NOTE: This is hacky spaghetti-code,
                 // consider a more rigorous resetting
@@ -108,6 +109,11 @@ public class AuthorityHandler : MonoBehaviour
                 }
             };
         }
+    }
+
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= onSceneLoaded;
     }
 
     [SerializeField] bool autoUpdateAuthority = false;
@@ -298,6 +304,7 @@ public class AuthorityHandler : MonoBehaviour
                         (serverPlayer.Dead && clientPlayer.Alive && !localPlayerAuthChain.Contains(conflict)))
                     {
                         Authorities.Remove(conflict);
+                        Declarations.Remove(conflict);
                     }
                 }
 

@@ -29,7 +29,7 @@ public static class NetworkStats
 
     public static float CalculateSessionPacketLoss()
     {
-        if (PacketsLost_Session > 0 && Pings_Session.Count > 0)
+        if (Pings_Session.Count > 0)
             return (float)PacketsLost_Session / (float)Pings_Session.Count;
         else return -1;
     }
@@ -78,7 +78,8 @@ public static class NetworkStats
             {
                 int lost = (int)(PingLogs[i].TickNumber - PingLogs[i - 1].TickNumber) - 1;
                 packetLossLocal += lost;
-                PacketsLost_Session += lost;
+                if (i == PingLogs.Count - 1)
+                    PacketsLost_Session += lost;
             }
         }
         PacketLoss_Window = (float)packetLossLocal / (float)(PingsPerSecond) * 100;
@@ -134,7 +135,6 @@ public static class NetworkStats
             if (graphManager == null && Camera.main != null)
             {
                 graphManager = Camera.main.gameObject.AddComponent<GraphManager>();
-                DrawNetworkStats = false;
             }
 
             if (graphManager != null)

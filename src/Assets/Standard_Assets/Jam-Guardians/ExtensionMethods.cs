@@ -8,63 +8,63 @@ using UnityEngine.UI;
 public static class ExtensionMethods {
 
   #region VECTOR3_SET
-  public static void SetX (this Vector3 thisVector3, float value) {
+  public static void SetX (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(value, thisVector3.y, thisVector3.z);
   }
   
-  public static void SetY (this Vector3 thisVector3, float value) {
+  public static void SetY (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(thisVector3.x, value, thisVector3.z);
   }
   
-  public static void SetZ (this Vector3 thisVector3, float value) {
+  public static void SetZ (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y, value);
   }
   #endregion
   
   #region VECTOR3_ADD
-  public static void AddX (this Vector3 thisVector3, float value) {
+  public static void AddX (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(thisVector3.x + value, thisVector3.y, thisVector3.z);
   }
   
-  public static void AddY (this Vector3 thisVector3, float value) {
+  public static void AddY (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y + value, thisVector3.z);
   }
 
-  public static void AddZ (this Vector3 thisVector3, float value) {
+  public static void AddZ (ref this Vector3 thisVector3, float value) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y, thisVector3.z + value);
   }
   #endregion
   
   #region VECTOR_MUTLIPLY
-  public static void MultiplyX (this Vector3 thisVector3, float factor) {
+  public static void MultiplyX (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x * factor, thisVector3.y, thisVector3.z);
   }
   
-  public static void MultiplyY (this Vector3 thisVector3, float factor) {
+  public static void MultiplyY (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y * factor, thisVector3.z);
   }
   
-  public static void MultiplyZ (this Vector3 thisVector3, float factor) {
+  public static void MultiplyZ (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y, thisVector3.z * factor);
   }
   #endregion
     
   #region VECTOR_DIVIDE
-  public static void DivideX (this Vector3 thisVector3, float factor) {
+  public static void DivideX (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x / factor, thisVector3.y, thisVector3.z);
   }
   
-  public static void DivideY (this Vector3 thisVector3, float factor) {
+  public static void DivideY (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y / factor, thisVector3.z);
   }
   
-  public static void DivideZ (this Vector3 thisVector3, float factor) {
+  public static void DivideZ (ref this Vector3 thisVector3, float factor) {
     thisVector3 = new Vector3(thisVector3.x, thisVector3.y, thisVector3.z / factor);
   }
   #endregion
   
   #region VECTOR3_CLAMP
-  public static void Clamp (this Vector3 thisVector3, Vector3 min, Vector3 max) {
+  public static void Clamp (ref this Vector3 thisVector3, Vector3 min, Vector3 max) {
     if(thisVector3.x > max.x) {
       thisVector3 = new Vector3(max.x, thisVector3.y, thisVector3.z);
     }
@@ -248,6 +248,9 @@ public static class ExtensionMethods {
   }
   
   public static float EndValue(this AnimationCurve curve) {
+    if(curve.keys.Length == 0)
+      return 0;
+      
     return curve.keys.Last().value;
   }
   #endregion

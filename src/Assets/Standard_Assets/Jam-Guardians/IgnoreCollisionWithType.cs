@@ -16,7 +16,7 @@ public class IgnoreCollisionWithType : MonoBehaviour {
   void OnCollisionEnter(Collision collision) {
       foreach (ContactPoint c in collision.contacts)
       {
-          if(c.otherCollider.GetComponent(ignoreType) != null)
+          if(ignoreType != null && c.otherCollider.GetComponent(ignoreType) != null)
           {
               Physics.IgnoreCollision(c.thisCollider, c.otherCollider, true);
           }

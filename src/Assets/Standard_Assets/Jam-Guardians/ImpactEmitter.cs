@@ -31,7 +31,7 @@ public class ImpactEmitter : MonoBehaviour {
       
     if(collision.relativeVelocity.magnitude >= ImpactSpeedThreshold) {
       for(int i = 0; i < EmissionPerImpact; i++) {
-        PrefabHandler.GetPrefab(Emitter, collision.contacts[0].point, Quaternion.identity);
+        PrefabHandler.GetPrefab(Emitter, collision.contacts[0].point + EmissionOffset, Quaternion.identity);
       }
     }
   }
