@@ -33,6 +33,12 @@ public class SBM_InputManager : MonoBehaviour {
 		Rewired.ReInput.ControllerDisconnectedEvent += JoystickDisconnected;
 	}
 	
+	void OnDestroy(){ //Unsubscribe, so that a destroyed manager is not called
+		Rewired.ReInput.ControllerConnectedEvent -= JoystickConnected;
+		Rewired.ReInput.ControllerPreDisconnectEvent -= JoystickPreDisconnect;
+		Rewired.ReInput.ControllerDisconnectedEvent -= JoystickDisconnected;
+	}
+	
 	public void RestoreDefaultMappings(){
 		for (int i = 0; i < 4; i++){
 			Rewired.ReInput.players.GetPlayer(i).controllers.maps.LoadDefaultMaps(Rewired.ControllerType.Keyboard);

@@ -620,7 +620,7 @@ public class UIScreenStoryWorldSelect : UIScreen
 
 					// Select World select button
 					SelectedButton = Button_WorldSelect;
-					Button_WorldSelect.IsSelected = false;
+					Button_WorldSelect.IsSelected = true;
 
 					WorldModels.EnableScalingAnimation = true;
 					SetArrowsDimmed(false);
@@ -1035,7 +1035,7 @@ public class UIScreenStoryWorldSelect : UIScreen
 				yield return Timing.WaitForOneFrame;
 			}
 
-			ragdoll.gameObject.SetActive(true);
+			ragdoll.gameObject.SetActive(false);
 		}
 
 		ragdollsLerpedIn = lerpIn;

@@ -488,7 +488,7 @@ public class UIManager : MonoBehaviour {
         }
         if (transType == TransitionType.Out)
         {
-            CurrentScreen.OnTransitionOutEnd();
+            screen.OnTransitionOutEnd();
             screen.gameObject.SetActive(false);
         }
 
@@ -551,7 +551,8 @@ public class UIManager : MonoBehaviour {
     public void FadeOutToScene(int sceneBuildIndex, bool fadeOutMusic = false, bool forceExitPause = false, bool hideGUI = false, bool playTransitionImmediately = false, bool pauseGameOnFade = false)
     {
         PrepareFadeOut(forceExitPause, hideGUI, pauseGameOnFade);
-        Timing.RunCoroutine(_FadeOutToScene(sceneBuildIndex, playTransitionImmediately));
+        Timing.KillCoroutines(ch_fadingOutToScene);
+        ch_fadingOutToScene = Timing.RunCoroutine(_FadeOutToScene(sceneBuildIndex, playTransitionImmediately));
 
         if (fadeOutMusic)
         {

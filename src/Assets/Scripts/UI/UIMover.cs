@@ -17,6 +17,8 @@ public class UIMover : MonoBehaviour {
 
     RectTransform rect;
 
+    CoroutineHandle ch_moveAnim;
+
     void Start()
     {
         rect = GetComponent<RectTransform>();
@@ -30,7 +32,12 @@ public class UIMover : MonoBehaviour {
 
     public void DoMoveAnim()
     {
-        Timing.RunCoroutine(IEnum_DoMoveAnim());
+        ch_moveAnim = Timing.RunCoroutine(IEnum_DoMoveAnim());
+    }
+
+    void OnDestroy()
+    {
+        Timing.KillCoroutines(ch_moveAnim);
     }
 
     IEnumerator<float> IEnum_DoMoveAnim()

@@ -41,6 +41,7 @@ public class MenuCloudSpawner : MonoBehaviour
         {
             Destroy( cloud );
         }
+        SpawnedClouds.Clear();
 
         for( int i = 0; i < MaxClouds; ++i )
         {

@@ -52,7 +52,7 @@ public class UI_SBMTheme_ScaleAnimator : MonoBehaviour {
 				ScaleAnim_Elapsed = 0;
 			}
 			ScaleAnim_Elapsed += Time.unscaledDeltaTime;
-			rt.localScale = new Vector2(1 + Anim_ScaleX_Amplitude * Mathf.Sin(ScaleAnim_Elapsed / Anim_Scale_Period), 1 + Anim_ScaleY_Amplitude * Mathf.Sin(ScaleAnim_Elapsed / Anim_Scale_Period));
+			rt.localScale = new Vector3(1 + Anim_ScaleX_Amplitude * Mathf.Sin(ScaleAnim_Elapsed / Anim_Scale_Period), 1 + Anim_ScaleY_Amplitude * Mathf.Sin(ScaleAnim_Elapsed / Anim_Scale_Period), 1);
 		}
 		else {
 			if (prev_DoScaleAnim != DoScaleAnim) {

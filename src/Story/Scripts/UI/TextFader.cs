@@ -23,7 +23,7 @@ public class TextFader : MonoBehaviour {
 				// For spawn fade in
 				text.color = new Color(text.color.r, text.color.g, text.color.b, 0);
 				if (!OneShot) {
-					Timing.RunCoroutine(FadeTextInAndOut(text));
+					Timing.RunCoroutine(FadeTextInAndOut(text).CancelWith(gameObject));
 				}
 			}
 		}
@@ -79,7 +79,7 @@ public class TextFader : MonoBehaviour {
 
 		// Loop with recursion
 		if (!OneShot) {
-			Timing.RunCoroutine(FadeTextInAndOut(text));
+			Timing.RunCoroutine(FadeTextInAndOut(text).CancelWith(gameObject));
 		}
 
 
@@ -88,7 +88,7 @@ public class TextFader : MonoBehaviour {
 
 	public void DoOneShotFadeInAndOut() {
 		foreach (Text text in GetComponentsInChildren<Text>()) {
-			Timing.RunCoroutine(FadeTextInAndOut(text));
+			Timing.RunCoroutine(FadeTextInAndOut(text).CancelWith(gameObject));
 		}
 	}
 

@@ -25,7 +25,8 @@ public class UIScreenSettingsControls : UIScreen
                     firstkey = key.ToString();
                 }
             }
-            firstkey = firstkey.ToLower();
+            if (!firstkey.StartsWith("Joystick")) // joystick buttons take their names below
+                return firstkey.ToLower();
 
         }
 

@@ -59,7 +59,7 @@ public class UIBars : MonoBehaviour
     private void Awake()
     {
         rt_top = UIBar_Top.GetComponent<RectTransform>();
-        rt_bottom = UIBar_Top.GetComponent<RectTransform>();
+        rt_bottom = UIBar_Bottom.GetComponent<RectTransform>();
         
         ColorLerp_Top = UIBar_Top.GetComponent<UIColorLerper>();
         ColorLerp_Bottom = UIBar_Bottom.GetComponent<UIColorLerper>();

@@ -97,6 +97,11 @@ public class UIButtonActionBinding : UIButton
         Text.text = "???";
 
         var mapCategory = ReInput.players.GetPlayer(Mathf.Clamp(PlayerIndex - 1, 0, 3)).controllers.maps.GetAllMapsInCategory("Game", controllerType).FirstOrDefault();
+        if (mapCategory == null)
+        {
+            RefreshActionElementText();
+            return;
+        }
 
         var remapThisMap = mapCategory.GetFirstElementMapWithAction(ActionName);
         
