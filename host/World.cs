@@ -442,14 +442,19 @@ namespace Host
         static void BuildPalmTree(GameObject go)
         {
             var trunk = Solid(At(Obj("Trunk", go.transform), 120f, 2f), new Vector3(0.4f, 4f, 0.4f), kinematic: true);
-            var leaf = At(Obj("PalmLeaf", trunk.transform), 121f, 4f);
-            var leafBody = Solid(leaf, new Vector3(2f, 0.2f, 0.5f));
-            leaf.AddComponent<ConfigurableJoint>().connectedBody = trunk;
-            leaf.AddComponent<NetworkRigidbody>();
-            leaf.AddComponent<AudioSource>().clip = new AudioClip("SE_LeafBreak", 1f);
-            leaf.AddComponent<RestPoseRecorder>();
-            leaf.AddComponent<PlayerGrabModifier>();
-            leaf.AddComponent<PalmTreeLeaf>().LeafIsInPlayerAxis = true;
+            // a leaf on the player's axis and one behind it
+            foreach (var (name, position, onAxis) in new[] { ("PalmLeaf", new Vector3(121f, 4f, 0f), true), ("PalmLeaf_Back", new Vector3(119f, 4f, 0.5f), false) })
+            {
+                var leaf = Obj(name, trunk.transform);
+                leaf.transform.position = position;
+                Solid(leaf, new Vector3(2f, 0.2f, 0.5f));
+                leaf.AddComponent<ConfigurableJoint>().connectedBody = trunk;
+                leaf.AddComponent<NetworkRigidbody>();
+                leaf.AddComponent<AudioSource>().clip = new AudioClip("SE_LeafBreak", 1f);
+                leaf.AddComponent<RestPoseRecorder>();
+                leaf.AddComponent<PlayerGrabModifier>();
+                leaf.AddComponent<PalmTreeLeaf>().LeafIsInPlayerAxis = onAxis;
+            }
             Set(go.AddComponent<PalmTree>(), "TrunkRigidbodies", new[] { trunk });
         }
 

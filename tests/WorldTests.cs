@@ -321,6 +321,8 @@ namespace Tests
             Assert.NotEqual(0f, Find<MinecartWheel>("MinecartWheel").transform.localEulerAngles.z);
 
             var leaf = Find<PalmTreeLeaf>("PalmLeaf");
+            var backLeaf = Find<PlayerGrabModifier>("PalmLeaf_Back"); // the tree is on the player's axis: only its leaves there can be grabbed
+            Assert.False(backLeaf.CanBeGrabbed);
             Object.Destroy(leaf.GetComponent<ConfigurableJoint>()); // past its break torque, as PhysX breaks a joint
             Run("wait 0.1");
             Assert.Null(leaf.transform.parent);
@@ -341,7 +343,22 @@ namespace Tests
             Assert.NotEqual(angle, bone.localEulerAngles.z);
             Assert.Equal(Find<Rigidbody>("Trunk").transform, leaf.transform.parent);
             Assert.NotNull(leaf.GetComponent<ConfigurableJoint>());
+            Assert.True(leaf.GetComponent<PlayerGrabModifier>().CanBeGrabbed);
+            Assert.False(backLeaf.CanBeGrabbed);
             Assert.False(particles.activeSelf);
+        }
+
+        [Fact]
+        public void MinecartOnASlopedRailIsHeldAlongTheSlope()
+        {
+            Level();
+            // a rail laid 20 degrees up to the right, high above the floor, and the cart put above it
+            var rail = Object.Instantiate(Find<MinecartRail>("MinecartRail"), new Vector3(110f, 20f, 0f), Quaternion.Euler(0f, 0f, 20f));
+            var joint = Find<ConfigurableJoint>("RailJoint");
+            Run("put Minecart 110 23.7 0", "wait 0.05");
+            Assert.Equal(ConfigurableJointMotion.Locked, joint.yMotion);
+            Assert.Equal(0.5f, Vector3.Dot(joint.connectedAnchor - rail.transform.position, rail.transform.up), 2); // the height offset, off the rail
+            Assert.Equal(rail.transform.right.y, joint.axis.y, 2);
         }
 
         [Fact]

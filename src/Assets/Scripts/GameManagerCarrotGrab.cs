@@ -165,7 +165,7 @@ public class GameManagerCarrotGrab : GameManager
         UIScreenCarrotGrab.Instance.OnRoundRestart();
 
         // Start the game when the timer reaches 0
-        Timing.RunCoroutine(_BeginRoundAfterCountdown());
+        Timing.RunCoroutine(_BeginRoundAfterCountdown().CancelWith(gameObject));
     }
 
     private void EndRound(Team winningTeam)

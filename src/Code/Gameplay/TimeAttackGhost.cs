@@ -79,7 +79,7 @@ public class TimeAttackGhost : MonoBehaviour, IWorldResettable
 	private void LoadReplayFile()
 	{
 		// Time attack ghost is only viable in locations that can be time attacked!!!
-		bool loadFailed = (GameManagerStory.Instance.LevelIndex == 0);
+		bool loadFailed = (GameManagerStory.Instance == null || GameManagerStory.Instance.LevelIndex == 0);
 
 		if (!loadFailed)
 		{
@@ -231,7 +231,7 @@ public class TimeAttackGhost : MonoBehaviour, IWorldResettable
 
 	void IWorldResettable.OnWorldReset()
 	{
-		GhostEnabled = SaveLoad.BadgeIsUnlocked(GameManagerStory.Instance.LevelIndex, BadgeType.Completion)
+		GhostEnabled = GameManagerStory.Instance != null && SaveLoad.BadgeIsUnlocked(GameManagerStory.Instance.LevelIndex, BadgeType.Completion)
 			&& SaveLoad.BadgeIsUnlocked(GameManagerStory.Instance.LevelIndex, BadgeType.Carrot)
 			&& !SaveLoad.BadgeIsUnlocked(GameManagerStory.Instance.LevelIndex, BadgeType.TimeAttack)
 			|| Debug_ForcePlay;

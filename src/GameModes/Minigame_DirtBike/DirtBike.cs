@@ -56,7 +56,7 @@ public class DirtBike : MonoBehaviour, IPlayerGrabbable, IWorldResettable, IOutO
                 {
                     foreach (var contact in wheelRear.WheelContacts)
                     {
-                        float forceMag = -engineTorque / wheelRear.Radius;
+                        float forceMag = -engineTorque / wheelRear.Radius / wheelRear.WheelContacts.Count; // the engine's force, shared by the contacts
                         swingArm.AddForceAtPosition(contact.TangentDir * forceMag, wheelRear.transform.position);
 
                         if (contact.ContactedCollider.attachedRigidbody != null)

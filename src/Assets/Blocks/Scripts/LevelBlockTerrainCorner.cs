@@ -112,12 +112,16 @@ public class LevelBlockTerrainCorner : LevelBlockTerrain
                             CornerDirection blockLeftDir = (blockLeft as LevelBlockTerrainCorner).direction;
                             if (blockLeftDir == CornerDirection.LeftUp || blockLeftDir == CornerDirection.RightUp)
                                 SetTopMesh(LevelBlockTerrain_TopMeshType.LeftCorner);
+                            else
+                                SetTopMesh(LevelBlockTerrain_TopMeshType.Middle);
                         }
                         else if (!(blockLeft is LevelBlockTerrainCorner) && blockRight is LevelBlockTerrainCorner)
                         {
                             CornerDirection blockRightDir = (blockRight as LevelBlockTerrainCorner).direction;
                             if (blockRightDir == CornerDirection.LeftUp || blockRightDir == CornerDirection.RightUp)
                                 SetTopMesh(LevelBlockTerrain_TopMeshType.RightCorner);
+                            else
+                                SetTopMesh(LevelBlockTerrain_TopMeshType.Middle);
                         }
                         else
                             SetTopMesh(LevelBlockTerrain_TopMeshType.Middle);

@@ -124,7 +124,7 @@ public class Rope : MonoBehaviour
 
         // add last segments at segment join to the spline points
         var lastSegmentTransform = ropeSegments.Last().transform;
-        ropePoints.Add(lastSegmentTransform.localPosition - SegmentHeight * lastSegmentTransform.up);
+        ropePoints.Add(lastSegmentTransform.localPosition - SegmentHeight * (lastSegmentTransform.localRotation * Vector3.up));
 
         splineMaker.anchorPoints = ropePoints.ToArray();
     }
@@ -219,7 +219,7 @@ public class Rope : MonoBehaviour
 
         // add last segments at segment join to the spline points
         var lastSegmentTransform = ropeSegments.Last().transform;
-        ropePoints.Add(lastSegmentTransform.localPosition - (SegmentHeight * lastSegmentTransform.up));
+        ropePoints.Add(lastSegmentTransform.localPosition - (SegmentHeight * (lastSegmentTransform.localRotation * Vector3.up)));
 
         // update splinemaker
         splineMaker.anchorPoints = ropePoints.ToArray();                      

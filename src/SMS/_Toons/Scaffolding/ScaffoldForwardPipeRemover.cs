@@ -37,6 +37,7 @@ public class ScaffoldForwardPipeRemover : MonoBehaviour
         var maxBounds = transform.position + halfSize;
         Debug.DrawLine(minBounds, minBounds + Vector3.up * 0.1f, Color.cyan, 3);
         Debug.DrawLine(maxBounds, maxBounds + Vector3.up * 0.1f, Color.red, 3);
+        point = transform.position + Quaternion.Inverse(transform.rotation) * (point - transform.position); // into the box's unturned frame
 
         return (point.x > minBounds.x && point.x < maxBounds.x) && (point.y > minBounds.y && point.y < maxBounds.y) && (point.z > minBounds.z && point.z < maxBounds.z);
     }

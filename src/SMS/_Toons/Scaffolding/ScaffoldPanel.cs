@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class ScaffoldPanel : MonoBehaviour
@@ -39,7 +40,7 @@ public class ScaffoldPanel : MonoBehaviour
 
                 var panelPos = panel.GetComponent<MeshRenderer>().bounds.center;                
 
-                foreach (var right in Physics.RaycastAll(panelPos, panel.transform.right, 1, LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore)) // all colliders on the default layer (no floors)
+                foreach (var right in Physics.RaycastAll(panelPos, panel.transform.right, 1, LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore).OrderBy(h => h.distance)) // all colliders on the default layer (no floors)
                 {
                     var rightPanel = right.collider.GetComponent<ScaffoldPanel>();
                     if (rightPanel != null)
@@ -59,7 +60,7 @@ public class ScaffoldPanel : MonoBehaviour
                     }
                 }
 
-                foreach (var left in Physics.RaycastAll(panelPos, -panel.transform.right, 1, LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore))
+                foreach (var left in Physics.RaycastAll(panelPos, -panel.transform.right, 1, LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore).OrderBy(h => h.distance))
                 {
                     var leftPanel = left.collider.GetComponent<ScaffoldPanel>();
 

@@ -196,7 +196,7 @@ public class Player : PlayerBody, IOutOfBoundsResponse
 
     public static Player GetByCollider(Collider collider)
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < AllPlayers.Count; i++)
         {
             if (AllPlayers[i].Colliders.Contains(collider))
             {
@@ -333,7 +333,7 @@ public class Player : PlayerBody, IOutOfBoundsResponse
             case Team.Blue:
                 return PlayersInTeam_Blue.ToArray();
             default:
-                return new[] {1, 2, 3, 4}.Except(PlayersInTeam_Blue).Except(PlayersInTeam_Red).ToArray();
+                return Enumerable.Range(1, PlayerCount).Except(PlayersInTeam_Blue).Except(PlayersInTeam_Red).ToArray();
         }
     }
     

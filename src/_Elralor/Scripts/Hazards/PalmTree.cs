@@ -61,7 +61,7 @@ public class PalmTree : MonoBehaviour, IWorldResettable
             if (ApplyWindForce)
             {
                 this.windElapsed += Time.fixedDeltaTime;
-                float windSpeed = WindForceMax * Mathf.Sin(windElapsed / WindPeriod);
+                float windSpeed = WindForceMax * Mathf.Sin(2f * Mathf.PI * windElapsed / WindPeriod);
                 this.TrunkTopRigidbody.AddForce(Vector3.right * windSpeed);
             } 
         }

@@ -130,7 +130,7 @@ public class PalmTreeLeaf : MonoBehaviour
 
         foreach (PlayerGrabModifier playerGrabModifier in playerGrabModifiers)
         {
-            playerGrabModifier.CanBeGrabbed = true;
+            playerGrabModifier.CanBeGrabbed = !treeOnPlayerAxis || LeafIsInPlayerAxis;
         }
 
         this.audioSource.Stop();

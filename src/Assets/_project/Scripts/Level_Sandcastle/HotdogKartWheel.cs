@@ -35,7 +35,7 @@ public class HotdogKartWheel : MonoBehaviour
         collider = GetComponent<MeshCollider>();
         model = GetComponentInChildren<MeshRenderer>();
 
-        radius = collider.bounds.size.x;
+        radius = collider.bounds.extents.x;
     }
 
     void FixedUpdate()

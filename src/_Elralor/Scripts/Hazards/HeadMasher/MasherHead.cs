@@ -36,7 +36,7 @@ public class MasherHead : MonoBehaviour
 
     void OnDrawGizmos()
     {
-        DebugExtension.DrawLocalCube(transform, this.squishBoundsSize, Color.cyan, squishBoundsCenter);
+        DebugExtension.DrawLocalCube(transform, this.squishBoundsSize, Color.cyan, transform.InverseTransformPoint(squishBoundsCenter));
     }
 
     #endregion

@@ -44,8 +44,8 @@ public class MinecartRail : MonoBehaviour
             CurveSample sample = spline.GetSampleAtDistance(t);
             MinecartRailPoint railPoint = new MinecartRailPoint();
             railPoint.Position = transform.TransformPoint(sample.location);
-            railPoint.Tangent = sample.tangent;
-            railPoint.Normal = sample.normal;
+            railPoint.Tangent = transform.TransformDirection(sample.tangent);
+            railPoint.Normal = transform.TransformDirection(sample.normal);
 
             this.railPoints.Add(railPoint);
         }

@@ -119,12 +119,12 @@ public class MinecartRailJoint : MonoBehaviour, IWorldResettable
         }
 
         // Ignore wheel collisions on rails
-        if (railPrevious == null && rail != null) // Get on rail
+        if (railPrevious != rail && rail != null) // Get on rail
         {
             IgnoreRailColliders(rail, wheel_L, true);
             IgnoreRailColliders(rail, wheel_R, true);
         }
-        if (railPrevious != null && rail == null) // Get off rail
+        if (railPrevious != rail && railPrevious != null) // Get off rail
         {
             IgnoreRailColliders(railPrevious, wheel_L, false);
             IgnoreRailColliders(railPrevious, wheel_R, false);
@@ -152,6 +152,11 @@ public class MinecartRailJoint : MonoBehaviour, IWorldResettable
 
     void IWorldResettable.OnWorldReset()
     {
+        if (this.railPrevious != null) // Get off rail
+        {
+            IgnoreRailColliders(railPrevious, wheel_L, false);
+            IgnoreRailColliders(railPrevious, wheel_R, false);
+        }
         this.rail = null;
         this.railPrevious = null;
         this.railJoint.yMotion = ConfigurableJointMotion.Free;

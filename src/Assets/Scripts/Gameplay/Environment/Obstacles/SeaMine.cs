@@ -153,8 +153,8 @@ public class SeaMine : MonoBehaviour, IWorldResettable {
             seaMineHead_joint.yMotion = ConfigurableJointMotion.Locked;
             seaMineHead_joint.zMotion = ConfigurableJointMotion.Locked;
             seaMineHead_joint.angularXMotion = ConfigurableJointMotion.Free;
-            seaMineHead_joint.xMotion = ConfigurableJointMotion.Locked;
-            seaMineHead_joint.xMotion = ConfigurableJointMotion.Locked;
+            seaMineHead_joint.angularYMotion = ConfigurableJointMotion.Locked;
+            seaMineHead_joint.angularZMotion = ConfigurableJointMotion.Locked;
             seaMineHead_joint.enablePreprocessing = false;
         }
 

@@ -38,7 +38,7 @@ public class SeaMineSpike : MonoBehaviour {
 
     void OnCollisionEnter(Collision collision) {
 
-        if (timeSinceEjected < EjectionTimeForKilling) {
+        if (ejected && timeSinceEjected < EjectionTimeForKilling) {
 
             foreach (ContactPoint contactPoint in collision.contacts) {
 
