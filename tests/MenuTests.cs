@@ -27,16 +27,6 @@ namespace Tests
             base.Dispose();
         }
 
-        /// A new start of the program on the same data folder.
-        void Restart()
-        {
-            Engine.Reset();
-            ReInput.Reset();
-            foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
-                typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            Program.Start();
-        }
-
         void ToMainMenu() => Run("wait 5", "tap 0 Menu_Submit", "wait 1");
 
         void Tap(string action, int times = 1)

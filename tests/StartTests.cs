@@ -17,12 +17,25 @@ namespace Tests
         protected GameTest()
         {
             Environment.SetEnvironmentVariable("SBM_DATA_PATH", DataPath);
-            Engine.Reset();
-            Rewired.ReInput.Reset();
+            ResetProgram();
             UnityEngine.Random.InitState(0);
             Player.PlayerCount = 1;
+        }
+
+        /// The engine, the input and SaveLoad's loaded flags as before the program starts.
+        protected static void ResetProgram()
+        {
+            Engine.Reset();
+            Rewired.ReInput.Reset();
             foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
                 typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        }
+
+        /// A new start of the program on the same data folder.
+        protected void Restart()
+        {
+            ResetProgram();
+            Program.Start();
         }
 
         protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;

@@ -19,9 +19,12 @@ namespace Tests
         {
             onSound = (source, clip) => sounds.Add(clip?.name);
             AudioSource.OneShotPlayed += onSound;
-            // A fresh save file: the badges of earlier tests must not stay in SaveLoad's dictionary.
-            ((Dictionary<string, string>)typeof(SaveLoad).GetField("SaveData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+            ClearSaveData();
         }
+
+        /// A fresh save file: the badges of earlier tests (or runs) must not stay in SaveLoad's dictionary.
+        static void ClearSaveData() =>
+            ((Dictionary<string, string>)typeof(SaveLoad).GetField("SaveData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 
         void IDisposable.Dispose()
         {
@@ -267,22 +270,19 @@ namespace Tests
             SaveLoad.Save(SBMFileType.SaveData); // the badge is in the .bak too
             string file = Path.Combine(DataPath, "SBM_SaveData.sav");
             File.Delete(file); // a save stopped between the backup and the write
-            void Restart()
+            void Start()
             {
-                Engine.Reset();
-                Rewired.ReInput.Reset();
-                foreach (string f in new[] { "SaveDataLoaded", "SettingsLoaded" })
-                    typeof(SaveLoad).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-                ((Dictionary<string, string>)typeof(SaveLoad).GetField("SaveData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+                ResetProgram();
+                ClearSaveData();
                 Program.Start();
                 Run("wait 3.5");
             }
-            Restart();
+            Start();
             Assert.True(SaveLoad.BadgeIsUnlocked(1, BadgeType.Completion));
 
             File.WriteAllText(file, "%%% not yaml");
             File.WriteAllText(file + ".bak", "");
-            Restart();
+            Start();
             Assert.Contains("PlayerData.LastPlayedLevelCampaign: 1", File.ReadAllText(file)); // a new file with the defaults
         }
 
