@@ -44,7 +44,7 @@ public class CameraTarget : MonoBehaviour
 	{
 		All.AddDistinct(this);
 
-		InitialOffset = transform.localPosition + Offset;
+		InitialOffset = transform.localPosition;
 	}
 
 	private void OnDestroy()

@@ -159,7 +159,7 @@ public class Impaler : MonoBehaviour, INetworkJointHandler
         for (int i = 0; i < ignoredDynamicColliders.Count; i++)
         {
             Collider col = ignoredDynamicColliders[i];
-            if (GetImpalementJoint(col.attachedRigidbody) == null)
+            if (col != null && GetImpalementJoint(col.attachedRigidbody) == null)
             {
                 IgnoreCollision(col, false);
             }

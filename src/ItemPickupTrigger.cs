@@ -56,6 +56,7 @@ public class ItemPickupTrigger : MonoBehaviour
 		do
 		{
 			elapsed += Time.deltaTime;
+			Model.transform.localScale = Vector3.one * OnPickup_ModelScaleVsTime.Evaluate(elapsed);
 			yield return float.NegativeInfinity;
 		} while(elapsed < duration);
 

@@ -185,7 +185,9 @@ public class PlayerArms : MonoBehaviour, INetworkJointHandler
         if (grabJoint != null)
         {
             Destroy(grabJoint);
+            grabJoint = null;
             Debug.Log($"Player {attachedPlayer.PlayerIndex}: Released grab");
+            InformGrabbables(false);
         }
 
         ResetArmCollisions();
@@ -272,6 +274,10 @@ public class PlayerArms : MonoBehaviour, INetworkJointHandler
         if (grabJoint != null)
             return;
 
+        // grabbing is off (e.g. magnet gloves) or the hands are cooling down after losing their grip, as in UpdateGrabbing
+        if (!GrabbingEnabled || (GrabStaminaEnabled && regrabCoolingDown))
+            return;
+
         // check if this is scrolling by while we're flinging
         foreach (ContactPoint cp in collision.contacts)
         {
@@ -283,7 +289,11 @@ public class PlayerArms : MonoBehaviour, INetworkJointHandler
                 continue;
             }
 
-            // found a contact made near the hand, grab it!
+            // found a contact made near the hand, grab it unless its modifier says it can't be grabbed
+            PlayerGrabModifier grabMod = cp.otherCollider.GetComponent<PlayerGrabModifier>();
+            if (grabMod != null && !grabMod.CanBeGrabbed)
+                continue;
+
             Vector3 contactPosition = cp.point;
             Collider grabbingCol = cp.otherCollider;
             grabJoint = attachedPlayer.rb_chest.gameObject.AddComponent<ConfigurableJoint>();

@@ -66,9 +66,9 @@ public class ScreenshotCamera : MonoBehaviour
 			}
 			else
 			{
-				transform.position += transform.forward * position.z * Time.unscaledDeltaTime;
-				transform.position += transform.right * position.x * Time.unscaledDeltaTime;
-				transform.position += transform.up * position.y * Time.unscaledDeltaTime;
+				transform.position += transform.forward * position.z * MoveSpeed * Time.unscaledDeltaTime;
+				transform.position += transform.right * position.x * MoveSpeed * Time.unscaledDeltaTime;
+				transform.position += transform.up * position.y * MoveSpeed * Time.unscaledDeltaTime;
 			}
 
 			foreach(Camera cam in cameras)
@@ -85,7 +85,7 @@ public class ScreenshotCamera : MonoBehaviour
 			} else
 				Time.timeScale = 0;
 
-			if(Input.GetKey(KeyCode.KeypadMultiply))
+			if(Input.GetKeyDown(KeyCode.KeypadMultiply))
 			{
 				string fullPath = System.IO.Directory.GetCurrentDirectory() + "/SBM_Screenshots/";
 				if(!System.IO.Directory.Exists(fullPath))

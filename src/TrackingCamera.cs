@@ -67,12 +67,17 @@ public class TrackingCamera : MonoBehaviour, IWorldResettable
 		if(CameraTarget.All.Count > 0)
 		{
 			trackingBounds = new Bounds(transform.position, Vector3.zero);
+			bool trackingBoundsStarted = false;
 			foreach(CameraTarget target in CameraTarget.All)
 			{
 				if(target.TrackingEnabled)
 				{
 					Vector3 pos = target.GetTrackingPosition();
-					trackingBounds.Encapsulate(pos);
+					if(trackingBoundsStarted)
+						trackingBounds.Encapsulate(pos);
+					else
+						trackingBounds = new Bounds(pos, Vector3.zero);
+					trackingBoundsStarted = true;
 				}
 			}
 

@@ -252,6 +252,7 @@ namespace Tests
         public void BurningToDeathOnceTheBodyIsCharred()
         {
             Room();
+            Scenes.Set(p1.flammable_head, "OverridePSMesh", null); // the flames take the head's shape
             Scenes.Set(p1.flammable_head, "debugIgniteNow", true);
             Run("wait 3");
             Assert.True(p1.Alive);
@@ -259,6 +260,10 @@ namespace Tests
             Assert.StartsWith("V_ImpaleNonLethal", Voice(p1).clip.name); // the burn screams
             Run("wait 10");
             Assert.Contains("death 1 Burning", game.Calls);
+            // The ragdoll's head takes the fire over and keeps it flaming.
+            Run("wait 2");
+            Transform head = p1.Ragdoll.flammable_head.transform;
+            Assert.Contains(head.GetComponentsInChildren<ParticleSystem>(), ps => ps.transform.parent == head && ps.particleCount > 0);
         }
 
         [Fact]
@@ -357,6 +362,19 @@ namespace Tests
             Assert.True(lookout.TrackingEnabled, "turns off after its delay");
             Run("wait 1");
             Assert.False(lookout.TrackingEnabled);
+        }
+
+        [Fact]
+        public void ACameraTargetsOffsetMovesItsPointOnce()
+        {
+            Room(1, () =>
+            {
+                var lookout = Scenes.Obj("CameraTarget", Scenes.Obj("Lookout").transform).AddComponent<CameraTarget>();
+                lookout.transform.parent.position = new Vector3(0f, 8f, 0f);
+                Scenes.Set(lookout, "Offset", new Vector3(0f, 2f, 0f));
+            });
+            Run("wait 3");
+            Assert.Equal((.73f + 10f) / 2f, TrackingCamera.Instance.transform.position.y, 1); // between the player and 8 + 2
         }
 
         [Fact]

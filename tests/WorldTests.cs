@@ -87,6 +87,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ABodyTakenOutOfTheWaterSidewaysIsNoLongerInIt()
+        {
+            Level();
+            var crate = Find<Rigidbody>("Crate");
+            Put(crate, 18f, -3f);
+            Run("wait 0.1");
+            Assert.True(Water.ColliderIsInWater(crate.GetComponent<Collider>()));
+            Put(crate, 28f, -3f); // past the water's right side (x 26)
+            Run("wait 0.1");
+            Assert.False(Water.ColliderIsInWater(crate.GetComponent<Collider>()));
+        }
+
+        [Fact]
         public void LitFlammableBurnsSpreadsSmokesAndRestartPutsItOut()
         {
             Level();
@@ -235,6 +248,22 @@ namespace Tests
             Run("tap 0 Restart");
             Assert.True(ball.GetComponent<Collider>().enabled);
             Assert.True(ball.GetComponent<PlayerGrabModifier>().CanBeGrabbed);
+        }
+
+        [Fact]
+        public void ACarrotLetGoIsLaunchedByTheSpringTrapInFull()
+        {
+            Level();
+            var carrot = Find<Carrot>("Carrot");
+            Player.SetAllFrozen(false);
+            Put(p1, -20f, 0f);
+            Put(carrot, -19.8f, 0.24f); // between his hands
+            Run("press 0 Grab", "wait 0.1");
+            Assert.Equal(carrot.rb, p1.arms.GetGrabbedRigidbody());
+            Run("release 0 Grab", "wait 0.1");
+            Put(carrot, 38f, 0.9f, new Vector3(0f, -1f, 0f));
+            Run("wait 0.1");
+            Assert.True(carrot.rb.velocity.y > 50f, "as the crate: " + carrot.rb.velocity.y);
         }
 
         [Fact]

@@ -318,10 +318,10 @@ public class Wormhole : MonoBehaviour, IWorldResettable
         do
         {
             elapsed += Time.deltaTime;
-            suckableVelocity_Local.x = Mathf.Clamp(
-                suckableVelocity_Local.x - suckInRbSlowdownRate * Time.deltaTime, 0, float.MaxValue);
-            suckableVelocity_Local.y = Mathf.Clamp(
-                suckableVelocity_Local.y - suckInRbSlowdownRate * Time.deltaTime, 0, float.MaxValue);
+            suckableVelocity_Local.x = Mathfx.MoveTowards(
+                suckableVelocity_Local.x, 0, suckInRbSlowdownRate * Time.deltaTime);
+            suckableVelocity_Local.y = Mathfx.MoveTowards(
+                suckableVelocity_Local.y, 0, suckInRbSlowdownRate * Time.deltaTime);
             suckableVelocity_Local.z = 0;
 
             n_p = transform.InverseTransformPoint(suckableMesh.transform.position);

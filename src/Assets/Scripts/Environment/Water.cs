@@ -228,6 +228,7 @@ public class Water : MonoBehaviour, IWorldResettable {
         }
         
         collidersInsideTrigger.RemoveAll( delegate( Collider f ) { return f == null; } );
+        submersedColliders.RemoveAll( delegate( Collider f ) { return f == null; } );
         foreach ( var col in collidersInsideTrigger )
             GenerateColliderMovementWaves( col );
 
@@ -260,6 +261,7 @@ public class Water : MonoBehaviour, IWorldResettable {
 
     private void OnTriggerExit( Collider other ) {
         collidersInsideTrigger.Remove( other );
+        submersedColliders.Remove( other );
     }
 
     void IWorldResettable.OnWorldReset() {
@@ -313,7 +315,7 @@ public class Water : MonoBehaviour, IWorldResettable {
     }
 
     private void RandomWave() {
-        var randomWaterPoint = Random.Range( 0, waterPoints.Count - 1 );
+        var randomWaterPoint = Random.Range( 0, waterPoints.Count );
         var randomVelocity = Random.Range( minVelocity, maxVelocity );
         waterPoints[randomWaterPoint].Velocity += randomVelocity;
         if ( randomWaterPoint > 0 )
@@ -507,7 +509,7 @@ public class Water : MonoBehaviour, IWorldResettable {
             var normVel = Vector2.Dot( normal, velocity );
 
             if ( normVel <= 0 ) {
-                Vector2 dragForce = Mathf.Min( normVel * dragCoefficient * elength * 0.5f * vmag * vmag, maxDrag ) * velocity * linearDragMultiplier;
+                Vector2 dragForce = Mathf.Max( normVel * dragCoefficient * elength * 0.5f * vmag * vmag, -maxDrag ) * velocity * linearDragMultiplier;
                 body.AddForceAtPosition( dragForce, midPoint );
 
                 var tangVel = Vector2.Dot( edgeLine, velocity );
@@ -640,7 +642,7 @@ public class Water : MonoBehaviour, IWorldResettable {
     }
 
     private int GetClosestWaterPointIndex(float xPosition) {
-        var relativeXPosition = Mathf.Clamp( Mathf.Abs( leftEdgeX - xPosition ), 0, width ); // Get nearest edge of water relative from the x position
+        var relativeXPosition = Mathf.Clamp( xPosition - leftEdgeX, 0, width ); // Distance from the water's left edge, clamped to the water
         var xSegments = (int) Mathf.Ceil( width * segmentsPerUnit );
         var xIncrement = width / xSegments;
         return Mathf.RoundToInt(relativeXPosition / xIncrement);
@@ -704,7 +706,7 @@ public class Water : MonoBehaviour, IWorldResettable {
     private const float zSize = 1f;
     private const float frontFaceOffset = 0.005f;
     private const float triggerHeightOffset = 1f;
-    private static ParticleSystemPool ps_pool_splash;
+    private ParticleSystemPool ps_pool_splash;
     private const int splashParticlesPoolSize = 250;
     private const float sideColliderThickness = 0.2f;
 }

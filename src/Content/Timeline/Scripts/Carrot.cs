@@ -69,6 +69,10 @@ public class Carrot : MonoBehaviour, IWorldResettable, IPlayerGrabbable
     {
       springTrapForceModifier.Modifier = PickedUpMass / WorldMass;
     }
+    else
+    {
+      springTrapForceModifier.Modifier = 1f;
+    }
 
     if (isPickedUp)
     {

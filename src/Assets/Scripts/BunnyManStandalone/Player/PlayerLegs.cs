@@ -276,6 +276,7 @@ public class PlayerLegs : MonoBehaviour
                 {
                     // Raycasts to estimate where the object was kicked in case it's a concave MeshCollider
                     float concaveRaycastAngleRange = concaveMeshColRaycastAngleMax - concaveMeshColRaycastAngleMin;
+                    float closestDist = float.MaxValue;
                     
                     for (int k = 0; k < concaveMeshColRaycastCount; k++)
                     {
@@ -286,7 +287,6 @@ public class PlayerLegs : MonoBehaviour
                             QueryTriggerInteraction.Ignore);
 
                         // This loop sets the actual sphere hit and makes sure we find the closest collision
-                        float closestDist = float.MaxValue;
                         for (int q = 0; q < concaveMeshColRaycastHitCount; q++)
                         {
                             if (concaveMeshColRaycastHits[q].collider != col) continue;

@@ -326,7 +326,7 @@ public class Flammable : MonoBehaviour, IWorldResettable
         ps_fire_main = ps_fire.main;
         ps_fire_shape = ps_fire.shape;
         ps_fire_emission = ps_fire.emission;
-        ps_fire_particles = new ParticleSystem.Particle[ps_fire.main.maxParticles];
+        ps_fire_particles = new ParticleSystem.Particle[MaxFireParticles];
 
         ps_fire_main.maxParticles = MaxFireParticles;
 
@@ -395,7 +395,7 @@ public class Flammable : MonoBehaviour, IWorldResettable
                 colliderScale.x + ps_fire_scaleInflateAmount_sphereCollider,
                 colliderScale.y + ps_fire_scaleInflateAmount_sphereCollider,
                 colliderScale.z + ps_fire_scaleInflateAmount_sphereCollider);
-            ps_volume = (4.18879032f * Mathf.Pow(sphereCollider.radius, 3f));
+            ps_volume = (4.18879032f * Mathf.Pow(ps_fire_shape.radius, 3f));
         }
         else if (attachedCollider is MeshCollider)
         {
@@ -533,6 +533,7 @@ public class Flammable : MonoBehaviour, IWorldResettable
         other.ps_fire_particles = ps_fire_particles;
         other.ps_fire_particles_count = ps_fire_particles_count;
         other.ps_volume = ps_volume;
+        other.ps_fire_emissionRate_Max = ps_fire_emissionRate_Max;
         other.MaxFireParticles = MaxFireParticles;
         other.BurnRecoveryRate = BurnRecoveryRate;
         other.FireStrengthRecoveryRate = FireStrengthRecoveryRate;

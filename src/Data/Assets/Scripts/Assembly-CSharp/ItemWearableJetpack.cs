@@ -191,6 +191,7 @@ public class ItemWearableJetpack : ItemWearable
 		do
 		{
 			elapsed += Time.deltaTime;
+			base.transform.localScale = Vector3.one * this.Despawn_TimeVsScale.Evaluate(elapsed);
 			yield return float.NegativeInfinity;
 		}
 		while (elapsed < duration);
