@@ -105,8 +105,11 @@ namespace Tests
             Level();
             var crate = Find<Flammable>("WoodenCrate");
             var sausage = Find<Flammable>("Sausage_0");
-            Assert.True(Find<Flammable>("BurningPlatform").Ignited);
+            var platform = Find<Flammable>("BurningPlatform");
+            Assert.True(platform.Ignited);
             Run("wait 1");
+            // the platform's fire fills the particle cap that its volume gives, not only the default cap's 10
+            Assert.Equal(platform.MaxFireParticles, platform.GetComponentsInChildren<ParticleSystem>().First(ps => ps.name.StartsWith("Particles_Fire(")).particleCount);
             Assert.False(crate.Ignited); // out of the platform's reach
             Run("put WoodenCrate 61.5 0 0", "wait 1");
             Assert.True(crate.Ignited);
@@ -119,7 +122,7 @@ namespace Tests
             Assert.False(sausage.Ignited);
             Assert.Equal(0f, sausage.CurrentFireStrength);
             Assert.Equal(66f, crate.transform.position.x); // back where it was
-            Assert.True(Find<Flammable>("BurningPlatform").Ignited);
+            Assert.True(platform.Ignited);
         }
 
         [Fact]

@@ -224,6 +224,8 @@ public class Flammable : MonoBehaviour, IWorldResettable
 
     void UpdateFireParticles()
     {
+        if (ps_fire_particles.Length < MaxFireParticles)
+            ps_fire_particles = new ParticleSystem.Particle[MaxFireParticles];
         ps_fire_particles_count = ps_fire.GetParticles(ps_fire_particles);
 
         FireStrengthInvincibilityTimer = Mathf.Clamp(FireStrengthInvincibilityTimer + Time.fixedDeltaTime, 0f, FireStrengthInvincibilityPeriod);
