@@ -522,8 +522,8 @@ public class NetworkRigidbody : MonoBehaviour, IWorldResettable
     var rootObjects = activeScene.GetRootGameObjects();
     foreach (var go in rootObjects)
     {
-      var gogogo = go.GetComponentsInChildren<NetworkRigidbody>(true);
-      foreach (var nwr in gogogo)
+      var childNetworkRigidbodies = go.GetComponentsInChildren<NetworkRigidbody>(true);
+      foreach (var nwr in childNetworkRigidbodies)
       {
         AllNetworkRigidbodies.AddDistinct(nwr);
       }

@@ -227,16 +227,16 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
             // actual index of the connect argument.
             for (int i = 0; i < args.Length; i++)
             {
-                string e = args[i];
-                commandLineStr += " " + e;
+                string arg = args[i];
+                commandLineStr += " " + arg;
 
-                if (e.Contains("+connect_lobby") && i + 1 < args.Length)
+                if (arg.Contains("+connect_lobby") && i + 1 < args.Length)
                 {
-                    ulong intCheck;
-                    ulong.TryParse(args[i + 1], out intCheck);
+                    ulong lobbyId;
+                    ulong.TryParse(args[i + 1], out lobbyId);
 
-                    SteamClient.Lobby.Join(intCheck);
-                    Debug.Log("NetworkManager: (Client) Accepted Steam invitation via command line args. Attempting to join lobby (lobbyId = " + intCheck + ")...");
+                    SteamClient.Lobby.Join(lobbyId);
+                    Debug.Log("NetworkManager: (Client) Accepted Steam invitation via command line args. Attempting to join lobby (lobbyId = " + lobbyId + ")...");
                 }
             }
 
@@ -420,10 +420,10 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
                 // Don't interpolate objects that we have authority over (In the rare case that WE have authority)
                 for (int i = interpolation.TargetStates.Count - 1; i >= 0; i--)
                 {
-                    NetworkRigidbody _nrb = interpolation.TargetStates.NetworkRigidbodies[i];
-                    if (authority.Authorities.Contains(_nrb))
+                    NetworkRigidbody nwr = interpolation.TargetStates.NetworkRigidbodies[i];
+                    if (authority.Authorities.Contains(nwr))
                     {
-                        interpolation.TargetStates.RemoveState(_nrb);
+                        interpolation.TargetStates.RemoveState(nwr);
                     }
                 }
             }
@@ -914,12 +914,12 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
                 break;
             // ---------------------------------------------------------
             case PacketType.PingRequest:
-                PingRequest c = PacketReceiveHandler.DeserializeStructData<PingRequest>();
+                PingRequest pingRequest = PacketReceiveHandler.DeserializeStructData<PingRequest>();
 
                 PingACK ack = new PingACK()
                 {
-                    ReturnedTimestamp = c.Timestamp,
-                    TickNumber = c.TickNumber
+                    ReturnedTimestamp = pingRequest.Timestamp,
+                    TickNumber = pingRequest.TickNumber
                 };
                 PacketSendHandler.SendStruct(PacketType.PingAck, ack, RemotePlayerSteamId, SessionId, Networking.SendType.UnreliableNoDelay);
                 break;

@@ -40,10 +40,10 @@ public class InterpolationHandler
             // check if the target id should be deleted
             // note: hidden layer match means the networked rigidbody has been "deactivated",
             // which is done to target rigidbodies which do not exist locally.
-            var id = TargetStates.NetworkRigidbodies[i];
-            if (id.gameObject.layer == LayerHelper.HiddenLayer)
+            var nwr = TargetStates.NetworkRigidbodies[i];
+            if (nwr.gameObject.layer == LayerHelper.HiddenLayer)
             {
-                TargetStates.RemoveState(id);
+                TargetStates.RemoveState(nwr);
             }
         }
 

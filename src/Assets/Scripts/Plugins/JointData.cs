@@ -39,15 +39,15 @@ public struct JointData
 
     public static JointData GetFromJoint(ConfigurableJoint joint)
     {
-        JointData corrections = new JointData();
+        JointData jointData = new JointData();
 
-        corrections.ConnectedBodyId = 0;
+        jointData.ConnectedBodyId = 0;
         if (joint.connectedBody != null)
-            corrections.ConnectedBodyId = joint.connectedBody.GetComponent<NetworkRigidbody>().Id;
+            jointData.ConnectedBodyId = joint.connectedBody.GetComponent<NetworkRigidbody>().Id;
 
-        corrections.Anchor = joint.anchor;
-        corrections.ConnectedAnchor = joint.connectedAnchor;
+        jointData.Anchor = joint.anchor;
+        jointData.ConnectedAnchor = joint.connectedAnchor;
 
-        return corrections;
+        return jointData;
     }
 }
