@@ -344,8 +344,8 @@ public class NetworkManager : MonoBehaviour, IWorldResettable
         if (sendRateTimer >= 1f)
         {
             sendRateTimer = 0f;
-            sendRate_Server_Kb_S = (float)bytesSentInLastSecond_Server / 1000f;
-            sendRate_Client_Kb_S = (float)bytesSentInLastSecond_Client / 1000f;
+            sendRate_Server_Kb_S = bytesSentInLastSecond_Server / 1000f;
+            sendRate_Client_Kb_S = bytesSentInLastSecond_Client / 1000f;
             bytesSentInLastSecond_Server = 0;
             bytesSentInLastSecond_Client = 0;
         }

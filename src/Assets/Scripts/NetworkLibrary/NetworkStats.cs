@@ -30,7 +30,7 @@ public static class NetworkStats
     public static float CalculateSessionPacketLoss()
     {
         if (Pings_Session.Count > 0)
-            return (float)PacketsLost_Session / (float)Pings_Session.Count;
+            return (float)PacketsLost_Session / Pings_Session.Count;
         else return -1;
     }
 
@@ -82,7 +82,7 @@ public static class NetworkStats
                     PacketsLost_Session += lost;
             }
         }
-        PacketLoss_Window = (float)packetLossLocal / (float)(PingsPerSecond) * 100;
+        PacketLoss_Window = (float)packetLossLocal / PingsPerSecond * 100;
 
         if (graphManager == null && Camera.main != null)
             graphManager = Camera.main.gameObject.AddComponent<GraphManager>();
