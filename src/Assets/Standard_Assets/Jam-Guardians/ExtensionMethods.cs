@@ -141,15 +141,15 @@ public static class ExtensionMethods {
       elapsed += Time.deltaTime;
       
       float norm = elapsed / pulseDuration;
-      float hormite = 0;
+      float hermiteT = 0;
       
       if(norm <= .5f)
-        hormite = norm * 2f;
+        hermiteT = norm * 2f;
       
       if(norm > .5f)
-        hormite = 1f - (norm - .5f) * 2f;
+        hermiteT = 1f - (norm - .5f) * 2f;
         
-      rect.localScale = Mathfx.Hermite(scaleStart, scaleEnd, hormite);
+      rect.localScale = Mathfx.Hermite(scaleStart, scaleEnd, hermiteT);
 
       yield return float.NegativeInfinity;
     } while (elapsed < pulseDuration);
