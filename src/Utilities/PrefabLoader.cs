@@ -42,9 +42,7 @@ public static class PrefabHandler{
 	}
 	
 	public static GameObject GetPrefab(GameObject prefabGameObject){
-		GameObject prefab = prefabGameObject;
-
-		GameObject clone = Object.Instantiate(prefab) as GameObject;
+		GameObject clone = Object.Instantiate(prefabGameObject);
 		
 		//Iterate through each component attached to the new prefab clone
 		Component[] components = clone.GetComponentsInChildren<Component>();
@@ -59,9 +57,7 @@ public static class PrefabHandler{
 	}
 	
 	public static GameObject GetPrefab(GameObject prefabGameObject, Vector3 position, Quaternion rotation){
-		GameObject prefab = prefabGameObject;
-
-		GameObject clone = Object.Instantiate(prefab) as GameObject;
+		GameObject clone = Object.Instantiate(prefabGameObject);
 		clone.transform.position = position;
 		clone.transform.rotation = rotation;
 		

@@ -208,8 +208,7 @@ public static class ExtensionMethods {
   
   #region COMPONENT
   public static T GetComponentInChildrenWithName<T>(this Component thisComp, string name) {
-    var e = thisComp.GetComponentsInChildren<T>();
-    return e.FirstOrDefault(c => (c as Component).gameObject.name == name);
+    return thisComp.GetComponentsInChildren<T>().FirstOrDefault(c => (c as Component).gameObject.name == name);
   }
   #endregion
   

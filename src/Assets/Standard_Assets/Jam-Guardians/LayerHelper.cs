@@ -53,11 +53,9 @@ public static class LayerHelper {
     
     Transform[] trans = gameObject.GetComponentsInChildren<Transform>();
     foreach(Transform t in trans) {
-      Component comp = t;
-      
       t.gameObject.layer = layer;
       
-      Rigidbody rb = comp.GetComponent<Rigidbody>();
+      Rigidbody rb = t.GetComponent<Rigidbody>();
       if(rb != null)
         rb.isKinematic = hidden;
     }
