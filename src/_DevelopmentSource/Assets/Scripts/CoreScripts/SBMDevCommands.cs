@@ -23,10 +23,10 @@ public class SBMDevCommands : MonoBehaviour
     [Command]
     private static void destroy( string name )
     {
-        GameObject obj = GameObject.Find( name );
-        if( obj != null )
+        GameObject objectToDestroy = GameObject.Find( name );
+        if( objectToDestroy != null )
         {
-            Destroy( obj );
+            Destroy( objectToDestroy );
 		    DevConsole.singleton.Log( "Destroyed " + name );
         }
         else

@@ -28,9 +28,9 @@ public static class WorldResetHandler
     public static void ScanForResettables()
     {
         GameObject[] rootObjects = SceneManager.GetActiveScene().GetRootGameObjects();
-        foreach( GameObject obj in rootObjects )
+        foreach( GameObject rootObject in rootObjects )
         {
-            Component[] comps = obj.GetComponentsInChildren<Component>( true );
+            Component[] comps = rootObject.GetComponentsInChildren<Component>( true );
             foreach( Component comp in comps )
             {
                 IWorldResettable wr;
