@@ -105,7 +105,7 @@ public class AudioManager : MonoBehaviour
 		}
 	}
 
-	private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		// Apply saved volume settings
 		AMG_Music.audioMixer.SetFloat("VolumeMusic", VolumeToAttenuation(SaveLoad.Settings_VolumeMusic / 100f));
@@ -125,13 +125,13 @@ public class AudioManager : MonoBehaviour
 	public void PlayTheme(SongType song, bool playIntro)
 	{
 		// Get Audio By Enum. Lol
-		MusicSong audioClip = Songs.FirstOrDefault(s => s.Song == song);
+		MusicSong musicSong = Songs.FirstOrDefault(s => s.Song == song);
 
 		// Don't do music stuff if the song's already playing
 		if (musicSource.isPlaying)
 		{
-			if (musicSource.clip == audioClip.ClipIntro ||
-				musicSource.clip == audioClip.ClipMain)
+			if (musicSource.clip == musicSong.ClipIntro ||
+				musicSource.clip == musicSong.ClipMain)
 			{
 				return;
 			}
@@ -140,11 +140,11 @@ public class AudioManager : MonoBehaviour
 		// otherwise
 		musicSource.Stop();
 		musicSource.volume = 1;
-		musicSource.clip = audioClip.ClipMain;
+		musicSource.clip = musicSong.ClipMain;
 		if (playIntro)
 		{
-			musicSource.PlayOneShot(audioClip.ClipIntro);
-			musicSource.PlayScheduled(AudioSettings.dspTime + audioClip.ClipIntro.length);
+			musicSource.PlayOneShot(musicSong.ClipIntro);
+			musicSource.PlayScheduled(AudioSettings.dspTime + musicSong.ClipIntro.length);
 		}
 		else musicSource.Play();
 	}

@@ -466,18 +466,18 @@ public class UIManager : MonoBehaviour {
         do
         {
             elapsed += Time.unscaledDeltaTime;
-            float i = Mathf.Clamp01(elapsed / duration);
+            float t = Mathf.Clamp01(elapsed / duration);
 
             if (transType == TransitionType.In)
             {
-                screen.Transition_T = Mathf.Clamp01(i);
+                screen.Transition_T = Mathf.Clamp01(t);
             }
             if (transType == TransitionType.Out)
             {
-                screen.Transition_T = Mathf.Clamp01(1f - i);
+                screen.Transition_T = Mathf.Clamp01(1f - t);
             }
 
-            rt.anchoredPosition = Mathfx.Hermite(startPosition, endPosition, i);
+            rt.anchoredPosition = Mathfx.Hermite(startPosition, endPosition, t);
             yield return Timing.WaitForOneFrame;
         } while (elapsed < duration);
 
@@ -524,8 +524,8 @@ public class UIManager : MonoBehaviour {
         do
         {
             elapsed += Time.unscaledDeltaTime;
-            float i = Mathf.Clamp01(elapsed / ScreenFadeTime);
-            ScreenFadeImage.color = Mathfx.Hermite(startColor, endColor, i);
+            float t = Mathf.Clamp01(elapsed / ScreenFadeTime);
+            ScreenFadeImage.color = Mathfx.Hermite(startColor, endColor, t);
             yield return Timing.WaitForOneFrame;
         } while (elapsed < ScreenFadeTime);
 
@@ -663,18 +663,18 @@ public class UIManager : MonoBehaviour {
 
     public Color GetCurrentWorldColor()
     {
-        int id = 1;
+        int worldIndex = 1;
 
         if (GameManagerStory.Instance != null)
         {
-            id = LevelManager.GetStoryLevelWorldIndex(GameManagerStory.Instance.LevelIndex);
+            worldIndex = LevelManager.GetStoryLevelWorldIndex(GameManagerStory.Instance.LevelIndex);
         }
         else
         {
-            int.TryParse(SceneManager.GetActiveScene().name.Last().ToString(), out id);
+            int.TryParse(SceneManager.GetActiveScene().name.Last().ToString(), out worldIndex);
         }
 
-        return WorldColors[id - 1];
+        return WorldColors[worldIndex - 1];
     }
 
     public Texture2D GetHeadIcon(int playerIndex)
@@ -691,11 +691,11 @@ public class UIManager : MonoBehaviour {
 
     string GetSceneNameFromBuildIndex(int buildIndex)
     {
-        string sceneName = SceneUtility.GetScenePathByBuildIndex(buildIndex);
-        int slash = sceneName.LastIndexOf('/');
-        string name = sceneName.Substring(slash + 1);
-        int dot = name.LastIndexOf('.');
-        return name.Substring(0, dot);
+        string scenePath = SceneUtility.GetScenePathByBuildIndex(buildIndex);
+        int slash = scenePath.LastIndexOf('/');
+        string fileName = scenePath.Substring(slash + 1);
+        int dot = fileName.LastIndexOf('.');
+        return fileName.Substring(0, dot);
     }
 
     int GetSceneBuildIndexFromName(string sceneName)

@@ -16,16 +16,16 @@ public class UINetworkPing : MonoBehaviour {
     [SerializeField]
     int Ping_ms;
 
-    Text _t;
+    Text _pingText;
     Text pingText
     {
         get
         {
-            if (_t == null)
+            if (_pingText == null)
             {
-                _t = GetComponent<Text>();
+                _pingText = GetComponent<Text>();
             }
-            return _t;
+            return _pingText;
         }
     }
 

@@ -23,12 +23,12 @@ public class UIScreen : MonoBehaviour {
 	}
 
 	 
-	private RectTransform sr;
+	private RectTransform screenRect;
 	private RectTransform ScreenRect {
 		get {  
-			if (sr == null) 
-				sr = GetComponent<RectTransform>();
-			return sr; 
+			if (screenRect == null) 
+				screenRect = GetComponent<RectTransform>();
+			return screenRect; 
 		}
 	}
 

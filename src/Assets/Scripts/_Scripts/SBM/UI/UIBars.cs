@@ -73,15 +73,15 @@ public class UIBars : MonoBehaviour
 
     private void Update()
     {
-        bool reached_target_position = UIBar_Top.rectTransform.anchoredPosition == hiddenPos_top &&
+        bool reached_hidden_position = UIBar_Top.rectTransform.anchoredPosition == hiddenPos_top &&
                        UIBar_Bottom.rectTransform.anchoredPosition == hiddenPos_bottom;
         
         // If not reached yet, make sure to animate.
-        UIBar_Top.enabled = !reached_target_position;
-        UIBar_Bottom.enabled = !reached_target_position;
+        UIBar_Top.enabled = !reached_hidden_position;
+        UIBar_Bottom.enabled = !reached_hidden_position;
         
         // If reached, disable UV scroll for performance reasons.
-        if (!reached_target_position)
+        if (!reached_hidden_position)
         {
             UIBar_Top.uvRect = new Rect(UIBar_Top.uvRect.x + ScrollSpeed.x * Time.unscaledDeltaTime,
                                         UIBar_Top.uvRect.y + ScrollSpeed.y * Time.unscaledDeltaTime,

@@ -66,10 +66,10 @@ public class UIButtonActionBinding : UIButton
     public void RefreshActionElementText()
     {
         // Get control schemes to display text on the UI
-        var controlMaps = ReInput.players.GetPlayer(Mathf.Clamp(PlayerIndex - 1, 0, 3)).controllers.maps.GetAllMapsInCategory("Game", controllerType).FirstOrDefault();
-        if (controlMaps != null)
+        var gameMap = ReInput.players.GetPlayer(Mathf.Clamp(PlayerIndex - 1, 0, 3)).controllers.maps.GetAllMapsInCategory("Game", controllerType).FirstOrDefault();
+        if (gameMap != null)
         {
-            ActionElementMap firstElementWithAction = controlMaps.GetFirstElementMapWithAction(ActionName, true);
+            ActionElementMap firstElementWithAction = gameMap.GetFirstElementMapWithAction(ActionName, true);
             if (firstElementWithAction != null)
             {
                 Text.text = firstElementWithAction.elementIdentifierName;
@@ -96,19 +96,19 @@ public class UIButtonActionBinding : UIButton
         UIManager.Instance.PlayUISoundEffect(UISoundEffect.Submit);
         Text.text = "???";
 
-        var mapCategory = ReInput.players.GetPlayer(Mathf.Clamp(PlayerIndex - 1, 0, 3)).controllers.maps.GetAllMapsInCategory("Game", controllerType).FirstOrDefault();
-        if (mapCategory == null)
+        var gameMap = ReInput.players.GetPlayer(Mathf.Clamp(PlayerIndex - 1, 0, 3)).controllers.maps.GetAllMapsInCategory("Game", controllerType).FirstOrDefault();
+        if (gameMap == null)
         {
             RefreshActionElementText();
             return;
         }
 
-        var remapThisMap = mapCategory.GetFirstElementMapWithAction(ActionName);
+        var remapThisMap = gameMap.GetFirstElementMapWithAction(ActionName);
         
         var context = new InputMapper.Context
                         {
                             actionName = ActionName,
-                            controllerMap = mapCategory, 
+                            controllerMap = gameMap, 
                             actionRange = AxisRange.Positive, 
                             actionElementMapToReplace = remapThisMap
                         };
@@ -169,7 +169,7 @@ public class UIButtonActionBinding : UIButton
         EndActionRemap();
     }
 
-    private void Remap_OnInputMappingComplete(InputMapper.InputMappedEventData obj)
+    private void Remap_OnInputMappingComplete(InputMapper.InputMappedEventData data)
     {
         // If there were any conflicts, the mapping fails, and we just want to revert back to the previous action element.
         if (inputMapper.status == InputMapper.Status.Error)

@@ -11,7 +11,7 @@ public class UIButtonSounds : MonoBehaviour
     
     #region Private Variables
         private Button button;
-        private EventTrigger et;
+        private EventTrigger eventTrigger;
     #endregion
 
     #region Unity Events
@@ -21,26 +21,26 @@ public class UIButtonSounds : MonoBehaviour
         button = GetComponent<Button>();
         button.onClick.AddListener(OnButtonSubmit);
 
-        et = GetComponent<EventTrigger>();
-        if (et == null)
+        eventTrigger = GetComponent<EventTrigger>();
+        if (eventTrigger == null)
         {
-            et = gameObject.AddComponent<EventTrigger>();
+            eventTrigger = gameObject.AddComponent<EventTrigger>();
         }
-        EventTrigger.Entry entry = new EventTrigger.Entry();
-        entry.eventID = EventTriggerType.Move;
-        entry.callback.AddListener(delegate(BaseEventData eventData) 
+        EventTrigger.Entry moveEntry = new EventTrigger.Entry();
+        moveEntry.eventID = EventTriggerType.Move;
+        moveEntry.callback.AddListener(delegate(BaseEventData eventData) 
         {
             OnButtonMove();
         });
-        et.triggers.Add(entry);
+        eventTrigger.triggers.Add(moveEntry);
             
-        EventTrigger.Entry entry2 = new EventTrigger.Entry();
-        entry2.eventID = EventTriggerType.PointerClick;
-        entry2.callback.AddListener(delegate(BaseEventData eventData) 
+        EventTrigger.Entry clickEntry = new EventTrigger.Entry();
+        clickEntry.eventID = EventTriggerType.PointerClick;
+        clickEntry.callback.AddListener(delegate(BaseEventData eventData) 
         {
             OnMouseClick();
         });
-        et.triggers.Add(entry2);
+        eventTrigger.triggers.Add(clickEntry);
     }
     #endregion
 
