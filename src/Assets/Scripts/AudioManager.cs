@@ -153,9 +153,7 @@ public class AudioManager : MonoBehaviour
 	{
 		// Fade out music volume
 
-		CoroutineHandle fade = musicSource.FadeVolume(musicSource.volume, 0, MusicFadeDuration);
-
-		return fade;
+		return musicSource.FadeVolume(musicSource.volume, 0, MusicFadeDuration);
 	}
 	public void ApplySettings_Volume_Music(int newVolume)
 	{

@@ -92,8 +92,7 @@ public class UILevelButton : MonoBehaviour
 
         if (submitted)
         {
-            RectTransform rt = ButtonImage.rectTransform;
-            rt.localEulerAngles += new Vector3(0f, 0f, OnSubmit_RotRate * Time.unscaledDeltaTime);
+            ButtonImage.rectTransform.localEulerAngles += new Vector3(0f, 0f, OnSubmit_RotRate * Time.unscaledDeltaTime);
         }
         else
         {

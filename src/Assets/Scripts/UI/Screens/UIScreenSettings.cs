@@ -722,8 +722,7 @@ public class UIScreenSettings : UIScreen
     private void SetUI_AmbientOcclusion(bool AO_on)
     {
         Setting_AmbientOcclusion.TextValue = AO_on ? "On" : "Off";
-        AmplifyOcclusionEffect[] AO = FindObjectsOfType<AmplifyOcclusionEffect>();
-        foreach (AmplifyOcclusionEffect effect in AO)
+        foreach (AmplifyOcclusionEffect effect in FindObjectsOfType<AmplifyOcclusionEffect>())
             effect.enabled = AO_on;
     }
 

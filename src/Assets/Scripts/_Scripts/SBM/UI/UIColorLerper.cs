@@ -32,8 +32,7 @@ public class UIColorLerper : MonoBehaviour
         {
             lerpElapsed += Time.unscaledDeltaTime;
             float t = Mathf.Clamp01(this.lerpElapsed/this.lerpDuration);
-            Color c = Mathfx.Hermite(startColor, targetColor, t);
-            graphic.color = c;
+            graphic.color = Mathfx.Hermite(startColor, targetColor, t);
         }
     }
     #endregion
