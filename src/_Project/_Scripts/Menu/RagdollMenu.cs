@@ -74,7 +74,7 @@ public class RagdollMenu : MonoBehaviour {
 	CoroutineHandle ch_DoDanceMove;
 	SuperBunnyDanceMove CurrentDanceMove { get { return DanceMoves[ currentDanceMoveIndex ]; } }
 	SuperBunnyDanceMove PreviousDanceMove { get { return DanceMoves[ previousDanceMoveIndex ]; } }
-	float CurrentDanceMoveDuration { get { return CurrentDanceMove.DurationMusicBars * 1.714285714f; } }
+	float CurrentDanceMoveDuration { get { return CurrentDanceMove.DurationMusicBars * AudioManager.MusicBarDuration; } }
 
 	[HeaderAttribute ( "Freezable Rigidbodies" )]
 	[SerializeField] private List<Rigidbody> FreezableRBs;

@@ -442,7 +442,7 @@ public class UIScreenPartyMode : UIScreen
         {
             elapsed += Time.unscaledDeltaTime;
             playerFaceImage.rectTransform.anchoredPosition = Mathfx.Berp(startPos, endPos, elapsed / TeamChangeDuration);
-            yield return float.NegativeInfinity;
+            yield return Timing.WaitForOneFrame;
         }
         while(elapsed < TeamChangeDuration);
     }
