@@ -88,32 +88,32 @@ public class ItemWearableJetpack : ItemWearable
 		{
 			if (this.ItemOwner != null)
 			{
-				float num = this.JetForce;
+				float jetForce = this.JetForce;
 				Rigidbody rigidbody = this.ItemOwner.rb_chest;
 				if (this.ItemOwner.arms.GetGrabbedPlayer() != null)
 				{
-					num += this.CarryingPlayerHelperForce;
+					jetForce += this.CarryingPlayerHelperForce;
 				}
 				if (!this.ItemOwner.Alive)
 				{
-					num = this.JetForceRagdoll;
+					jetForce = this.JetForceRagdoll;
 					rigidbody = this.ItemOwner.Ragdoll.rb_chest;
 				}
-				rigidbody.AddForce(rigidbody.transform.up * num, ForceMode.Force);
+				rigidbody.AddForce(rigidbody.transform.up * jetForce, ForceMode.Force);
 			}
 			RaycastHit raycastHit;
 			if (Physics.Raycast(this.ExhaustPoint.transform.position, this.ExhaustPoint.transform.forward, out raycastHit, this.DistanceToExhaust_Vs_BlowBackForce.Duration()))
 			{
-				Vector3 vector = this.ExhaustPoint.transform.forward * this.DistanceToExhaust_Vs_BlowBackForce.Evaluate(raycastHit.distance);
-				Player component = raycastHit.collider.transform.root.GetComponent<Player>();
-				if (component != null)
+				Vector3 blowBackForce = this.ExhaustPoint.transform.forward * this.DistanceToExhaust_Vs_BlowBackForce.Evaluate(raycastHit.distance);
+				Player hitPlayer = raycastHit.collider.transform.root.GetComponent<Player>();
+				if (hitPlayer != null)
 				{
-					component.rb_chest.AddForce(vector, ForceMode.Force);
+					hitPlayer.rb_chest.AddForce(blowBackForce, ForceMode.Force);
 					return;
 				}
 				if (raycastHit.collider.attachedRigidbody != null)
 				{
-					raycastHit.collider.attachedRigidbody.AddForce(vector, ForceMode.Force);
+					raycastHit.collider.attachedRigidbody.AddForce(blowBackForce, ForceMode.Force);
 				}
 			}
 		}
@@ -195,14 +195,14 @@ public class ItemWearableJetpack : ItemWearable
 			yield return float.NegativeInfinity;
 		}
 		while (elapsed < duration);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.Prefab_DespawnParticles, base.transform.position, Quaternion.identity);
-		gameObject.transform.parent = this.ItemOwner.transform;
-		GameObject gameObject2 = new GameObject("JetpackDespawn_SoundEffect");
-		AudioSource audioSource = gameObject2.AddComponent<AudioSource>();
-		gameObject2.transform.position = base.transform.position;
-		audioSource.spatialBlend = 0.4f;
-		audioSource.PlayOneShot(this.SE_Despawn);
-		gameObject2.AddComponent<DestroyOnAudioSourceFinishedPlaying>();
+		GameObject despawnParticles = UnityEngine.Object.Instantiate<GameObject>(this.Prefab_DespawnParticles, base.transform.position, Quaternion.identity);
+		despawnParticles.transform.parent = this.ItemOwner.transform;
+		GameObject soundEffectObject = new GameObject("JetpackDespawn_SoundEffect");
+		AudioSource despawnAudioSource = soundEffectObject.AddComponent<AudioSource>();
+		soundEffectObject.transform.position = base.transform.position;
+		despawnAudioSource.spatialBlend = 0.4f;
+		despawnAudioSource.PlayOneShot(this.SE_Despawn);
+		soundEffectObject.AddComponent<DestroyOnAudioSourceFinishedPlaying>();
 		UnityEngine.Object.Destroy(base.gameObject);
 		yield break;
 	}

@@ -88,18 +88,18 @@ public class ItemWearableMagnetGloves : ItemWearable
 		{
 			if (Physics.Raycast(new Ray(this.MagnetBeam_R.transform.position, this.MagnetBeam_R.transform.forward), out RaycastHit raycastHit, this.MaxBeamDistance, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))))
 			{
-				float num = this.DistanceVsPullForce.Evaluate(raycastHit.distance);
-				Magnetic component = raycastHit.collider.GetComponent<Magnetic>();
-				if (component != null)
+				float pullForce = this.DistanceVsPullForce.Evaluate(raycastHit.distance);
+				Magnetic magnetic = raycastHit.collider.GetComponent<Magnetic>();
+				if (magnetic != null)
 				{
 					if (this.PullsWearer)
 					{
-						this.ItemOwner.rb_chest.AddForce(num * component.MagneticForceMultiplier * this.MagnetBeam_R.transform.forward);
+						this.ItemOwner.rb_chest.AddForce(pullForce * magnetic.MagneticForceMultiplier * this.MagnetBeam_R.transform.forward);
 					}
 					Rigidbody attachedRigidbody = raycastHit.collider.attachedRigidbody;
 					if (attachedRigidbody != null)
 					{
-						attachedRigidbody.AddForceAtPosition(num * component.MagneticForceMultiplier * -this.MagnetBeam_R.transform.forward, raycastHit.point);
+						attachedRigidbody.AddForceAtPosition(pullForce * magnetic.MagneticForceMultiplier * -this.MagnetBeam_R.transform.forward, raycastHit.point);
 					}
 				}
 				this.beamLength_R = raycastHit.distance;
@@ -110,18 +110,18 @@ public class ItemWearableMagnetGloves : ItemWearable
 			}
 			if (Physics.Raycast(new Ray(this.MagnetBeam_L.transform.position, this.MagnetBeam_L.transform.forward), out raycastHit, this.MaxBeamDistance, ~(1 << LayerMask.NameToLayer("Ignore Raycast"))))
 			{
-				float num2 = this.DistanceVsPullForce.Evaluate(raycastHit.distance);
-				Magnetic component2 = raycastHit.collider.GetComponent<Magnetic>();
-				if (component2 != null)
+				float pullForce = this.DistanceVsPullForce.Evaluate(raycastHit.distance);
+				Magnetic magnetic = raycastHit.collider.GetComponent<Magnetic>();
+				if (magnetic != null)
 				{
 					if (this.PullsWearer)
 					{
-						this.ItemOwner.rb_chest.AddForce(num2 * component2.MagneticForceMultiplier * this.MagnetBeam_L.transform.forward);
+						this.ItemOwner.rb_chest.AddForce(pullForce * magnetic.MagneticForceMultiplier * this.MagnetBeam_L.transform.forward);
 					}
-					Rigidbody attachedRigidbody2 = raycastHit.collider.attachedRigidbody;
-					if (attachedRigidbody2 != null)
+					Rigidbody attachedRigidbody = raycastHit.collider.attachedRigidbody;
+					if (attachedRigidbody != null)
 					{
-						attachedRigidbody2.AddForceAtPosition(num2 * component2.MagneticForceMultiplier * -this.MagnetBeam_L.transform.forward, raycastHit.point);
+						attachedRigidbody.AddForceAtPosition(pullForce * magnetic.MagneticForceMultiplier * -this.MagnetBeam_L.transform.forward, raycastHit.point);
 					}
 				}
 				this.beamLength_L = raycastHit.distance;
@@ -134,10 +134,10 @@ public class ItemWearableMagnetGloves : ItemWearable
 	private void Update()
 	{
 		this.ItemOwner.arms.GrabbingEnabled = false;
-		bool flag = this.ItemOwner.input.GetButton_Grab();
+		bool grabHeld = this.ItemOwner.input.GetButton_Grab();
 		if (this.ItemOwner.Alive)
 		{
-			this.IsActivated = flag;
+			this.IsActivated = grabHeld;
 		}
 		if (this.IsActivated)
 		{
