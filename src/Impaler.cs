@@ -273,7 +273,7 @@ public class Impaler : MonoBehaviour, INetworkJointHandler
             return;
         }
 
-        Vector3 tipDır = TipDirection;
+        Vector3 tipDir = TipDirection;
 
         ConfigurableJoint joint = gameObject.AddComponent<ConfigurableJoint>();
         joint.autoConfigureConnectedAnchor = false;
@@ -304,7 +304,7 @@ public class Impaler : MonoBehaviour, INetworkJointHandler
         Component[] impaleables = impaledCol.GetComponents(typeof(IImpaleable));
         foreach (IImpaleable impaleable in impaleables)
         {
-            impaleable?.OnImpalement(this, impalePoint, tipDır);
+            impaleable?.OnImpalement(this, impalePoint, tipDir);
         }
 
         OnImpalement?.Invoke();
@@ -422,10 +422,10 @@ public class Impaler : MonoBehaviour, INetworkJointHandler
 
         if (colCast)
         {
-            bool dist = Vector3.Distance(hit_LastImpaleableColliderQuery.point, TipPosition) < tipRaycastLength;
+            bool tipWithinReach = Vector3.Distance(hit_LastImpaleableColliderQuery.point, TipPosition) < tipRaycastLength;
             float normalAngle = Vector3.Angle(Quaternion.AngleAxis(180, Vector3.forward) * hit_LastImpaleableColliderQuery.normal,
                 TipDirection);
-            if (dist && normalAngle <= tipAngleRange)
+            if (tipWithinReach && normalAngle <= tipAngleRange)
             {
                 stabPoint = hit_LastImpaleableColliderQuery.point;
                 return hit_LastImpaleableColliderQuery.collider;

@@ -60,10 +60,10 @@ public class ItemPickupTrigger : MonoBehaviour
 			yield return float.NegativeInfinity;
 		} while(elapsed < duration);
 
-		Item items = Instantiate(Prefab_Item);
-		items.ItemOwner = player;
+		Item item = Instantiate(Prefab_Item);
+		item.ItemOwner = player;
 		GameObject pickupParticles = Instantiate(Prefab_PickupParticles, transform.position, Quaternion.identity);
-		pickupParticles.transform.parent = items.transform;
+		pickupParticles.transform.parent = item.transform;
 
 		Destroy(gameObject);
 

@@ -12,11 +12,11 @@ public abstract class ItemWearable : Item
 	public virtual void AttachToPlayer(Player player)
 	{
 		// Destroy other wearable items of the same type.
-		ItemWearable t = player.GetComponentsInChildren<ItemWearable>()
+		ItemWearable sameTypeItem = player.GetComponentsInChildren<ItemWearable>()
 			.Where(i => i.GetType() == GetType())
 			.FirstOrDefault();
-		if(t != null)
-			DestroyImmediate(t.gameObject);
+		if(sameTypeItem != null)
+			DestroyImmediate(sameTypeItem.gameObject);
 
 		// Get correct object
 		transform.parent = player.GetComponentsInChildren<BodyPart>().Where(b => b.PartType == WearingBodyPart).FirstOrDefault().transform;

@@ -451,15 +451,15 @@ public class PlayerLegs : MonoBehaviour
         }
 
         // Apply spring
-        JointSpring thighSpring2 = thigh.spring;
-        thighSpring2.targetPosition = thighTarget;
-        thighSpring2.spring         = thighSpring;
-        thigh.spring                = thighSpring2;
+        JointSpring thighJointSpring = thigh.spring;
+        thighJointSpring.targetPosition = thighTarget;
+        thighJointSpring.spring         = thighSpring;
+        thigh.spring                    = thighJointSpring;
 
-        JointSpring shinSpring2 = shin.spring;
-        shinSpring2.targetPosition = shinTarget;
-        shinSpring2.spring         = shinSpring;
-        shin.spring                = shinSpring2;
+        JointSpring shinJointSpring = shin.spring;
+        shinJointSpring.targetPosition = shinTarget;
+        shinJointSpring.spring         = shinSpring;
+        shin.spring                    = shinJointSpring;
 
         // Apply hard limits so back leg does not sip forwards
         JointLimits thighLimits = thigh.limits;
