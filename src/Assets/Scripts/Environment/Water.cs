@@ -475,7 +475,7 @@ public class Water : MonoBehaviour, IWorldResettable {
             return;
         
         var pc = GetPolygonAreaAndCentroid( intersectionPolygonPoints, intersectionPolygonPointsCount, out var pArea );
-        var pDensity = pArea * 0.5f;
+        var pDensity = pArea * waterDensity;
 
         var buoyantFluidDensity = 1f;
         var linearDragMultiplier = 1f;
