@@ -54,7 +54,7 @@ public class DirtBikeRearWheel : MonoBehaviour
         for (int i = 0; i < raycastCount; i++)
         {
             Vector3 dir = Quaternion.AngleAxis(i * (360f / raycastCount), Vector3.forward) * Vector3.up;
-            if (Physics.Raycast(transform.position, dir, out wheelHit, Radius, (int)LayerHelper.DefaultMask))
+            if (Physics.Raycast(transform.position, dir, out wheelHit, Radius, LayerHelper.DefaultMask))
             {
                 Vector3 tangentDir = Quaternion.AngleAxis(-90, Vector3.forward) * dir;
 

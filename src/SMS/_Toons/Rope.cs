@@ -147,7 +147,7 @@ public class Rope : MonoBehaviour
         var connectedBody = GetComponent<Rigidbody>();
         for (int s = 0; s < Segments; s++)
         {
-            float lengthPrc = (float)s / ((float)Segments);
+            float lengthPrc = (float)s / Segments;
 
             // create and configure new attach segment object
             var segmentObj = new GameObject().AddComponent<RopeSegment>();

@@ -15,12 +15,11 @@ public class EasterEggsMenu : MonoBehaviour
         {
             bool isEasterPeriod = Easter.IsEasterPeriod;
             
-            foreach (var t in easterEggs)
+            foreach (var easterEgg in easterEggs)
             {
-                var c = (Component)t;
-                c.gameObject.SetActive(isEasterPeriod);
-                c.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;
-                c.GetComponent<Collider>().material = PhysMatEasterEgg_Menu;
+                easterEgg.gameObject.SetActive(isEasterPeriod);
+                easterEgg.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;
+                easterEgg.GetComponent<Collider>().material = PhysMatEasterEgg_Menu;
             }
         }
         catch (Exception)
