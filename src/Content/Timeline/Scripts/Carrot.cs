@@ -18,7 +18,7 @@ public class Carrot : MonoBehaviour, IWorldResettable, IPlayerGrabbable
   private SpringTrapForceModifier springTrapForceModifier;
   [HideInInspector]
   public WormholeSuckableMesh wormholeSuckableMesh;
-  private WaterBuoyancyModifier waterLiftModifier;
+  private WaterBuoyancyModifier waterBuoyancyModifier;
 
   const float waterFactor_Buoyancy = 4.25f;
   const float waterFactor_Drag = 2f;
@@ -28,7 +28,7 @@ public class Carrot : MonoBehaviour, IWorldResettable, IPlayerGrabbable
     rb = GetComponent<Rigidbody>();
     playerGrabModifier = GetComponent<PlayerGrabModifier>();
     springTrapForceModifier = GetComponent<SpringTrapForceModifier>();
-    waterLiftModifier = GetComponentInChildren<WaterBuoyancyModifier>();
+    waterBuoyancyModifier = GetComponentInChildren<WaterBuoyancyModifier>();
 
     wormholeSuckableMesh = GetComponentInChildren<WormholeSuckableMesh>(true);
 
@@ -77,13 +77,13 @@ public class Carrot : MonoBehaviour, IWorldResettable, IPlayerGrabbable
     if (isPickedUp)
     {
       var pickedUpMassRatio = PickedUpMass / WorldMass;
-      waterLiftModifier.BuoyantForceMultiplier = waterFactor_Buoyancy * pickedUpMassRatio;
-      waterLiftModifier.DragForceMultiplier = waterFactor_Drag * pickedUpMassRatio;
+      waterBuoyancyModifier.BuoyantForceMultiplier = waterFactor_Buoyancy * pickedUpMassRatio;
+      waterBuoyancyModifier.DragForceMultiplier = waterFactor_Drag * pickedUpMassRatio;
     }
     else
     {
-      waterLiftModifier.BuoyantForceMultiplier = waterFactor_Buoyancy;
-      waterLiftModifier.DragForceMultiplier = waterFactor_Drag;
+      waterBuoyancyModifier.BuoyantForceMultiplier = waterFactor_Buoyancy;
+      waterBuoyancyModifier.DragForceMultiplier = waterFactor_Drag;
     }
   }
 
