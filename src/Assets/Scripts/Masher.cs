@@ -41,8 +41,8 @@ public class Masher : MonoBehaviour, IWorldResettable
 	{
 		// Turn on and off spikes
 		bool spikesActive = HasSpikes;
-		Spikes s = GetComponentInChildren<Spikes>(true); // Child must be active before this happens or will break
-		s.gameObject.SetActive(spikesActive);
+		Spikes spikes = GetComponentInChildren<Spikes>(true); // Child must be active before this happens or will break
+		spikes.gameObject.SetActive(spikesActive);
 
 		// Calculate the max length of the piston with raycasting
 		if (RaycastCalculateMashingLength)
@@ -60,8 +60,8 @@ public class Masher : MonoBehaviour, IWorldResettable
 	private void Awake()
 	{
 		bool spikesActive = HasSpikes;
-		Spikes s = GetComponentInChildren<Spikes>(true); // Child must be active before this happens or will break
-		s.gameObject.SetActive(spikesActive);
+		Spikes spikes = GetComponentInChildren<Spikes>(true); // Child must be active before this happens or will break
+		spikes.gameObject.SetActive(spikesActive);
 	}
 
 	private void FixedUpdate()

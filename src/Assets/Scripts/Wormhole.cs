@@ -180,20 +180,20 @@ public class Wormhole : MonoBehaviour, IWorldResettable
 
         for (var i = 0; i < nbRaycasts; i++)
         {
-            var r = new Ray {origin = transform.position - raycastStartOffset * transform.forward};
+            var ray = new Ray {origin = transform.position - raycastStartOffset * transform.forward};
 
             var theta = UnityEngine.Random.Range(0f, 2 * Mathf.PI);
             var phi = UnityEngine.Random.Range(raycastSpreadMin, raycastSpreadMax);
-            r.direction = new Vector3(Mathf.Cos(theta), Mathf.Sin(theta), -phi);
-            r.direction = transform.TransformDirection(r.direction.normalized);
-            Debug.DrawRay(r.origin, r.direction * raycastDistance);
+            ray.direction = new Vector3(Mathf.Cos(theta), Mathf.Sin(theta), -phi);
+            ray.direction = transform.TransformDirection(ray.direction.normalized);
+            Debug.DrawRay(ray.origin, ray.direction * raycastDistance);
 
-            var nbHits = Physics.RaycastNonAlloc(r, raycastHits, raycastDistance, LayerHelper.DefaultMask,
+            var nbHits = Physics.RaycastNonAlloc(ray, raycastHits, raycastDistance, LayerHelper.DefaultMask,
                 QueryTriggerInteraction.Ignore);
             for (var j = 0; j < nbHits; j++)
             {
                 var spawn = raycastHits[j].collider.GetComponent<SpawnParticlesOnDisturbed>();
-                if (spawn != null) spawn.Disturb(raycastHits[j].point, -r.direction);
+                if (spawn != null) spawn.Disturb(raycastHits[j].point, -ray.direction);
             }
         }
 
@@ -296,7 +296,7 @@ public class Wormhole : MonoBehaviour, IWorldResettable
 
         suckableMesh.OnSuckedIn?.Invoke(this);
 
-        Vector3 n_p;
+        Vector3 suckableLocalPos;
         if (Player.WormholeCapturedPlayerCount >= Player.PlayerCount)
         {
             if (GameManagerStory.Instance != null)
@@ -310,8 +310,8 @@ public class Wormhole : MonoBehaviour, IWorldResettable
         targetRotRate = SuckInRotRate;
         raycastsPerSecond_Current = raycastsPerSecond_SuckIn;
 
-        n_p = transform.InverseTransformPoint(suckableMesh.transform.position);
-        var initialDepth = n_p.z;
+        suckableLocalPos = transform.InverseTransformPoint(suckableMesh.transform.position);
+        var initialDepth = suckableLocalPos.z;
         var elapsed = 0f;
 
         var duration = Mathf.Max(suckInDepthAnim.Duration(), SquashStretchAnim_TimeVsFactor.Duration());
@@ -324,19 +324,19 @@ public class Wormhole : MonoBehaviour, IWorldResettable
                 suckableVelocity_Local.y, 0, suckInRbSlowdownRate * Time.deltaTime);
             suckableVelocity_Local.z = 0;
 
-            n_p = transform.InverseTransformPoint(suckableMesh.transform.position);
-            var xyDistFromCenter = Mathf.Abs(new Vector2(n_p.x, n_p.y).magnitude);
-            var xyAngle = Vector2.Angle(n_p.normalized, suckableVelocity_Local);
+            suckableLocalPos = transform.InverseTransformPoint(suckableMesh.transform.position);
+            var xyDistFromCenter = Mathf.Abs(new Vector2(suckableLocalPos.x, suckableLocalPos.y).magnitude);
+            var xyAngle = Vector2.Angle(suckableLocalPos.normalized, suckableVelocity_Local);
             if (xyDistFromCenter >= suckInCollider.radius && xyAngle <= 90)
             {
-                suckableVelocity_Local = Vector2.Reflect(suckableVelocity_Local, -n_p.normalized);
+                suckableVelocity_Local = Vector2.Reflect(suckableVelocity_Local, -suckableLocalPos.normalized);
             }
             var suckableVelocity_World = transform.TransformVector(suckableVelocity_Local);
             suckableMesh.transform.position += suckableVelocity_World * Time.deltaTime;
 
-            n_p = transform.InverseTransformPoint(suckableMesh.transform.position);
-            n_p.z = Mathf.Lerp(initialDepth, suckInFinalDepth, suckInDepthAnim.Evaluate(elapsed));
-            suckableMesh.transform.position = transform.TransformPoint(n_p);
+            suckableLocalPos = transform.InverseTransformPoint(suckableMesh.transform.position);
+            suckableLocalPos.z = Mathf.Lerp(initialDepth, suckInFinalDepth, suckInDepthAnim.Evaluate(elapsed));
+            suckableMesh.transform.position = transform.TransformPoint(suckableLocalPos);
 
             squashStretchTargetFactor = SquashStretchAnim_TimeVsFactor.Evaluate(elapsed);
 

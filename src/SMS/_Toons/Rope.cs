@@ -190,18 +190,18 @@ public class Rope : MonoBehaviour
             forceOnKicked.Force = rigidbody.mass * SegmentKickForcePerMass;
 
             // create and configure physics solver iterations
-            var osi = segmentObj.gameObject.AddComponent<OverridePhysicsSolverIterations>();
-            osi.SolverIterations = SegmentSolverIterations;
-            osi.SolverVelocityIterations = Physics.defaultSolverVelocityIterations;
+            var solverIterationsOverride = segmentObj.gameObject.AddComponent<OverridePhysicsSolverIterations>();
+            solverIterationsOverride.SolverIterations = SegmentSolverIterations;
+            solverIterationsOverride.SolverVelocityIterations = Physics.defaultSolverVelocityIterations;
 
-            var fl = segmentObj.gameObject.AddComponent<Flammable>();
-            fl.IgnitedOnAwake                  = igniteOnAwake;
-            fl.MaxFireParticles                = maxFireParticles;
-            fl.BurnRecoveryRate                = burnRecoveryRate;
-            fl.SmokeParticles_FireStrengthRateFactor = smokeParticlesFactor;
-            fl.OverrideFinalEmissionRate       = true;
-            fl.OverridenFinalEmissionRate      = finalEmissionRate;
-            fl.ps_fire_shape_AdditionalScale   = fireShapeAddScale;
+            var flammable = segmentObj.gameObject.AddComponent<Flammable>();
+            flammable.IgnitedOnAwake                  = igniteOnAwake;
+            flammable.MaxFireParticles                = maxFireParticles;
+            flammable.BurnRecoveryRate                = burnRecoveryRate;
+            flammable.SmokeParticles_FireStrengthRateFactor = smokeParticlesFactor;
+            flammable.OverrideFinalEmissionRate       = true;
+            flammable.OverridenFinalEmissionRate      = finalEmissionRate;
+            flammable.ps_fire_shape_AdditionalScale   = fireShapeAddScale;
 
             segmentObj.gameObject.AddComponent<ResettableTransform>();
             

@@ -627,11 +627,11 @@ public class Water : MonoBehaviour, IWorldResettable {
         for ( var i = 0; i < polygonVerticesCount; i++ ) {
             var vertex0 = polygonVerts[i];
             var vertex1 = i + 1 < polygonVerticesCount ? polygonVerts[i + 1] : polygonVerts[0];
-            var f = vertex0.x * vertex1.y - vertex0.y * vertex1.x;
-            var triangleArea = 0.5f * f;
+            var cross = vertex0.x * vertex1.y - vertex0.y * vertex1.x;
+            var triangleArea = 0.5f * cross;
             polygonArea += triangleArea;
-            var x = ( vertex0.x + vertex1.x ) * f;
-            var y = ( vertex0.y + vertex1.y ) * f;
+            var x = ( vertex0.x + vertex1.x ) * cross;
+            var y = ( vertex0.y + vertex1.y ) * cross;
             centroid += new Vector2( x, y );
         }
 

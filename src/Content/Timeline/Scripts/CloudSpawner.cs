@@ -67,15 +67,15 @@ public class CloudSpawner : MonoBehaviour
   // Update is called once per frame
   void Update()
   {
-    foreach (GameObject clouds in SpawnedClouds)
+    foreach (GameObject cloud in SpawnedClouds)
     {
-      clouds.transform.position += transform.right * CloudMoveSpeed * Time.deltaTime;
-      if (clouds.transform.position.x >= endBoundsCenter.x)
+      cloud.transform.position += transform.right * CloudMoveSpeed * Time.deltaTime;
+      if (cloud.transform.position.x >= endBoundsCenter.x)
       {
-        clouds.transform.position = new Vector3(startBoundsCenter.x, Random.Range(
+        cloud.transform.position = new Vector3(startBoundsCenter.x, Random.Range(
           startBoundsMin.y, startBoundsMax.y), Random.Range(startBoundsMin.z, startBoundsMax.z));
 
-        clouds.transform.localScale = Vector3.one * Random.Range(MinCloudScale, MaxCloudScale);
+        cloud.transform.localScale = Vector3.one * Random.Range(MinCloudScale, MaxCloudScale);
       }
     }
   }

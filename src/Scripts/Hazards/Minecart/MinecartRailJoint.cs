@@ -79,8 +79,8 @@ public class MinecartRailJoint : MonoBehaviour, IWorldResettable
 
         for (int i = 0; i < railCheckCount; i++)
         {
-            MinecartRail r = railCheckHits[i].collider.GetComponent<MinecartRail>();
-            if (r != null && railCheckHits[i].collider == r.Collider)
+            MinecartRail hitRail = railCheckHits[i].collider.GetComponent<MinecartRail>();
+            if (hitRail != null && railCheckHits[i].collider == hitRail.Collider)
             {
                 if (railCheckHits[i].distance < railCheckDistanceMin) continue;
 
@@ -94,7 +94,7 @@ public class MinecartRailJoint : MonoBehaviour, IWorldResettable
                 else
                 {
                     Debug.DrawRay(this.RailCheckPos, -transform.parent.up * this.railCheckDistanceMax, Color.green);
-                    rail = r;
+                    rail = hitRail;
                     break;
                 }
             }
