@@ -78,8 +78,8 @@ public class Basketball : MonoBehaviour, IOutOfBoundsResponse, IPlayerKickable
 	private void Update()
 	{
 		this.SE_replayTimeElapsed += Time.deltaTime;
-		bool flag = Water.ColliderIsInWater(this.collider);
-		this.wetnessFactor = Mathf.Clamp(this.wetnessFactor + this.wetnessRate * (float)(flag ? 1 : -1) * Time.deltaTime, 0f, 1f);
+		bool isInWater = Water.ColliderIsInWater(this.collider);
+		this.wetnessFactor = Mathf.Clamp(this.wetnessFactor + this.wetnessRate * (float)(isInWater ? 1 : -1) * Time.deltaTime, 0f, 1f);
 		if (this.mr == null)
 		{
 			this.mr = base.GetComponentInChildren<MeshRenderer>();

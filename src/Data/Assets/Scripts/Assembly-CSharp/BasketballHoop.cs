@@ -55,7 +55,7 @@ public class BasketballHoop : MonoBehaviour
 	{
 		this.ballDistance = Vector3.Distance(this.Hoop.position, this.ball.transform.position);
 		this.ballIsAboveHoop = (this.ball.transform.position.y > this.Hoop.position.y);
-		bool flag = this.ballDistance < this.ScoringDistance && this.ballDistance_prev >= this.ScoringDistance;
+		bool ballEnteredScoringDistance = this.ballDistance < this.ScoringDistance && this.ballDistance_prev >= this.ScoringDistance;
 		if (this.ballDistanceCooldown)
 		{
 			if (this.ballDistance > this.UnderneathScoringResetDistance)
@@ -63,11 +63,11 @@ public class BasketballHoop : MonoBehaviour
 				this.ballDistanceCooldown = false;
 			}
 		}
-		else if (flag && !this.ballIsAboveHoop)
+		else if (ballEnteredScoringDistance && !this.ballIsAboveHoop)
 		{
 			this.ballDistanceCooldown = true;
 		}
-		else if (flag && this.ballIsAboveHoop)
+		else if (ballEnteredScoringDistance && this.ballIsAboveHoop)
 		{
 			GameManagerBasketball.Instance.OnHoopScored(this);
 			Team team = this.Team;
