@@ -70,21 +70,21 @@ public class LevelGenerator : MonoBehaviour
                 if (piece == 0)
                 {
                     // Generate left piece
-                    generatedDetail = Instantiate(EdgeDetail_Left, GenCursorPos + new Vector3(((float)piece / (float)pieceCount) * width, 0, 0), Quaternion.Euler(270, 270, 0));
+                    generatedDetail = Instantiate(EdgeDetail_Left, GenCursorPos + new Vector3(((float)piece / pieceCount) * width, 0, 0), Quaternion.Euler(270, 270, 0));
                     generatedDetail.transform.localScale = new Vector3(1, width / pieceCount, 1);
                     generatedDetail.transform.parent = this.transform;
                 }
                 else if (piece == (pieceCount - 1))
                 {
                     // Generate right piece
-                    generatedDetail = Instantiate(EdgeDetail_Right, GenCursorPos + new Vector3(((float)(piece + 1) / (float)pieceCount) * width, 0, 0), Quaternion.Euler(270, 90, 0));
+                    generatedDetail = Instantiate(EdgeDetail_Right, GenCursorPos + new Vector3(((float)(piece + 1) / pieceCount) * width, 0, 0), Quaternion.Euler(270, 90, 0));
                     generatedDetail.transform.localScale = new Vector3(1, width / pieceCount, 1);
                     generatedDetail.transform.parent = this.transform;
                 }
                 else
                 {
                     // Generate middle piece
-                    generatedDetail = Instantiate(EdgeDetail_Mid, GenCursorPos + new Vector3(((float)piece / (float)pieceCount) * width, 0, 0), Quaternion.Euler(270, 90, 0));
+                    generatedDetail = Instantiate(EdgeDetail_Mid, GenCursorPos + new Vector3(((float)piece / pieceCount) * width, 0, 0), Quaternion.Euler(270, 90, 0));
                     generatedDetail.transform.localScale = new Vector3(1, width / pieceCount, 1);
                     generatedDetail.transform.parent = this.transform;
                 }

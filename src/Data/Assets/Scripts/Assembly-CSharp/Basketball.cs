@@ -79,7 +79,7 @@ public class Basketball : MonoBehaviour, IOutOfBoundsResponse, IPlayerKickable
 	{
 		this.SE_replayTimeElapsed += Time.deltaTime;
 		bool isInWater = Water.ColliderIsInWater(this.collider);
-		this.wetnessFactor = Mathf.Clamp(this.wetnessFactor + this.wetnessRate * (float)(isInWater ? 1 : -1) * Time.deltaTime, 0f, 1f);
+		this.wetnessFactor = Mathf.Clamp(this.wetnessFactor + this.wetnessRate * (isInWater ? 1 : -1) * Time.deltaTime, 0f, 1f);
 		if (this.mr == null)
 		{
 			this.mr = base.GetComponentInChildren<MeshRenderer>();
