@@ -94,7 +94,7 @@ public class TimeAttackGhost : MonoBehaviour, IWorldResettable
 
 				// Time Attack Parameters
 				float timeAttackFPS = GetTimeAttackFPS();
-				TotalFrameCount = transformByteCount / 40;	// per frame = Vector3 + Quaternion + Vector3 = (3 x 4) + (4 x 4) + (3 x 4) = 12 + 16 + 12 = 40
+				TotalFrameCount = transformByteCount / TransformRecorder.BytesPerFrame;	// per frame = Vector3 + Quaternion + Vector3 = (3 x 4) + (4 x 4) + (3 x 4) = 12 + 16 + 12 = 40
 				TimeAttackDuration = TotalFrameCount * (1f / timeAttackFPS);
 
 				Debug.Log("Time Attack Ghost loaded with time of: " + (TotalFrameCount / timeAttackFPS));
@@ -130,15 +130,15 @@ public class TimeAttackGhost : MonoBehaviour, IWorldResettable
 						for (int frameIndex = 0; frameIndex < TotalFrameCount; frameIndex++)
 						{
 							// Position
-							byte[] positionBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * 40, 12);  // 40 is bytes per record, 12 is pos bytes
+							byte[] positionBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * TransformRecorder.BytesPerFrame, 12);  // 12 is pos bytes
 							Vector3 position = new Vector3(BitConverter.ToSingle(positionBytes, 0), BitConverter.ToSingle(positionBytes, 4), BitConverter.ToSingle(positionBytes, 8));
 
 							// Rotation
-							byte[] rotationBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * 40 + 12, 16); // 16 is rot bytes
+							byte[] rotationBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * TransformRecorder.BytesPerFrame + 12, 16); // 16 is rot bytes
 							Quaternion rotation = new Quaternion(BitConverter.ToSingle(rotationBytes, 0), BitConverter.ToSingle(rotationBytes, 4), BitConverter.ToSingle(rotationBytes, 8), BitConverter.ToSingle(rotationBytes, 12));
 
 							//Scale
-							byte[] scaleBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * 40 + 28, 12); // 12 is scale bytes
+							byte[] scaleBytes = combinedBytes.RangeSubset(transformIndex * transformByteCount + frameIndex * TransformRecorder.BytesPerFrame + 28, 12); // 12 is scale bytes
 							Vector3 scale = new Vector3(BitConverter.ToSingle(scaleBytes, 0), BitConverter.ToSingle(scaleBytes, 4), BitConverter.ToSingle(scaleBytes, 8));
 
 							curPlayer.TimeVsPosition.Add(position);
