@@ -88,9 +88,7 @@ public class PlayerReplayRecorder : MonoBehaviour, IWorldResettable
 
 	private void Update()
 	{
-		bool button1Press = Application.platform == RuntimePlatform.WindowsEditor && Input.GetKeyDown(KeyCode.Alpha1);
-
-		if (button1Press)
+		if (Application.platform == RuntimePlatform.WindowsEditor && Input.GetKeyDown(KeyCode.Alpha1))
 		{
 			if (!RecordingEnabled)
 			{

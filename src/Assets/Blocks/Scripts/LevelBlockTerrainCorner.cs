@@ -194,8 +194,7 @@ public class LevelBlockTerrainCorner : LevelBlockTerrain
     /// </summary>
     public override void OnRotated()
     {
-        int dir = rotateCW ? 1 : -1;
-        int newDirection = (int)direction + dir;
+        int newDirection = (int)direction + (rotateCW ? 1 : -1);
         if (newDirection >= Enum.GetNames(typeof(CornerDirection)).Count())
             newDirection = 0;
         else if(newDirection < 0)

@@ -150,8 +150,7 @@ public class UIScreenStoryMode : UIScreenGameMode, IWorldResettable {
 					RectLerper_NetworkTimeout.DoLerp(LerpType.Out);
 				}
 			}
-			int timeout = Mathf.RoundToInt(NetworkManager.Instance.TimeoutUntilDisconnect);
-			Text_NetworkTimeout.text = "Lost connection! Retrying... " + timeout;
+			Text_NetworkTimeout.text = "Lost connection! Retrying... " + Mathf.RoundToInt(NetworkManager.Instance.TimeoutUntilDisconnect);
 		}
 	}
 
@@ -430,8 +429,7 @@ public class UIScreenStoryMode : UIScreenGameMode, IWorldResettable {
 		Text_StoryBadgeCount.text = SaveLoad.GetStoryBadgeCount().ToString();
 
 		// Time Details
-		string time_attack = "Time attack: " + TimeConverter.ConvertMillisecondsToStopwatchString(LevelManager.StoryLevels[LastLevelIndex].TimeAttack_ms);
-		Text_TimeAttack.text = time_attack;
+		Text_TimeAttack.text = "Time attack: " + TimeConverter.ConvertMillisecondsToStopwatchString(LevelManager.StoryLevels[LastLevelIndex].TimeAttack_ms);
 		Panel_TimeDetails.SetHidden(true);
 		Panel_NewRecord.SetActive(false);
 
