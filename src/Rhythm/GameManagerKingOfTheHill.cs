@@ -7,7 +7,7 @@ using Rewired;
 public class GameManagerKingOfTheHill : GameManager{
 	
 	[Header ("Game")]
-	[SerializeField] private bool[] PlayerInZone = new bool[4];
+	[SerializeField] private bool[] PlayerInZone = new bool[SBMConstants.MAX_PLAYER_COUNT];
 	
 	private static GameManagerKingOfTheHill _instance;
 	public static GameManagerKingOfTheHill Instance{

@@ -77,7 +77,7 @@ public class GameManager : MonoBehaviour
 	{
 		bool result = false;
 
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < SBMConstants.MAX_PLAYER_COUNT; i++)
 		{
 			if (ReInput.players.GetPlayer(i).GetButtonDown("Restart"))
 			{

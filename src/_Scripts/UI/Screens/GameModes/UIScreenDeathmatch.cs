@@ -140,7 +140,7 @@ namespace SBM.UI.Screens
             {
                 text.text = GameManagerDeathmatch.Instance.LivesPerRound.ToString();
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < SBMConstants.MAX_PLAYER_COUNT; i++)
             {
                 if (i + 1 <= Player.PlayerCount)
                 {
