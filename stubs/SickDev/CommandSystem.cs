@@ -214,11 +214,3 @@ namespace SickDev.CommandSystem
         }
     }
 }
-
-namespace CommandSystem
-{
-    // LevelEditor.cs imports this namespace but uses nothing from it.
-    public static class CommandSystemInfo
-    {
-    }
-}

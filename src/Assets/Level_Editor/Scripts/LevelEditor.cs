@@ -1,4 +1,4 @@
-using CommandSystem;
+using SickDev.CommandSystem;
 using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
