@@ -399,11 +399,11 @@ public class Impaler : MonoBehaviour, INetworkJointHandler
                     continue;
                 }
 
-                if (otherCol.Raycast(dirRay, out var hits, impalerLength + tipRaycastLength))
+                if (otherCol.Raycast(dirRay, out _, impalerLength + tipRaycastLength))
                 {
                     return false;
                 }
-                if (otherCol.Raycast(antiDirRay, out var hits2, impalerLength + tipRaycastLength))
+                if (otherCol.Raycast(antiDirRay, out _, impalerLength + tipRaycastLength))
                 {
                     return false;
                 }

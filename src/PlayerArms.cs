@@ -577,6 +577,6 @@ public class PlayerArms : MonoBehaviour, INetworkJointHandler
 
     public Rigidbody GetGrabbedRigidbody()
     {
-        return grabJoint != null ? grabJoint?.connectedBody : null;
+        return grabJoint != null ? grabJoint.connectedBody : null;
     }
 }
